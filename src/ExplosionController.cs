@@ -1,0 +1,35 @@
+using UnityEngine;
+
+public class ExplosionController : MonoBehaviour {
+	public float length;
+	public float forceLength;
+	AudioSource m_audioSource;
+	public AudioClip[] ExplosionClips;
+
+	// Use this for initialization
+	void Start () {
+		m_audioSource = GetComponent<AudioSource> ();
+		// Random.Range with float bounds can return the max value, so the int cast can index one
+		// past the end; with an empty array any index throws.
+		var clip = ExplosionClips [(int)Random.Range (0f, ExplosionClips.Length)];
+		m_audioSource.PlayOneShot (clip);
+
+		// The object is destroyed after length seconds, and the push stops after forceLength,
+		// which only has an effect if forceLength is shorter.
+		Invoke ("End", length);
+		Invoke ("EndForce", forceLength);
+	}
+	
+	// Update is called once per frame
+	void Update () {
+	
+	}
+
+	void EndForce() {
+		GetComponent<PointEffector2D> ().enabled = false;
+	}
+
+	void End() {
+		GameObject.Destroy (this.gameObject);
+	}
+}

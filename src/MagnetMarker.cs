@@ -1,0 +1,18 @@
+using UnityEngine;
+
+public class MagnetMarker : MonoBehaviour 
+{
+	// Use this for initialization
+	void Start () 
+	{
+		// The marker is replaced by the prefab with the same pose, scale and parent, then removes
+		// itself.
+		GameObject theObject = Instantiate(Resources.Load<GameObject>("Prefabs/MagnetPrefab"), transform.position, transform.rotation) as GameObject;
+		if (theObject != null)
+		{
+			theObject.transform.localScale = this.gameObject.transform.localScale;
+			theObject.transform.SetParent(transform.parent);
+		}
+		Destroy(this.gameObject);
+	}
+}

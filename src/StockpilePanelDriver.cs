@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty marker component with no behaviour.
+/// </summary>
+public class StockpilePanelDriver : MonoBehaviour
+{
+
+}
