@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using UnityEngine.Analytics;
 using MiniJSON;
 
 using UnityEngine;
@@ -18,7 +17,7 @@ public class AnalyticsBehaviour : MonoBehaviour {
 	/// Used as the Google Analytics event category: "MENU", or chapter_level such as "2_7".
 	/// </summary>
 	private string getSceneName(){
-		if(Globals.Instance.StateMgr.State == GameState.MENU)
+		if(Globals.Instance.StateMgr.State == PlayState.MENU)
 			return "MENU";
 		else
 			return Globals.Instance.ProgressMgr.CurrentChapter+"_"+Globals.Instance.ProgressMgr.CurrentLevel;

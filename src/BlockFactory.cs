@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Pribelix.Definitions;
 
 /// <summary>
 /// A lazily created singleton that owns the dragged ghost ("shell") and turns it into a real block

@@ -133,7 +133,7 @@ public class BlockManager : MonoBehaviour
 	{		
 		if ( m_AwaitingData && m_ConfigRequest.isDone 
 			&& !m_DataReceived 
-			&& ( Globals.Instance.StateMgr.State == PlayState.INIT 
+			&& ( Globals.Instance.StateMgr.State == PlayState.MENU 
 				|| Globals.Instance.TutorialMgr.ActiveTutorial == TutorialType.HOW_TO_PLAY ) )
 		{
 			if ( m_ConfigRequest.isDone )
@@ -346,7 +346,7 @@ public class BlockManager : MonoBehaviour
 				LeanTween.delayedCall(2f,()=>{Destroy(objExplosion);});
 			}
 		}
-		else if ( nextState == PlayState.INIT )
+		else if ( nextState == PlayState.MENU )
 		{
 			Reset();
 		}

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 public class CameraDriver : MonoBehaviour {
 
     #region PROPERTIES
-    public event MoveHandler OnForceMove;
+    public event InputManager.MoveHandler OnForceMove;
 
     // Starter orth. size, defaults to DEFAULT_ORTH_SIZE
     public float InitialOrthSize { set { m_InitialOrthSize = value; } }
@@ -243,7 +243,7 @@ public class CameraDriver : MonoBehaviour {
                 } 
                 
                 // Entering first time in main menu, but not if block unlocks
-                else if (PrevState == PlayState.MAIN_MENU) {
+                else if (PrevState == PlayState.MENU) {
                     if (Globals.Instance.TutorialMgr.BlockUnlockedForLevel(Globals.Instance.ProgressMgr.CurrentChapter, Globals.Instance.ProgressMgr.CurrentLevel, false).Count == 0) {
                         ZoomToSpawn();
                     }
@@ -262,7 +262,7 @@ public class CameraDriver : MonoBehaviour {
 
 
         // Create chapter-specific background canvas for the menu screen
-        if (PrevState == PlayState.MAIN_MENU) {
+        if (PrevState == PlayState.MENU) {
             bool isValidChapter = false;
             switch (Globals.Instance.ProgressMgr.GetTypeForChapter(Globals.Instance.ProgressMgr.CurrentChapter)) {
                 case SceneryType.STANDARD: isValidChapter = true; break;
@@ -282,7 +282,7 @@ public class CameraDriver : MonoBehaviour {
             } else {
                 m_chapterSkybox = null;
             }
-        } else if (NextState == PlayState.MAIN_MENU && m_chapterSkybox != null) {
+        } else if (NextState == PlayState.MENU && m_chapterSkybox != null) {
             Destroy(m_chapterSkybox);
         }
        

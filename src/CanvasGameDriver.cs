@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using ArabicSupport;
 using System;
 using System.Collections.Generic;
 
@@ -136,7 +135,7 @@ public class CanvasGameDriver : MonoBehaviour
 
     void OnStateChange( PlayState prevState, PlayState nextState )
     {
-        if( nextState == PlayState.TITLE )
+        if( nextState == PlayState.MENU )
         {
             // Both conditions are tested with OR.
             if( prevState != PlayState.BUILDING || prevState != PlayState.TRAVELLING )

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Advertisements;
 
 /// <summary>
 /// Builds one button per chapter in a horizontal strip and handles back, restore purchases and the
@@ -64,7 +63,7 @@ public class ChapterPanelDriver : MonoBehaviour
 			int chapter = i + 1;
 
 			// Locked chapters get no click listener but are still initialised for display.
-			if( Globals.Instance.ProgressMgr.GetStateForChapter( chapter ) != PlayState.LOCKED )
+			if( Globals.Instance.ProgressMgr.GetStateForChapter( chapter ) != ProgressState.LOCKED )
 			{
 				ButtonAnimator targetBtn = newObj.GetComponentInChildren<ButtonAnimator>();
 

@@ -147,7 +147,7 @@ public class ConfigManager : MonoBehaviour
 		// finished download can sit unparsed over several polls; the later isDone check repeats
 		// one already made here.
 		if( m_AwaitingData && m_ConfigRequest.isDone && !m_DataReceived &&
-		    ( Globals.Instance.StateMgr.State == GameState.GAMEPLAY || ( Globals.Instance.TutorialMgr.ActiveTutorial == TutorialType.HOW_TO_PLAY ) ) )
+		    ( Globals.Instance.StateMgr.State == PlayState.BUILDING || ( Globals.Instance.TutorialMgr.ActiveTutorial == TutorialType.HOW_TO_PLAY ) ) )
 		{
 			if( m_ConfigRequest.isDone )
 			{

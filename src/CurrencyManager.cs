@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Net;
 using I2.Loc;
 using UnityEngine;
-using UnityEngine.Advertisements;
 using VoxelBusters.NativePlugins;
 
 public class CurrencyManager : MonoBehaviour
@@ -337,7 +336,7 @@ public class CurrencyManager : MonoBehaviour
 	private void CheckForProductIdentifiers()
 	{
 		bool flag = false;
-		BillingProduct[] products = NPSettings.Billing.Products;
+		List<BillingProduct> products = NPSettings.Billing.Products;
 		foreach (BillingProduct billingProduct in products)
 		{
 			if (!string.IsNullOrEmpty(billingProduct.ProductIdentifier))

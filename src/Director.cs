@@ -1,5 +1,4 @@
 using UnityEngine;
-using VoxelBusters.NativePlugins;
 
 public class Director : MonoBehaviour
 {

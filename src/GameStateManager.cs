@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public enum PlayState { MENU, BUILDING, TRAVELLING, DEFEAT, COMPLETION };
+public enum PlayState { NONE, MENU, BUILDING, TRAVELLING, DEFEAT, COMPLETION, TRANSITION };
 
 public class GameStateManager : MonoBehaviour {
 	public delegate void StateChangeHandler(PlayState prevState, PlayState nextState);

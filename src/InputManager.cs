@@ -4,10 +4,10 @@ using UnityEngine.EventSystems;
 public class InputManager : MonoBehaviour {
 	public LayerMask TapMask;
 
-	public delegate void ContactHandler(Vector2 world, Vector2 screen);
+	public delegate void ContactHandler(Vector3 world, Vector2 screen);
 	public event ContactHandler OnContact;
 
-	public delegate void MoveHandler(Vector2 worldDelta, Vector2 screenDelta, float distDelta);
+	public delegate void MoveHandler(Vector3 worldDelta, Vector2 screenDelta, float distDelta);
 	public event MoveHandler OnMove;
 
 	public delegate void ReleaseHandler();

@@ -41,23 +41,6 @@ public class ChapterRecord
   }
 }
 
-//define a specific level
-//levels are loaded from file. contain info on the level, scenery, setup, and guaranteed blocks
-[Serializable]
-public class LevelDefinition
-{
-  public int ID = -1;
-  public float Multiplier = 1.0f;
-  public int Tokens = 0;
-  public int BuildTime = 60;
-  public int TravelTime = 60;
-  /// <summary>
-  /// Keyed by slot index.
-  /// </summary>
-  public Dictionary<int, bool> SlotLocks = new Dictionary<int, bool>();
-  public Dictionary<int, BlockType> Guaranteed = new Dictionary<int, BlockType>();
-}
-
 //define a chapter containing a collection of levels
 //parse from file and store the levels for quick load / save
 [Serializable]

@@ -1,10 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using I2.MiniJSON;
 using I2.Loc;
 using TMPro;
-using Boomlagoon.JSON;
 
 /// <summary>
 /// Level picker for the current chapter: builds the level grid, shows chapter star progress and
@@ -98,7 +96,7 @@ public class LevelPanelDriver : MonoBehaviour, IPointerUpHandler, IPointerDownHa
 
 			// Only unlocked levels get a select listener; locked ones are greyed out and made
 			// non-interactable.
-			if(Globals.Instance.ProgressMgr.GetStateForLevel(level, Globals.Instance.ProgressMgr.CurrentChapter) != LevelState.LOCKED)
+			if(Globals.Instance.ProgressMgr.GetStateForLevel(level, Globals.Instance.ProgressMgr.CurrentChapter) != ProgressState.LOCKED)
 			{
 				ButtonAnimator animator = levelButton.GetComponent<ButtonAnimator>();
 				if(animator != null)
@@ -285,7 +283,7 @@ public class LevelPanelDriver : MonoBehaviour, IPointerUpHandler, IPointerDownHa
 	void OnNextChapter()
 	{
 		//prepares next chapter prefab
-		if(Globals.Instance.ProgressMgr.GetStateForChapter(Globals.Instance.ProgressMgr.CurrentChapter + 1) == ChapterState.LOCKED || m_IgnoreContact)
+		if(Globals.Instance.ProgressMgr.GetStateForChapter(Globals.Instance.ProgressMgr.CurrentChapter + 1) == ProgressState.LOCKED || m_IgnoreContact)
 		{
 			return;
 		}

@@ -31,7 +31,7 @@ public class LifeCounter : MonoBehaviour
 
 		// In the how-to-play tutorial outside the nutrition game, the count is fixed at "1" and
 		// never polled.
-		if( ( Globals.Instance.TutorialMgr.ActiveTutorial == TutorialType.HOW_TO_PLAY ) && ( Globals.Instance.StateMgr.State != PlayState.NUTRITION_GAME ) )
+		if( ( Globals.Instance.TutorialMgr.ActiveTutorial == TutorialType.HOW_TO_PLAY ) && ( Globals.Instance.StateMgr.State != PlayState.MENU ) )
 		{
 			countText.text = "1";
 		}

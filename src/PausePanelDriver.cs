@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Pause menu shown during a level: quit confirmation, settings, resume and a debug UI toggle.

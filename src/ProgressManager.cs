@@ -10,47 +10,6 @@ using System.Xml;
 using UnityEngine;
 
 [Serializable]
-public class ChapterRecord
-{
-	public ChapterRecord(int chapter, bool done)
-	{
-		ID = chapter;
-		Completed = done;
-	}
-	
-	public int ID;
-	public bool Completed;
-	public Dictionary<int, LevelRecord> Levels = new Dictionary<int, LevelRecord>();
-}
-
-[Serializable]
-public class LevelRecord
-{
-	public LevelRecord(int level, int stars, bool completed)
-	{
-		ID = level;
-		Stars = stars;
-		Completed = completed;
-	}
-	public ProgressState StateInChapter;
-	public int ID;
-	public int Stars;
-	public bool Completed;
-}
-
-[Serializable]
-public class ChapterDefinition
-{
-	public int ID;
-	public int TotalLevels;
-	public int StarsNeeded;
-	public int GoldBonus;
-	
-	public Dictionary<int, LevelDefinition> Levels = new Dictionary<int, LevelDefinition>();
-	public SceneryType Scenery;
-}
-
-[Serializable]
 public class LevelDefinition
 {
 	public int ID;
@@ -274,7 +233,7 @@ public class ProgressManager : MonoBehaviour
 			return;
 		
 		// Don't parse level data unless we're on the main screen or in the how-to-play tutorial
-		if (Globals.Instance.StateMgr.State != PlayState.MAINMENU && Globals.Instance.TutorialMgr.ActiveTutorial != TutorialType.HOW_TO_PLAY)
+		if (Globals.Instance.StateMgr.State != PlayState.MENU && Globals.Instance.TutorialMgr.ActiveTutorial != TutorialType.HOW_TO_PLAY)
 		    return;
 		    
 		if (m_ConfigRequest.isDone)

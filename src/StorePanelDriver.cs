@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using I2.Loc;    
 
 /// <summary>
 /// Store overlay. It pauses while open and restores the earlier pause state when closed.

@@ -1,0 +1,8 @@
+public enum ActionType
+{
+	UNLOCK,
+	SHUFFLE,
+	NUDGE,
+	RESET,
+	ADD_TIME
+}

@@ -1,0 +1,5 @@
+public enum AdvertLocation
+{
+	LEVEL,
+	COMPLETION
+}

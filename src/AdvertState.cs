@@ -1,0 +1,6 @@
+public enum AdvertState
+{
+	AVAILABLE,
+	COUNTDOWN,
+	UNAVAILABLE
+}

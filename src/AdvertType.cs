@@ -1,0 +1,5 @@
+public enum AdvertType
+{
+	TOKEN,
+	LIFE
+}

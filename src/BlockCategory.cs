@@ -1,0 +1,8 @@
+public enum BlockCategory
+{
+	HELPFUL,
+	FUN,
+	SILVER,
+	GOLD,
+	ALL
+}

@@ -1,0 +1,7 @@
+public enum BlockType
+{
+	NONE,
+	CRATE,
+	GIRAFFE,
+	GOLDEN_TICKET
+}

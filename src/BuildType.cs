@@ -1,0 +1,6 @@
+public enum BuildType
+{
+	CURRENT,
+	DEV,
+	LEGACY
+}

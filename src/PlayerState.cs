@@ -1,0 +1,7 @@
+public enum PlayerState
+{
+	IDLE,
+	WALKING,
+	JUMPING,
+	COMPLETE
+}

@@ -1,0 +1,7 @@
+public enum ProductType
+{
+	NONE,
+	UNLOCK_TOKENS,
+	REPLENISH_LIVES,
+	INCREASE_LIFE_CAP
+}

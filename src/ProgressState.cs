@@ -1,0 +1,6 @@
+public enum ProgressState
+{
+	LOCKED,
+	AVAILABLE,
+	COMPLETE
+}

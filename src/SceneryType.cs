@@ -1,0 +1,8 @@
+public enum SceneryType
+{
+	STANDARD,
+	FIRE,
+	CANDY,
+	ICE,
+	RETRO
+}

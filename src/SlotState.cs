@@ -1,0 +1,7 @@
+public enum SlotState
+{
+	UNAVAILABLE,
+	LOCKED,
+	AVAILABLE,
+	OPEN
+}

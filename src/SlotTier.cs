@@ -1,0 +1,7 @@
+public enum SlotTier
+{
+	BRONZE,
+	SILVER,
+	GOLD,
+	ALL
+}

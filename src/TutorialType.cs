@@ -1,0 +1,10 @@
+public enum TutorialType
+{
+	NONE,
+	HOW_TO_PLAY,
+	FREE_TOKENS,
+	GOLD_SILVER_SLOTS,
+	SHUFFLE,
+	MULTI_TOUCH,
+	BONUS
+}
