@@ -13,6 +13,8 @@ namespace Example
 			Engine.Logged += (message, type) => Console.WriteLine(type == LogType.Log ? message : type + ": " + message);
 			Scene.Build();
 			Engine.Run(1f);
+			Console.WriteLine("Version " + Globals.MAJOR_VERSION + "." + Globals.MINOR_VERSION + "." + Globals.SUB_VERSION
+				+ "; block definitions: " + string.Join(", ", Globals.Instance.BlockMgr.Definitions.Keys));
 			string line;
 			while ((line = Console.ReadLine()) != null)
 			{

@@ -1,44 +1,79 @@
 // The host's part: builds the scene's root objects in code, as the game's scene holds them, and sets
-// their inspector fields.
+// their inspector fields (art is a blank placeholder from Resources).
+using System.Reflection;
 using UnityEngine;
 
 namespace Example
 {
 	public static class Scene
 	{
+		static GameObject Prefab(string path) => Resources.Load<GameObject>(path);
+		static AudioClip Clip(string name) => Resources.Load<AudioClip>("Audio/" + name);
+
+		/// <summary>Sets a private [SerializeField] field, as the inspector does.</summary>
+		static void Set(object target, string field, object value) =>
+			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+
 		public static void Build()
 		{
 			var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+			camera.SetActive(false);
 			camera.transform.position = new Vector3(0, 0, -10);
-			camera.AddComponent<Camera>();
+			camera.AddComponent<Camera>().orthographicSize = 8f;
+			CameraDriver cameraDriver = camera.AddComponent<CameraDriver>();
+			cameraDriver.FollowInnerBounds = new Rect(0.35f, 0.3f, 0.3f, 0.4f);
+			cameraDriver.FollowOuterBounds = new Rect(0.15f, 0.15f, 0.7f, 0.7f);
+			cameraDriver.PlacementDeadzone = new Rect(0.2f, 0.2f, 0.6f, 0.6f);
 
 			var globals = new GameObject("Globals");
 			globals.SetActive(false);
 			Globals g = globals.AddComponent<Globals>();
-			globals.AddComponent<InputManager>();
+			g.PlayerPrefab = Prefab("Prefabs/Player");
+			globals.AddComponent<InputManager>().TapMask = -1;
 			globals.AddComponent<GameStateManager>();
 			globals.AddComponent<BillingBehaviour>();
 			globals.AddComponent<AnalyticsBehaviour>().googleAnalytics = globals.AddComponent<GoogleAnalyticsV4>();
 			globals.AddComponent<AdvertBehaviour>();
 			globals.AddComponent<ProgressManager>();
-			globals.AddComponent<TutorialManager>().Panels = new TutorialPanelPair[0];
+			TutorialManager tutorials = globals.AddComponent<TutorialManager>();
+			tutorials.Panels = new TutorialPanelPair[0];
 			globals.AddComponent<ConfigManager>();
 			globals.AddComponent<BlockManager>();
 			globals.AddComponent<GameTimeManager>();
 			globals.AddComponent<CurrencyManager>();
-			g.SoundEffects = globals.AddComponent<AudioLibrary>();
+			AudioLibrary sounds = globals.AddComponent<AudioLibrary>();
+			Set(sounds, "successClips", new[] { Clip("success") });
+			Set(sounds, "clickClips", new[] { Clip("click") });
+			Set(sounds, "woodCollision", new[] { Clip("wood") });
+			sounds.buyKey = new[] { Clip("buyKey") };
+			sounds.unlockSlot = new[] { Clip("unlockSlot") };
+			sounds.tap = Clip("tap");
+			sounds.clickFail = Clip("clickFail");
+			sounds.openChest1 = Clip("openChest1");
+			sounds.openChest2 = Clip("openChest2");
+			sounds.selectBlock = Clip("selectBlock");
+			sounds.getBonusStar = Clip("getBonusStar");
+			sounds.getFinalStar = Clip("getFinalStar");
+			g.SoundEffects = sounds;
+			globals.AddComponent<AudioSource>().clip = Clip("music");
 			g.Music = globals.AddComponent<MusicDriver>();
-			globals.AddComponent<AudioSource>();
 			globals.AddComponent<Director>();
 			globals.AddComponent<EveryPlayIntegration>();
 
-			camera.AddComponent<CameraDriver>();
-
 			var canvas = new GameObject("CanvasGame", typeof(RectTransform));
 			canvas.SetActive(false);
-			canvas.AddComponent<Canvas>();
-			canvas.AddComponent<CanvasGameDriver>();
+			canvas.AddComponent<Canvas>().worldCamera = camera.GetComponent<Camera>();
+			CanvasGameDriver canvasDriver = canvas.AddComponent<CanvasGameDriver>();
+			canvasDriver.TitlePrefab = Prefab("Prefabs/PanelPrefabs/Menu/pnlTitle");
+			canvasDriver.CanvasPrefab = Prefab("Prefabs/PanelPrefabs/CanvasOverlay");
+			canvasDriver.Silhouette = Resources.Load<Sprite>("Art/Silhouette");
+			var log = new GameObject("imgLog", typeof(RectTransform));
+			log.transform.SetParent(canvas.transform, false);
+			log.AddComponent<UnityEngine.UI.Image>();
+			log.SetActive(false);
+			canvasDriver.LogBackground = log;
 
+			camera.SetActive(true);
 			globals.SetActive(true);
 			canvas.SetActive(true);
 		}
