@@ -30,7 +30,11 @@ namespace StandIn
 		/// <summary>Clears every object, timer and static of the stand-in (between tests).</summary>
 		public static void Reset()
 		{
-			foreach (GameObject go in s_Objects) go.m_Destroyed = true;
+			foreach (GameObject go in s_Objects)
+			{
+				go.m_Destroyed = true;
+				foreach (Component c in go.m_Components) c.m_Destroyed = true;
+			}
 			s_Objects.Clear();
 			s_Behaviours = new List<MonoBehaviour>();
 			s_PendingDestroy.Clear();
