@@ -24,15 +24,20 @@ namespace Example
 			switch (a[0])
 			{
 				case "wait": Engine.Run(F(a[1])); return "";
-				case "tap": return Tap(arg);
-				case "touch": EventSystem.PointerOverUI = false; Input.Press(0, new Vector2(F(a[1]), F(a[2]))); Engine.Step(); return "";
+				case "tap": return a.Length > 2 && int.TryParse(a[^1], out int n) ? Tap(string.Join(' ', a[1..^1]), n) : Tap(arg);
+				case "touch": Press(new Vector2(F(a[1]), F(a[2]))); Engine.Step(); return "";
 				case "drag":
-					EventSystem.PointerOverUI = false;
 					Vector2 from = new Vector2(F(a[1]), F(a[2])), to = new Vector2(F(a[3]), F(a[4]));
-					if (Input.touchCount == 0) { Input.Press(0, from); Engine.Step(); }
+					if (Input.touchCount == 0) { Press(from); Engine.Step(); }
 					for (int i = 1; i <= 10; ++i) { Input.Move(0, Vector2.Lerp(from, to, i / 10f)); Engine.Step(); }
 					return "";
-				case "release": Input.Lift(0); Engine.Step(); return "";
+				case "release":
+					Input.Lift(0);
+					if (s_Pressed != null) foreach (IPointerUpHandler h in s_Pressed.GetComponents<IPointerUpHandler>()) h.OnPointerUp(new PointerEventData(EventSystem.current) { pointerPress = s_Pressed });
+					s_Pressed = null;
+					Engine.Step();
+					EventSystem.PointerOverUI = false;
+					return "";
 				case "contact": return Contact(a[1], a[2]);
 				case "animate":
 					GameObject target = Active(a[1]);
@@ -45,13 +50,30 @@ namespace Example
 			}
 		}
 
+		static GameObject s_Pressed;
+
+		/// <summary>
+		/// A finger goes down. Panels fill the screen, so if the top panel on a canvas has pointer
+		/// handlers the finger is over the UI and that panel gets the press, as the event system would.
+		/// </summary>
+		static void Press(Vector2 at)
+		{
+			GameObject top = Object.FindObjectsOfType<Transform>().Where(t => t.parent != null && t.parent.GetComponent<Canvas>() != null)
+				.Select(t => t.gameObject).LastOrDefault();
+			s_Pressed = top != null && top.GetComponent<IPointerDownHandler>() != null ? top : null;
+			EventSystem.PointerOverUI = s_Pressed != null;
+			Input.Press(0, at);
+			if (s_Pressed != null) foreach (IPointerDownHandler h in s_Pressed.GetComponents<IPointerDownHandler>()) h.OnPointerDown(new PointerEventData(EventSystem.current) { position = at, pointerPress = s_Pressed });
+		}
+
 		/// <summary>The active object of that name, the latest made first (the one on top).</summary>
 		public static GameObject Active(string name) => Object.FindObjectsOfType<Transform>()
 			.Where(t => t.name == name).Select(t => t.gameObject).LastOrDefault();
 
-		static string Tap(string name)
+		/// <summary>`tap NAME N` taps the Nth active object of that name, in the order they were made.</summary>
+		static string Tap(string name, int nth = 0)
 		{
-			GameObject go = Active(name);
+			GameObject go = nth > 0 ? Object.FindObjectsOfType<Transform>().Where(t => t.name == name).Select(t => t.gameObject).ElementAtOrDefault(nth - 1) : Active(name);
 			if (go == null) return "nothing active named " + name + "\n";
 			EventSystem.PointerOverUI = true;
 			var data = new PointerEventData(EventSystem.current) { position = Camera.main != null ? (Vector2)Camera.main.WorldToScreenPoint(go.transform.position) : Vector2.zero, pointerPress = go };

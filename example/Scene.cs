@@ -66,6 +66,7 @@ namespace Example
 			CanvasGameDriver canvasDriver = canvas.AddComponent<CanvasGameDriver>();
 			canvasDriver.TitlePrefab = Prefab("Prefabs/PanelPrefabs/Menu/pnlTitle");
 			canvasDriver.CanvasPrefab = Prefab("Prefabs/PanelPrefabs/CanvasOverlay");
+			canvasDriver.LifeShopPrefab = Prefab("Prefabs/PanelPrefabs/Shop/pnlLifeShop");
 			canvasDriver.Silhouette = Resources.Load<Sprite>("Art/Silhouette");
 			var log = new GameObject("imgLog", typeof(RectTransform));
 			log.transform.SetParent(canvas.transform, false);
