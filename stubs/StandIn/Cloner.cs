@@ -83,6 +83,20 @@ namespace StandIn
 			return t.IsClass && !t.IsAbstract && t.GetCustomAttribute<SerializableAttribute>() != null && !(t.Namespace ?? "").StartsWith("System");
 		}
 
+		/// <summary>As Unity's serializer: a serialized event, list, array or [Serializable] class is never null.</summary>
+		internal static void FillSerializedDefaults(Component c)
+		{
+			if (c.GetType().Assembly == typeof(Engine).Assembly) return;
+			for (Type t = c.GetType(); t != null && !s_EngineBases.Contains(t); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.GetValue(c) != null || !Serialized(f, false) || typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+					if (f.FieldType == typeof(string)) f.SetValue(c, "");
+					else if (f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+					else if (!f.FieldType.IsValueType) f.SetValue(c, Activator.CreateInstance(f.FieldType, true));
+				}
+		}
+
 		internal static object CloneValue(object value, Dictionary<Object, Object> map)
 		{
 			switch (value)

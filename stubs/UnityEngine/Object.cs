@@ -129,6 +129,7 @@ namespace UnityEngine
 				return m_Transform;
 			}
 			var c = (Component)Activator.CreateInstance(type, true);
+			Cloner.FillSerializedDefaults(c);
 			Attach(c);
 			if (m_InScene && activeInHierarchy) Engine.Wake(c);
 			return c;
