@@ -569,6 +569,12 @@ public class CanvasGameDriver : MonoBehaviour
 	private string promptType = "event";
     private void LogMessage( string message )
     {
+        m_Log.Add( new WonkyMessage { Message = message, TimeStamp = System.DateTime.Now } );
+        LogBackground.SetActive( true );
+        if( !IsInvoking( "UpdateWonkyLog" ) )
+        {
+            InvokeRepeating( "UpdateWonkyLog", 0f, 1f );
+        }
     }
 
     /// <summary>

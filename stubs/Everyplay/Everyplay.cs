@@ -1,6 +1,7 @@
 // Stand-in for Everyplay (the replay recording service): recording and face-camera flags kept in
 // static state, each call logged; recording is supported, a thumbnail request raises the
-// thumbnail-ready event and a permission request is granted on the next frame.
+// thumbnail-ready event and a permission request is granted on the next frame. The player's upload
+// from Everyplay's own replay view is raised by a test through StandIn.EveryplayUser.Upload.
 using System;
 using UnityEngine;
 
@@ -101,5 +102,21 @@ public static class Everyplay
 		RecordingStopped = null;
 		ThumbnailReadyAtTextureId = null;
 		FaceCamRecordingPermission = null;
+		UploadDidComplete = null;
+	}
+
+	internal static void StandInUpload(int videoId)
+	{
+		Debug.Log("Everyplay: upload complete " + videoId);
+		UploadDidComplete?.Invoke(videoId);
+	}
+}
+
+namespace StandIn
+{
+	/// <summary>Stand-in only: the player uploads the last replay from Everyplay's replay view (UploadDidComplete).</summary>
+	public static class EveryplayUser
+	{
+		public static void Upload(int videoId) => Everyplay.StandInUpload(videoId);
 	}
 }
