@@ -22,6 +22,8 @@ namespace Tests
 		protected GameTest()
 		{
 			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
+			// Downloads go to a closed loopback port unless a test serves them itself.
+			Environment.SetEnvironmentVariable("UNITY_WWW_BASE", "http://127.0.0.1:9");
 			Engine.Reset();
 			Engine.Logged += (message, type) => Log.Add(type == LogType.Log ? message : type + ": " + message);
 		}
