@@ -37,6 +37,8 @@ namespace Example
 			globals.AddComponent<ProgressManager>();
 			TutorialManager tutorials = globals.AddComponent<TutorialManager>();
 			tutorials.Panels = new TutorialPanelPair[0];
+			tutorials.CanvasPrefab = Prefab("Prefabs/PanelPrefabs/CanvasTutorial");
+			tutorials.UnlockPrefab = Prefab("Prefabs/PanelPrefabs/Tutorial/pnlNewBlock");
 			globals.AddComponent<ConfigManager>();
 			globals.AddComponent<BlockManager>();
 			globals.AddComponent<GameTimeManager>();

@@ -60,7 +60,7 @@ public class BlockFactory
     {
         Globals.Instance.StateMgr.OnStateChange += OnStateChange;
 
-        Globals.Instance.InputMgr.OnRelease -= OnRelease;
+        Globals.Instance.InputMgr.OnContact += OnContact;
     }
 
     public void DeInit()
