@@ -120,6 +120,9 @@ namespace Tests
 			Assert.Equal((SlotTier.BRONZE, BlockCategory.FUN, BlockType.GIRAFFE, 3), (Blocks.Slots[3].Tier, Blocks.Slots[3].Category, Blocks.Slots[3].Type, Blocks.Slots[3].CurrentBlocks));
 			Assert.Equal(new[] { SlotState.AVAILABLE, SlotState.UNAVAILABLE, SlotState.UNAVAILABLE }, new[] { SlotTier.BRONZE, SlotTier.SILVER, SlotTier.GOLD }.Select(Blocks.GetSlotState));
 			Assert.Contains("txtName \"Giraffe\"", Host.Screen());
+			RectTransform slotButton;
+			Assert.True(Object.FindObjectOfType<GamePanelDriver>().GetSlotTransform(BlockType.GIRAFFE, out slotButton));
+			Assert.Equal("btnSlot3", slotButton.name);
 
 			LevelDefinition definition;
 			Globals.Instance.ProgressMgr.GetCurrentLevelDefintion(out definition);
