@@ -14,8 +14,25 @@ namespace Example
 		static void Set(object target, string field, object value) =>
 			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 
+		/// <summary>The store's catalogue, as the platform's store lists it (marked paid: none).</summary>
+		static void SetProducts()
+		{
+			const string id = "com.welnevan.wonkytowerandroid";
+			StandIn.BillingStore.SetProducts(
+				StandIn.BillingStore.Product(id + "50unlocktokens", 1, "$0.99"),
+				StandIn.BillingStore.Product(id + "150unlocktokens", 2, "$1.99"),
+				StandIn.BillingStore.Product(id + "500unlocktokens", 5, "$4.99"),
+				StandIn.BillingStore.Product(id + "replenishlives", 1, "$0.99"),
+				StandIn.BillingStore.Product(id + "increaselivestier1", 2, "$1.99"),
+				StandIn.BillingStore.Product(id + "increaselivestier2", 5, "$4.99"));
+		}
+
 		public static void Build()
 		{
+			// The purchase connectivity check (WebClient) goes through http_proxy: never off this machine.
+			if (string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable("http_proxy")))
+				System.Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:8765");
+			SetProducts();
 			var camera = new GameObject("Main Camera") { tag = "MainCamera" };
 			camera.SetActive(false);
 			camera.transform.position = new Vector3(0, 0, -10);
@@ -67,6 +84,9 @@ namespace Example
 			canvasDriver.TitlePrefab = Prefab("Prefabs/PanelPrefabs/Menu/pnlTitle");
 			canvasDriver.CanvasPrefab = Prefab("Prefabs/PanelPrefabs/CanvasOverlay");
 			canvasDriver.Silhouette = Resources.Load<Sprite>("Art/Silhouette");
+			canvasDriver.LifeShopPrefab = Prefab("Prefabs/PanelPrefabs/Shop/pnlLifeShop");
+			canvasDriver.RatingPrefab = Prefab("Prefabs/PanelPrefabs/Shop/pnlRating");
+			canvasDriver.PurchasingPrefab = Prefab("Prefabs/PanelPrefabs/Shop/pnlPurchasing");
 			var log = new GameObject("imgLog", typeof(RectTransform));
 			log.transform.SetParent(canvas.transform, false);
 			log.AddComponent<UnityEngine.UI.Image>();

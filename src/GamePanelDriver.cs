@@ -61,6 +61,8 @@ public class GamePanelDriver : MonoBehaviour
 
         Globals.Instance.StateMgr.OnStateChange += OnStateChange;
         Globals.Instance.StateMgr.OnPauseChange += OnPauseChange;
+        Globals.Instance.BillingMgr.OnKeySpendAttempt += OnKeySpend;
+        Globals.Instance.BillingMgr.OnKeyPurchaseAttempt += OnKeyPurhcase;
 
         Globals.Instance.TimeMgr.OnTimeChange += OnTimeActiveChanged;
 
@@ -106,6 +108,8 @@ public class GamePanelDriver : MonoBehaviour
     {
         Globals.Instance.StateMgr.OnStateChange -= OnStateChange;
         Globals.Instance.StateMgr.OnPauseChange -= OnPauseChange;
+        Globals.Instance.BillingMgr.OnKeySpendAttempt -= OnKeySpend;
+        Globals.Instance.BillingMgr.OnKeyPurchaseAttempt -= OnKeyPurhcase;
 
         Globals.Instance.TimeMgr.OnTimeChange -= OnTimeActiveChanged;
 

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.WWW: fetches for real with HttpClient. The UNITY_WWW_BASE setting replaces
 // the scheme and host of each URL with a base URL on this machine, so downloads come from loopback
-// (unset, it is http://127.0.0.1:8765: nothing leaves this machine).
+// (unset, it is http://127.0.0.1:8765: nothing leaves this machine), fetched directly, not through http_proxy.
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -9,7 +9,7 @@ namespace UnityEngine
 {
 	public class WWW : IDisposable
 	{
-		static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+		static readonly HttpClient s_Client = new HttpClient(new HttpClientHandler { UseProxy = false }) { Timeout = TimeSpan.FromSeconds(10) };
 		readonly Task m_Task;
 		public string url { get; }
 		public string text { get; private set; } = "";

@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The connectivity check's answer on this machine (loopback, a free port): a request for
+	/// http://www.google.com/ gets 200, anything else 404. WebClient goes through the default proxy,
+	/// which .NET reads from http_proxy once a process, so the test sets that default proxy itself.
+	/// </summary>
+	sealed class Responder : IDisposable
+	{
+		readonly TcpListener m_Listener = new TcpListener(IPAddress.Loopback, 0);
+		readonly IWebProxy m_Previous = WebRequest.DefaultWebProxy;
+		public readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
+
+		public Responder()
+		{
+			m_Listener.Start();
+			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)m_Listener.LocalEndpoint).Port);
+			Task.Run(async () =>
+			{
+				while (true)
+				{
+					using TcpClient client = await m_Listener.AcceptTcpClientAsync();
+					var reader = new StreamReader(client.GetStream());
+					string line = reader.ReadLine();
+					while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+					Requests.Enqueue(line);
+					string status = line == "GET http://www.google.com/ HTTP/1.1" ? "200 OK" : "404 Not Found";
+					client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"));
+				}
+			});
+		}
+
+		public void Dispose()
+		{
+			WebRequest.DefaultWebProxy = m_Previous;
+			m_Listener.Stop();
+		}
+	}
+
+	/// <summary>J16 to J20: tokens, lives, purchases, adverts and the rating prompt, with the rules they rest on.</summary>
+	public class EconomyTests : GameTest
+	{
+		const string Id = "com.welnevan.wonkytowerandroid";
+		static CurrencyManager Currency => Globals.Instance.CurrencyMgr;
+
+		/// <summary>The store as the game and pause panels open it: instantiated onto CanvasGame.</summary>
+		static void OpenStore() => UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/PanelPrefabs/Shop/pnlStore"))
+			.transform.SetParent(GameObject.Find("CanvasGame").transform, false);
+
+		/// <summary>A saved time stamp set back, as the game finds it after that long a wait.</summary>
+		static void SetAgo(string key, double seconds) => PlayerPrefs.SetString(key, DateTime.Now.AddSeconds(-seconds).ToString());
+
+		/// <summary>A start after a run that downloaded the config, so the title panel loads lives and tokens.</summary>
+		void StartAfterDownload()
+		{
+			PlayerPrefs.SetInt("config_version", 1);
+			Start();
+		}
+
+		[Fact]
+		public void J16_TheStoreCollectsFreeTokensAndShowsPrices()
+		{
+			Start();
+			Assert.Equal(0, Currency.UnlockTokens);
+			Globals.Instance.StateMgr.SetState(PlayState.MENU);
+			Assert.Equal(30, Currency.UnlockTokens);
+
+			OpenStore();
+			Run("wait 0.1");
+			Assert.True(Globals.Instance.StateMgr.Paused);
+			string screen = Run("screen");
+			Assert.Contains("txtFreeKeys \"10\"", screen);
+			Assert.Contains("txtKeyPrice \"10\"", screen);
+			Assert.Contains("txtPrice \"$0.99\"", screen);
+
+			Run("tap btnFreeKeys");
+			Assert.Equal(40, Currency.UnlockTokens);
+			Assert.Equal(40, PlayerPrefs.GetInt("unlock_tokens_owned"));
+			screen = Run("screen");
+			Assert.Contains("txtFreeKeys \"0\"", screen);
+			Assert.Contains("txtFreeKeyTimer \"+1  9:5", screen);
+
+			Run("tap btnClose");
+			Assert.Null(Host.Active("pnlStore(Clone)"));
+			Assert.False(Globals.Instance.StateMgr.Paused);
+		}
+
+		[Fact]
+		public void FreeTokensAccrueOnePerIntervalUpToTheCap()
+		{
+			Start();
+			SetAgo("last_unlock_token_claim", 600 * 2.5);
+			Assert.Equal(2, Currency.FreeTokensAvailable());
+			Assert.InRange(Currency.TimeToNextFreeToken().TotalSeconds, 298, 301);
+
+			Assert.Equal(2, Currency.ClaimFreeUnlockTokens());
+			Assert.Equal(0, Currency.FreeTokensAvailable());
+			Assert.InRange(Currency.TimeToNextFreeToken().TotalSeconds, 298, 301);
+			Assert.Equal(0, Currency.ClaimFreeUnlockTokens());
+
+			SetAgo("last_unlock_token_claim", 600 * 25);
+			Assert.Equal(10, Currency.FreeTokensAvailable());
+			Assert.Equal(TimeSpan.Zero, Currency.TimeToNextFreeToken());
+			Assert.Equal(10, Currency.ClaimFreeUnlockTokens());
+			Assert.Equal(0, Currency.FreeTokensAvailable());
+			Assert.False(Currency.TrySpendTokens(Currency.UnlockTokens + 1));
+		}
+
+		[Fact]
+		public void J17_LivesAreSpentAndComeBackOnePerInterval()
+		{
+			StartAfterDownload();
+			Assert.Equal(5, Currency.Lives);
+			Assert.True(Currency.ConsumeLives());
+			Assert.True(Currency.ConsumeLives());
+			CanvasGameDriver.Current.OpenLifeShop(null);
+			Run("wait 1.5");
+			string screen = Run("screen");
+			Assert.Contains("txtLives \"3 / 5\"", screen);
+			Assert.Contains("txtLifeTimer \"14:5", screen);
+
+			SetAgo("next_life_regen", 1);
+			Restart();
+			Run("wait 1.5");
+			Assert.Equal(4, Currency.Lives);
+			Assert.Equal(1, PlayerPrefs.GetInt("pending_life_regen_count"));
+		}
+
+		[Fact]
+		public void TheLifeQueueStopsAtTheCapAndCapTiersRaiseIt()
+		{
+			StartAfterDownload();
+			for (int i = 0; i < 5; ++i) Assert.True(Currency.ConsumeLives());
+			Assert.False(Currency.ConsumeLives());
+			Assert.False(Currency.AddLives(6));
+			Assert.True(Currency.AddLives(1));
+			SetAgo("next_life_regen", 3600);
+			Restart();
+			Run("wait 1.5");
+			Assert.Equal(5, Currency.Lives);
+			Assert.Equal(0, PlayerPrefs.GetInt("pending_life_regen_count"));
+
+			using var responder = new Responder();
+			StandIn.BillingStore.MarkPaid(Id + "increaselivestier1");
+			Assert.True(Currency.TryPurchaseProduct(ProductType.INCREASE_LIFE_CAP, 0));
+			Run("wait 0.1");
+			Assert.Equal(6, Currency.LifeCap);
+			Assert.Equal(6, Currency.Lives);
+			Assert.True(Currency.IsValidProduct(ProductType.INCREASE_LIFE_CAP, 0));
+			Assert.Equal(Id + "increaselivestier2", Currency.GetProductString(ProductType.INCREASE_LIFE_CAP, 0));
+		}
+	}
+}
