@@ -160,5 +160,151 @@ namespace Tests
 			Assert.True(Currency.IsValidProduct(ProductType.INCREASE_LIFE_CAP, 0));
 			Assert.Equal(Id + "increaselivestier2", Currency.GetProductString(ProductType.INCREASE_LIFE_CAP, 0));
 		}
+
+		[Fact]
+		public void J18_AnUnpaidPurchaseGrantsNothingAndOnlyAPaidOneGrantsItsTokens()
+		{
+			using var responder = new Responder();
+			Start();
+			Globals.Instance.StateMgr.SetState(PlayState.MENU);
+			OpenStore();
+			Run("wait 0.1");
+			Run("tap btnTokens50");
+			Assert.Contains("GET http://www.google.com/ HTTP/1.1", responder.Requests);
+			Assert.Contains("Billing: buy " + Id + "50unlocktokens -> FAILED", Log);
+			Assert.Null(Host.Active("pnlPurchasing(Clone)"));
+			Assert.NotNull(Host.Active("pnlStore(Clone)"));
+			Assert.Equal(30, Currency.UnlockTokens);
+
+			Assert.True(Currency.TryRestoreItems());
+			Run("wait 0.1");
+			Assert.Contains("Billing: restore -> 0 products", Log);
+			Assert.Equal(30, Currency.UnlockTokens);
+			Assert.Equal(3, Currency.LifeCap);
+
+			StandIn.BillingStore.MarkPaid(Id + "50unlocktokens");
+			Run("tap btnTokens50");
+			Assert.Equal(80, Currency.UnlockTokens);
+			string screen = Run("screen");
+			Assert.Contains("txtHeader \"Purchased\"", screen);
+			Assert.Contains("txtOutput \"Purchased 50 bananas\n\"", screen);
+			Run("wait 2.5");
+			Assert.Null(Host.Active("pnlPurchasing(Clone)"));
+			Assert.Null(Host.Active("pnlStore(Clone)"));
+			Assert.DoesNotContain(Log, line => line.StartsWith("Exception: NullReferenceException"));
+		}
+
+		[Fact]
+		public void ProductStringsAreThePlatformsCatalogueIds()
+		{
+			Start();
+			Run("wait 0.1");
+			Assert.Equal(Id + "150unlocktokens", Currency.GetProductString(ProductType.UNLOCK_TOKENS, 150));
+			Assert.Equal(Id + "replenishlives", Currency.GetProductString(ProductType.REPLENISH_LIVES, 0));
+			Assert.Equal(Id + "increaselivestier2", Currency.GetProductString(ProductType.INCREASE_LIFE_CAP, 2));
+			Assert.Equal(Id + "increaselivestier1", Currency.GetProductString(ProductType.INCREASE_LIFE_CAP, 0));
+			Assert.Equal(string.Empty, Currency.GetProductString(ProductType.NONE, 0));
+			Assert.Equal(1, Currency.GetTokenProductIndex(150));
+			Assert.Equal(-1, Currency.GetTokenProductIndex(7));
+			Assert.Equal("$4.99", Currency.getLocalizedPrice(ProductType.INCREASE_LIFE_CAP, 2));
+			Assert.False(Currency.IsValidProduct(ProductType.REPLENISH_LIVES, 0));
+		}
+
+		[Fact]
+		public void J19_AWatchedAdvertGivesALifeAndTheCooldownHidesTheNextOne()
+		{
+			StartAfterDownload();
+			Currency.ConsumeLives();
+			CanvasGameDriver.Current.OpenLifeShop(null);
+			Run("wait 0.1");
+			Assert.DoesNotContain("btnAdvert [disabled]", Run("screen"));
+			Run("tap btnAdvert");
+			Run("wait 0.5");
+			Assert.Equal(5, Currency.Lives);
+			Assert.Contains("pnlAdvertMessage", Run("screen"));
+			Run("wait 2");
+			Assert.Null(Host.Active("pnlLifeShop(Clone)"));
+			Assert.DoesNotContain(Log, line => line.StartsWith("Exception: NullReferenceException"));
+
+			Currency.ConsumeLives();
+			CanvasGameDriver.Current.OpenLifeShop(null);
+			Run("wait 0.1");
+			Assert.DoesNotContain("btnAdvert", Run("screen"));
+			Assert.Equal(AdvertState.UNAVAILABLE, Globals.Instance.AdvertMgr.GetState(AdvertType.LIFE));
+			SetAgo("lastAdvertLIFE", 3600);
+			Assert.Equal(AdvertState.AVAILABLE, Globals.Instance.AdvertMgr.GetState(AdvertType.LIFE));
+		}
+
+		[Fact]
+		public void TheTokenAdvertAfterALevelCoolsDownThroughItsCountdown()
+		{
+			Start();
+			AdvertBehaviour adverts = Globals.Instance.AdvertMgr;
+			Globals.Instance.ProgressMgr.CurrentChapter = 1;
+			Globals.Instance.ProgressMgr.CurrentLevel = 2;
+			Assert.False(adverts.IsEnabled());
+			Globals.Instance.ProgressMgr.CurrentLevel = 3;
+			Assert.True(adverts.IsEnabled());
+			Assert.Equal(AdvertLocation.COMPLETION, adverts.Location);
+			Assert.Equal(AdvertState.AVAILABLE, adverts.GetState(AdvertType.TOKEN));
+
+			StandIn.Adverts.NextResult = UnityEngine.Advertisements.ShowResult.Skipped;
+			UnityEngine.Advertisements.ShowResult? result = null;
+			adverts.ShowAdvert("afterLevel", r => result = r, AdvertType.TOKEN);
+			Run("wait 0.6");
+			Assert.Equal(UnityEngine.Advertisements.ShowResult.Skipped, result);
+			Assert.Equal(AdvertState.UNAVAILABLE, adverts.GetState(AdvertType.TOKEN));
+			SetAgo("lastAdvertTOKEN", 600 - 100);
+			Assert.Equal(AdvertState.COUNTDOWN, adverts.GetState(AdvertType.TOKEN));
+			SetAgo("lastAdvertTOKEN", 600);
+			Assert.Equal(AdvertState.AVAILABLE, adverts.GetState(AdvertType.TOKEN));
+			StandIn.Adverts.Ready = false;
+			Assert.Equal(AdvertState.UNAVAILABLE, adverts.GetState(AdvertType.TOKEN));
+		}
+
+		[Fact]
+		public void J20_TheRatingPromptShowsAtItsLevelAndRemindLaterBringsItBack()
+		{
+			Start();
+			Globals.Instance.ProgressMgr.CurrentChapter = 1;
+			Globals.Instance.ProgressMgr.CurrentLevel = 6;
+			Assert.True(Globals.Instance.ConfigMgr.ShouldPromptRating());
+			CanvasGameDriver.Current.OpenRatingPrompt();
+			Run("wait 0.1");
+			Assert.Contains("txtHeader \"Enjoying the game?\"", Run("screen"));
+			Run("tap btnRemind");
+			Assert.Null(Host.Active("pnlRating(Clone)"));
+			Assert.True(Globals.Instance.ConfigMgr.RatingPostponed);
+			Assert.False(Globals.Instance.ConfigMgr.ShouldPromptRating());
+
+			SetAgo("next_rating_available", 1);
+			Globals.Instance.ProgressMgr.CurrentLevel = 2;
+			Assert.True(Globals.Instance.ConfigMgr.ShouldPromptRating());
+			CanvasGameDriver.Current.OpenRatingPrompt();
+			Run("wait 0.1");
+			Run("tap btnRate");
+			Assert.Contains("market://details?id=YOUR_ANDROID_PACKAGE_ID", Application.OpenedURLs);
+			Assert.False(Globals.Instance.ConfigMgr.RatingEnabled);
+			Assert.False(Globals.Instance.ConfigMgr.ShouldPromptRating());
+		}
+
+		[Fact]
+		public void DecliningEndsThePromptAndElsewhereItNeverShows()
+		{
+			Start();
+			Globals.Instance.ProgressMgr.CurrentChapter = 1;
+			Globals.Instance.ProgressMgr.CurrentLevel = 5;
+			CanvasGameDriver.Current.OpenRatingPrompt();
+			Run("wait 0.1");
+			Assert.Null(Host.Active("pnlRating(Clone)"));
+			Globals.Instance.ProgressMgr.CurrentLevel = 6;
+			CanvasGameDriver.Current.OpenRatingPrompt();
+			Run("wait 0.1");
+			Run("tap btnDecline");
+			Assert.False(Globals.Instance.ConfigMgr.RatingEnabled);
+			Assert.False(Globals.Instance.ConfigMgr.ShouldPromptRating());
+			Globals.Instance.ConfigMgr.ResetRating();
+			Assert.True(Globals.Instance.ConfigMgr.ShouldPromptRating());
+		}
 	}
 }

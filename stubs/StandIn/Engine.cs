@@ -109,7 +109,9 @@ namespace StandIn
 			{
 				foreach (Transform child in go.transform.m_Children.ToArray()) DestroyNow(child.gameObject);
 				bool active = go.activeInHierarchy;
-				foreach (Component c in go.m_Components.ToArray()) DestroyComponent(c, active);
+				// As in Unity, the object's components stay reachable until each has had its OnDestroy.
+				foreach (Component c in go.m_Components.ToArray()) DestroyComponent(c, active, false);
+				foreach (Component c in go.m_Components) c.m_Destroyed = true;
 				if (go.transform.parent != null) go.transform.parent.m_Children.Remove(go.transform);
 				go.m_Destroyed = true;
 				s_Objects.Remove(go);
@@ -122,7 +124,7 @@ namespace StandIn
 			else obj.m_Destroyed = true;
 		}
 
-		static void DestroyComponent(Component c, bool active)
+		static void DestroyComponent(Component c, bool active, bool mark = true)
 		{
 			if (c is MonoBehaviour mb && mb.m_Awake)
 			{
@@ -131,7 +133,7 @@ namespace StandIn
 				mb.m_Invokes.Clear();
 				mb.StopAllCoroutines();
 			}
-			c.m_Destroyed = true;
+			if (mark) c.m_Destroyed = true;
 		}
 
 		// ---- the frame -------------------------------------------------------------------------
