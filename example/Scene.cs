@@ -53,7 +53,15 @@ namespace Example
 			globals.AddComponent<AdvertBehaviour>();
 			globals.AddComponent<ProgressManager>();
 			TutorialManager tutorials = globals.AddComponent<TutorialManager>();
-			tutorials.Panels = new TutorialPanelPair[0];
+			tutorials.Panels = new[]
+			{
+				new TutorialPanelPair { Type = TutorialType.HOW_TO_PLAY, PanelPrefab = Prefab("Prefabs/PanelPrefabs/Tutorial/pnlBasicTutorial") },
+				new TutorialPanelPair { Type = TutorialType.FREE_TOKENS, PanelPrefab = Prefab("Prefabs/PanelPrefabs/Tutorial/pnlCurrencyTutorial") },
+				new TutorialPanelPair { Type = TutorialType.GOLD_SILVER_SLOTS, PanelPrefab = Prefab("Prefabs/PanelPrefabs/Tutorial/pnlGoldSilverTutorial") },
+				new TutorialPanelPair { Type = TutorialType.SHUFFLE, PanelPrefab = Prefab("Prefabs/PanelPrefabs/Tutorial/pnlShuffleTutorial") },
+				new TutorialPanelPair { Type = TutorialType.MULTI_TOUCH, PanelPrefab = Prefab("Prefabs/PanelPrefabs/Tutorial/pnlMultitouchTutorial") },
+				new TutorialPanelPair { Type = TutorialType.BONUS, PanelPrefab = Prefab("Prefabs/PanelPrefabs/Tutorial/pnlBonusTutorial") },
+			};
 			tutorials.CanvasPrefab = Prefab("Prefabs/PanelPrefabs/CanvasTutorial");
 			tutorials.UnlockPrefab = Prefab("Prefabs/PanelPrefabs/Tutorial/pnlNewBlock");
 			globals.AddComponent<ConfigManager>();
