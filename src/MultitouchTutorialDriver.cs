@@ -22,6 +22,7 @@ public class MultitouchTutorialDriver : ITutorialPanel
 	{
 		// The overlay is visible only while the play state is BUILDING.
 		Globals.Instance.StateMgr.OnStateChange += OnStateChange;
+		Globals.Instance.InputMgr.OnMove += OnMove;
 	}
 
 	private void OnDestroy()
@@ -45,6 +46,7 @@ public class MultitouchTutorialDriver : ITutorialPanel
 				}
 				break;
 		}
+		m_LastAction = action;
 	}
 
 	public override void OnLoad()
