@@ -40,7 +40,7 @@ namespace Example
 			tutorials.CanvasPrefab = Prefab("Prefabs/PanelPrefabs/CanvasTutorial");
 			tutorials.UnlockPrefab = Prefab("Prefabs/PanelPrefabs/Tutorial/pnlNewBlock");
 			globals.AddComponent<ConfigManager>();
-			globals.AddComponent<BlockManager>();
+			globals.AddComponent<BlockManager>().ExplosionPrefab = Prefab("Prefabs/Explosion");
 			globals.AddComponent<GameTimeManager>();
 			globals.AddComponent<CurrencyManager>();
 			AudioLibrary sounds = globals.AddComponent<AudioLibrary>();

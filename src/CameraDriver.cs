@@ -62,6 +62,8 @@ public class CameraDriver : MonoBehaviour {
     void Start() {
         // Subscribe to state transitions
         Globals.Instance.StateMgr.OnStateChange += OnStateChange;
+        BlockFactory.Instance.OnPlacementStart += OnPlacementStart;
+        BlockFactory.Instance.OnPlacementEnd += OnPlacementEnd;
 
         // Convert bounds to screenspace
         FollowInnerBounds.xMin *= Screen.width;

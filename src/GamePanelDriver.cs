@@ -454,7 +454,7 @@ public class GamePanelDriver : MonoBehaviour
 
     public void DisableGoButton()
     {
-
+        CanvasGameDriver.SetButtonEnabled(TravelButton.gameObject, false);
     }
 
     // For debugging

@@ -106,11 +106,12 @@ public class StarDriver : MonoBehaviour
 
                 LeanTween.scale(gameObject, new Vector3(1.5f, 1.5f, 1.0f), 0.4f).setDelay(0.1f);
 
-                // Only the goal star stops the timer; bonus stars just play their own sound.
+                // Only the goal star stops the timer and wins; bonus stars just play their own sound.
                 if (gameObject.tag == "Goal")
                 {
                     Globals.Instance.SoundEffects.GetFinalStar();
                     Globals.Instance.TimeMgr.StopTimer();
+                    playerDriver.OnVictory();
                 }
                 else
                 {

@@ -46,6 +46,22 @@ namespace Tests
 
 		protected string Run(string command) => Host.Execute(command);
 
+		/// <summary>Loads a level as the title's Play does for the first one.</summary>
+		protected void Play(int chapter, int level)
+		{
+			Globals.Instance.ProgressMgr.CurrentChapter = chapter;
+			Globals.Instance.ProgressMgr.CurrentLevel = level;
+			CanvasGameDriver.Current.Transition(Host.Active("pnlTitle(Clone)"), Resources.Load<GameObject>("Prefabs/PanelPrefabs/Game/pnlGame"), () => Globals.Instance.ProgressMgr.LoadCurrentLevel());
+			Run("wait 2");
+		}
+
+		/// <summary>Unlocks the bronze tier and drags its first block into the world, which enables Go.</summary>
+		protected void PlaceBlock()
+		{
+			foreach (string command in new[] { "tap btnLockBronze", "tap btnSlot1", "touch 960 300", "drag 960 300 1000 500", "release", "wait 1" })
+				Run(command);
+		}
+
 		public void Dispose()
 		{
 			Engine.Reset();

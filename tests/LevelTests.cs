@@ -12,15 +12,6 @@ namespace Tests
 		static BlockManager Blocks => Globals.Instance.BlockMgr;
 		static int Tokens => Globals.Instance.CurrencyMgr.UnlockTokens;
 
-		/// <summary>Loads a level as the title's Play does for the first one.</summary>
-		void Play(int chapter, int level)
-		{
-			Globals.Instance.ProgressMgr.CurrentChapter = chapter;
-			Globals.Instance.ProgressMgr.CurrentLevel = level;
-			CanvasGameDriver.Current.Transition(Host.Active("pnlTitle(Clone)"), Resources.Load<GameObject>("Prefabs/PanelPrefabs/Game/pnlGame"), () => Globals.Instance.ProgressMgr.LoadCurrentLevel());
-			Run("wait 2");
-		}
-
 		[Fact]
 		public void PlayLoadsTheFirstLevelBuildingWithItsTimerSlotsAndCosts()
 		{

@@ -1,0 +1,200 @@
+using System.Linq;
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>J10 to J14: go and travel, victory, defeat and the reset panel, pause, camera.</summary>
+	public class TravelTests : GameTest
+	{
+		static PlayState State => Globals.Instance.StateMgr.State;
+		static ProgressManager Progress => Globals.Instance.ProgressMgr;
+		static CurrencyManager Currency => Globals.Instance.CurrencyMgr;
+		static GameObject Player => GameObject.FindGameObjectWithTag("Player");
+		static Rigidbody2D Body => Player.GetComponent<Rigidbody2D>();
+		static float TravelTime => Globals.Instance.TimeMgr.TimeRemaining[PlayState.TRAVELLING];
+
+		/// <summary>From a fresh start: the first level, a block placed, Go.</summary>
+		void StartTravelling()
+		{
+			Start();
+			Run("tap btnPlay");
+			Run("wait 2");
+			PlaceBlock();
+			Run("tap btnGo");
+		}
+
+		/// <summary>From a fresh start: chapter 1 level 3, whose new-block popup is closed, which lets the camera pan.</summary>
+		void StartLevel3()
+		{
+			Start();
+			Play(1, 3);
+			Run("wait 1");
+			Run("tap pnlNewBlock(Clone)");
+			Run("wait 1.5");
+		}
+
+		[Fact]
+		public void GoSpawnsThePlayerWhoWalksAfterWavingJumpsOnATapAndRunsOutOfTime()
+		{
+			StartTravelling();
+			Assert.Equal(PlayState.TRAVELLING, State);
+			Assert.Equal(GameObject.FindWithTag("Spawn").transform.position, Player.transform.position);
+			Run("wait 1");
+			Assert.Equal(0f, Body.velocity.x);
+
+			Run("animate Player(Clone) exit");
+			Run("wait 0.5");
+			Assert.Equal(PlayerDriver.MAX_PLAYER_SPEED, Body.velocity.x, 2);
+			Run("touch 960 1000");
+			Run("release");
+			Run("wait 0.1");
+			Assert.True(Body.velocity.y > 10f);
+			Assert.InRange(TravelTime, 27f, 29f);
+
+			int lives = Currency.Lives;
+			Run("wait 29");
+			Assert.Equal(PlayState.DEFEAT, State);
+			Assert.Equal(lives, Currency.Lives);
+		}
+
+		[Fact]
+		public void TheGoalLeadsThroughTheCelebrationToARecordedVictoryAndItsRewardThenTheNextLevel()
+		{
+			StartLevel3();
+			PlaceBlock();
+			Run("tap btnGo");
+			Run("animate Player(Clone) exit");
+			Run("contact Player(Clone) Star(Clone)");
+			Run("contact Player(Clone) Goal(Clone)");
+			Assert.False(Globals.Instance.TimeMgr.TimerRunning);
+			Run("animate Celebration enter");
+			Assert.Equal(PlayState.TRAVELLING, State);
+			Run("animate Celebration exit");
+			Assert.Equal(PlayState.COMPLETION, State);
+			Assert.Equal((2, 2), (Progress.GetLevelStarsObtained(1, 3), Progress.LifetimeStars));
+
+			int tokens = Currency.UnlockTokens, baseTokens = Progress.GetBaseTokensForLevel();
+			Run("wait 9");
+			Assert.Contains("txtReward \"" + baseTokens * 2 + "\"", Host.Screen());
+			Run("tap btnAdvert");
+			Run("wait 6");
+			Assert.Contains("txtMultiplier \"x4\"", Host.Screen());
+			Run("tap btnCollect");
+			Assert.Equal(tokens + baseTokens * 4, Currency.UnlockTokens);
+			Run("wait 1");
+			Run("tap btnContinue");
+			Run("wait 2");
+			Run("tap btnLevel(Clone) 4");
+			Run("wait 2");
+			Assert.Equal((PlayState.BUILDING, 4), (State, Progress.CurrentLevel));
+
+			Restart();
+			Assert.Equal(2, Progress.GetLevelStarsObtained(1, 3));
+			Assert.Equal(ProgressState.COMPLETE, Progress.GetStateForLevel(3, 1));
+			Assert.Equal(tokens + baseTokens * 4, PlayerPrefs.GetInt("unlock_tokens_owned"));
+		}
+
+		[Fact]
+		public void TheResetPanelRewindsRebuildsAbandonsAndQuits()
+		{
+			StartLevel3();
+			PlaceBlock();
+			Run("tap btnGo");
+			int lives = Currency.Lives;
+			Run("wait 37");
+			Assert.Contains("btnRewind", Host.Screen());
+			Run("tap btnRewind");
+			Assert.Equal(PlayState.BUILDING, State);
+			Assert.True(Globals.Instance.BlockMgr.BlocksPlaced());
+			Assert.True(Currency.LifeReserved);
+
+			Run("wait 3");
+			Run("tap btnGo");
+			Run("wait 37");
+			Assert.Equal((lives - 1, false), (Currency.Lives, Currency.LifeReserved));
+			Run("tap btnRebuild");
+			Assert.Equal(PlayState.BUILDING, State);
+			Assert.False(Globals.Instance.BlockMgr.BlocksPlaced());
+			Assert.Equal(Globals.Instance.TimeMgr.TimeLimit[PlayState.BUILDING], Globals.Instance.TimeMgr.TimeRemaining[PlayState.BUILDING]);
+
+			Run("wait 3");
+			Run("tap btnReset");
+			Assert.True(Globals.Instance.StateMgr.Paused);
+			Assert.Contains("txtAbandonWarning", Host.Screen());
+			Run("tap btnAbandon");
+			Assert.Equal(lives - 2, Currency.Lives);
+			Run("tap btnQuit");
+			Run("wait 2");
+			Assert.Equal(PlayState.MENU, State);
+			Assert.Contains("pnlLevel(Clone)", Host.Screen());
+			Assert.False(Currency.LifeReserved);
+		}
+
+		[Fact]
+		public void PauseFreezesTheClockAndThePlayerAndQuitAsksFirst()
+		{
+			StartTravelling();
+			Run("animate Player(Clone) exit");
+			Run("tap btnPause");
+			float left = TravelTime;
+			Assert.True(Body.isKinematic);
+			Assert.Equal(0f, Player.GetComponent<Animator>().speed);
+			Run("wait 5");
+			Assert.Equal(left, TravelTime);
+
+			Run("tap btnSettings");
+			Assert.Contains("pnlSettings(Clone)", Host.Screen());
+			Run("tap btnClose");
+			Run("tap btnPause");
+			Run("tap btnResume");
+			Assert.False(Body.isKinematic);
+			Run("wait 2");
+			Assert.True(TravelTime < left);
+
+			Run("tap btnPause");
+			Run("tap btnQuit");
+			Assert.Contains("btnYes", Host.Screen());
+			Run("tap btnNo");
+			Assert.DoesNotContain("btnYes", Host.Screen());
+			Run("tap btnQuit");
+			Run("tap btnYes");
+			Run("wait 2");
+			Assert.Equal(PlayState.MENU, State);
+			Assert.Null(Player);
+		}
+
+		[Fact]
+		public void TheCameraFitsTheLevelPansZoomsOntoABlockBeingPlacedFollowsThePlayerAndShakes()
+		{
+			StartLevel3();
+			Camera camera = Camera.main;
+			Assert.Equal(10f, camera.orthographicSize);
+			float x = camera.transform.position.x;
+			Run("touch 960 540");
+			Run("drag 960 540 1160 540");
+			Run("release");
+			Assert.True(camera.transform.position.x < x);
+
+			Run("tap btnLockBronze");
+			Run("tap btnSlot1");
+			Run("touch 960 300");
+			Run("drag 960 300 1000 500");
+			Run("wait 6");
+			Assert.Equal(5f, camera.orthographicSize, 2);
+			Run("release");
+			Run("wait 1.5");
+			Assert.Equal(10f, camera.orthographicSize, 2);
+
+			Run("tap btnGo");
+			Player.transform.position = new Vector3(15, -5, 0);
+			x = camera.transform.position.x;
+			Run("wait 1");
+			Assert.True(camera.transform.position.x > x);
+			Body.velocity = new Vector2(0, -10);
+			Run("wait 0.1");
+			Assert.NotEqual(0f, camera.transform.position.y, 2);
+		}
+	}
+}
