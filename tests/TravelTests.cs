@@ -69,6 +69,8 @@ namespace Tests
 			Run("contact Player(Clone) Star(Clone)");
 			Run("contact Player(Clone) Goal(Clone)");
 			Assert.False(Globals.Instance.TimeMgr.TimerRunning);
+			Assert.True(Player.GetComponent<Animator>().GetBool("Won"));
+			Assert.False(Object.FindObjectOfType<GamePanelDriver>().TravelButton.interactable);
 			Run("animate Celebration enter");
 			Assert.Equal(PlayState.TRAVELLING, State);
 			Run("animate Celebration exit");
@@ -176,6 +178,16 @@ namespace Tests
 			Run("drag 960 540 1160 540");
 			Run("release");
 			Assert.True(camera.transform.position.x < x);
+			Input.Press(0, new Vector2(900, 540));
+			Input.Press(1, new Vector2(1020, 540));
+			Run("wait 0.1");
+			Input.Move(1, new Vector2(1200, 540));
+			Run("wait 0.1");
+			Input.Lift(0);
+			Input.Lift(1);
+			Run("wait 0.1");
+			float size = camera.orthographicSize;
+			Assert.Equal(8.2f, size, 2);
 
 			Run("tap btnLockBronze");
 			Run("tap btnSlot1");
@@ -185,7 +197,7 @@ namespace Tests
 			Assert.Equal(5f, camera.orthographicSize, 2);
 			Run("release");
 			Run("wait 1.5");
-			Assert.Equal(10f, camera.orthographicSize, 2);
+			Assert.Equal(size, camera.orthographicSize, 2);
 
 			Run("tap btnGo");
 			Player.transform.position = new Vector3(15, -5, 0);
@@ -195,6 +207,70 @@ namespace Tests
 			Body.velocity = new Vector2(0, -10);
 			Run("wait 0.1");
 			Assert.NotEqual(0f, camera.transform.position.y, 2);
+		}
+
+		[Fact]
+		public void TheBuildClockRunsFromTheFirstBlockAndItsEndStartsTheTravelClock()
+		{
+			Start();
+			Play(1, 2);
+			GameTimeManager time = Globals.Instance.TimeMgr;
+			Run("wait 5");
+			Assert.False(time.TimerRunning);
+			Assert.Equal(time.TimeLimit[PlayState.BUILDING], time.TimeRemaining[PlayState.BUILDING]);
+			PlaceBlock();
+			Assert.True(time.TimerRunning);
+			Run("wait " + (time.TimeLimit[PlayState.BUILDING] + 2));
+			Assert.Equal(PlayState.TRAVELLING, State);
+			Assert.NotNull(Player);
+			Assert.True(time.TimerRunning);
+			Assert.True(TravelTime < time.TimeLimit[PlayState.TRAVELLING]);
+
+			time.TimeRemaining[PlayState.BUILDING] = 2.5f;
+			time.TimeRemaining[PlayState.TRAVELLING] = 3.5f;
+			Assert.Equal((4, 7), (time.ActiveTimeRemaining, time.TotalTimeRemaining));
+			Assert.Equal(new[] { "1:15", "1:05", "2:05" }, new[] { 75, 65, 3725 }.Select(time.GetTimeString));
+		}
+
+		[Fact]
+		public void ALevelKeepsItsBestStarsCompletesOnTwoAndOpensTheNextOnOne()
+		{
+			Start();
+			Progress.CurrentChapter = 1;
+			Progress.CurrentLevel = 1;
+			Progress.SetCurrentLevelComplete(1);
+			Assert.Equal((1, 1, false), (Progress.LifetimeStars, Progress.NewStarsLastLevel, Progress.GetStateForLevel(1, 1) == ProgressState.COMPLETE));
+			Assert.Equal(ProgressState.AVAILABLE, Progress.GetStateForLevel(2, 1));
+			Assert.True(Progress.BonusStarAvailable());
+
+			Progress.SetCurrentLevelComplete(2);
+			Progress.SetCurrentLevelComplete(1);
+			Assert.Equal((2, 0, 2), (Progress.LifetimeStars, Progress.NewStarsLastLevel, Progress.GetLevelStarsObtained(1)));
+			Assert.Equal(ProgressState.COMPLETE, Progress.GetStateForLevel(1, 1));
+			Assert.False(Progress.BonusStarAvailable());
+			Assert.Equal(ProgressState.LOCKED, Progress.GetStateForLevel(3, 1));
+
+			for (Progress.CurrentLevel = 2; Progress.CurrentLevel <= Progress.LevelsInChapter(1); ++Progress.CurrentLevel)
+				Progress.SetCurrentLevelComplete(2);
+			Assert.Equal(ProgressState.COMPLETE, Progress.GetStateForChapter(1));
+		}
+
+		[Fact]
+		public void TheTokenRewardIsTheLevelsGoldTimesTicketStarsAndBannerMultipliers()
+		{
+			Start();
+			LevelDefinition level;
+			Progress.GetLevelDefinition(1, 3, out level);
+			Assert.Equal(0, Progress.GetTokensForLevel(1, 1, 2, true));
+			Assert.Equal(level.Tokens, Progress.GetTokensForLevel(1, 3, 1, true));
+			Assert.Equal(level.Tokens * 2, Progress.GetTokensForLevel(1, 3, 2, true));
+			Progress.BannerBonus = true;
+			Assert.Equal(level.Tokens * 6, Progress.GetTokensForLevel(1, 3, 2, true));
+			Progress.BannerBonus = false;
+
+			Play(1, 8);
+			Assert.Equal(SlotTier.SILVER, Globals.Instance.BlockMgr.Slots.Values.Single(slot => slot.Type == BlockType.GOLDEN_TICKET).Tier);
+			Assert.Equal(3 * 2, Progress.GetMultiplier(1, 8, 2));
 		}
 	}
 }
