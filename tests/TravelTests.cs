@@ -22,6 +22,7 @@ namespace Tests
 			Run("tap btnPlay");
 			Run("wait 2");
 			PlaceBlock();
+			Run("wait 5");
 			Run("tap btnGo");
 		}
 

@@ -30,7 +30,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void PlayRunsTheHowToPlayTutorialStepByStep()
+		public void PlayRunsTheHowToPlayTutorialToTheEndOfTheFirstLevel()
 		{
 			Start();
 			PlayerPrefs.SetInt("reset_cost", 3);
@@ -48,7 +48,22 @@ namespace Tests
 			Run("wait 5.5");
 			Assert.True(Globals.Instance.BlockMgr.BlocksPlaced());
 			Assert.Contains("txtInstruction \"Great! Now press Go.\"", Host.Screen());
-			Assert.Contains("btnGo\n", Host.Screen());
+			Run("tap btnGo");
+			Assert.Contains("txtInstruction \"Tap the screen to jump!\"", Host.Screen());
+			Run("animate Player(Clone) exit");
+			Run("wait 0.5");
+			Run("touch 960 1000");
+			Run("release");
+			Run("wait 0.1");
+			Assert.Contains("txtInstruction \"Well done! Now reach the goal.\"", Host.Screen());
+			Run("contact Player(Clone) Goal(Clone)");
+			Run("animate Celebration enter");
+			Run("animate Celebration exit");
+			Assert.Null(Host.Active("pnlBasicTutorial(Clone)"));
+			Run("wait 9");
+			Run("tap btnContinue");
+			Run("wait 2");
+			Assert.Null(Host.Active("CanvasTutorial(Clone)"));
 			Assert.DoesNotContain("Exception", string.Join("\n", Log.Where(l => !l.Contains("Xml"))));
 		}
 
