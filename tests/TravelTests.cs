@@ -15,7 +15,7 @@ namespace Tests
 		static Rigidbody2D Body => Player.GetComponent<Rigidbody2D>();
 		static float TravelTime => Globals.Instance.TimeMgr.TimeRemaining[PlayState.TRAVELLING];
 
-		/// <summary>From a fresh start: the first level, a block placed, Go.</summary>
+		/// <summary>From a fresh start: the first level, a block placed and the how-to-play crate landed, Go.</summary>
 		void StartTravelling()
 		{
 			Start();
