@@ -42,7 +42,7 @@ namespace Example
 				case "animate":
 					GameObject target = Active(a[1]);
 					if (target == null || target.GetComponent<Animator>() == null) return "no animator on " + a[1] + "\n";
-					target.GetComponent<Animator>().StateEvent(a[2] == "enter");
+					target.GetComponent<Animator>().StateEvent(a[2] == "enter", a.Length > 3 ? a[3] : null);
 					Engine.Step();
 					return "";
 				case "screen": return Screen();

@@ -44,7 +44,7 @@ namespace Tests
 			Run("wait 1");
 			Assert.Equal(0f, Body.velocity.x);
 
-			Run("animate Player(Clone) exit");
+			Run("animate Player(Clone) exit Wave");
 			Run("wait 0.5");
 			Assert.Equal(PlayerDriver.MAX_PLAYER_SPEED, Body.velocity.x, 2);
 			Run("touch 960 1000");
@@ -65,15 +65,15 @@ namespace Tests
 			StartLevel3();
 			PlaceBlock();
 			Run("tap btnGo");
-			Run("animate Player(Clone) exit");
+			Run("animate Player(Clone) exit Wave");
 			Run("contact Player(Clone) Star(Clone)");
 			Run("contact Player(Clone) Goal(Clone)");
 			Assert.False(Globals.Instance.TimeMgr.TimerRunning);
 			Assert.True(Player.GetComponent<Animator>().GetBool("Won"));
 			Assert.False(Object.FindObjectOfType<GamePanelDriver>().TravelButton.interactable);
-			Run("animate Celebration enter");
+			Run("animate Player(Clone) enter Celebration");
 			Assert.Equal(PlayState.TRAVELLING, State);
-			Run("animate Celebration exit");
+			Run("animate Player(Clone) exit Celebration");
 			Assert.Equal(PlayState.COMPLETION, State);
 			Assert.Equal((2, 2), (Progress.GetLevelStarsObtained(1, 3), Progress.LifetimeStars));
 
@@ -138,7 +138,7 @@ namespace Tests
 		public void PauseFreezesTheClockAndThePlayerAndQuitAsksFirst()
 		{
 			StartTravelling();
-			Run("animate Player(Clone) exit");
+			Run("animate Player(Clone) exit Wave");
 			Run("tap btnPause");
 			float left = TravelTime;
 			Assert.True(Body.isKinematic);

@@ -111,7 +111,8 @@ namespace UnityEngine
 		public float speed = 1f;
 		public bool applyRootMotion;
 		public RuntimeAnimatorController runtimeAnimatorController;
-		/// <summary>The state machine behaviours of the controller, by type name (set in a prefab as a ';' list).</summary>
+		/// <summary>The controller's states and the behaviours they hold, set in a prefab as a ';' list of
+		/// State:Behaviour (the type name); a bare Behaviour is a state of that name.</summary>
 		public List<string> Behaviours = new List<string>();
 		readonly Dictionary<string, object> m_Parameters = new Dictionary<string, object>();
 		StateMachineBehaviour[] m_Instances;
@@ -136,14 +137,19 @@ namespace UnityEngine
 		public T[] GetBehaviours<T>() where T : StateMachineBehaviour => StateBehaviours().OfType<T>().ToArray();
 
 		StateMachineBehaviour[] StateBehaviours() => m_Instances ??= Behaviours
-			.Select(n => (StateMachineBehaviour)Activator.CreateInstance(PrefabReader.TypeNamed(n), true)).ToArray();
+			.Select(n => (StateMachineBehaviour)Activator.CreateInstance(PrefabReader.TypeNamed(n.Split(':').Last()), true)).ToArray();
 
-		/// <summary>Host: the animator enters or leaves the state that holds its behaviours.</summary>
-		public void StateEvent(bool enter)
+		/// <summary>Host: the animator enters or leaves a state (any state when none is named), and that
+		/// state's behaviours hear of it.</summary>
+		public void StateEvent(bool enter, string state)
 		{
+			StateBehaviours();
+			if (state != null) m_State = state;
 			var info = GetCurrentAnimatorStateInfo(0);
-			foreach (StateMachineBehaviour b in StateBehaviours())
+			for (int i = 0; i < Behaviours.Count; ++i)
 			{
+				if (state != null && Behaviours[i].Split(':')[0] != state) continue;
+				StateMachineBehaviour b = m_Instances[i];
 				try { if (enter) b.OnStateEnter(this, info, 0); else b.OnStateExit(this, info, 0); }
 				catch (Exception ex) { Debug.LogException(ex); }
 			}
