@@ -240,10 +240,12 @@ public class GamePanelDriver : MonoBehaviour
     {
         Globals.Instance.SoundEffects.TapButton();
 
-        // KeyInlay comes back only on resume; the screens that pause or cover the game hide it.
+        // KeyInlay and the slots come back only on resume; the screens that pause or cover the game
+        // hide them.
         if(!isPaused)
         {
             KeyInlay.SetActive(true);
+            SetSlotsEnabled(true);
         }
 
         RecordingImage.sprite = isPaused ? RecordingPaused : RecordingOn;

@@ -152,6 +152,7 @@ namespace Tests
 			Run("tap btnPause");
 			Run("tap btnResume");
 			Assert.False(Body.isKinematic);
+			Assert.NotNull(Host.Active("pnlSlots"));
 			Run("wait 2");
 			Assert.True(TravelTime < left);
 
