@@ -50,15 +50,15 @@ namespace Tests
 			Assert.Contains("txtInstruction \"Great! Now press Go.\"", Host.Screen());
 			Run("tap btnGo");
 			Assert.Contains("txtInstruction \"Tap the screen to jump!\"", Host.Screen());
-			Run("animate Player(Clone) exit");
+			Run("animate Player(Clone) exit Wave");
 			Run("wait 0.5");
 			Run("touch 960 1000");
 			Run("release");
 			Run("wait 0.1");
 			Assert.Contains("txtInstruction \"Well done! Now reach the goal.\"", Host.Screen());
 			Run("contact Player(Clone) Goal(Clone)");
-			Run("animate Celebration enter");
-			Run("animate Celebration exit");
+			Run("animate Player(Clone) enter Celebration");
+			Run("animate Player(Clone) exit Celebration");
 			Assert.Null(Host.Active("pnlBasicTutorial(Clone)"));
 			Run("wait 9");
 			Run("tap btnContinue");
