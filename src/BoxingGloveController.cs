@@ -16,7 +16,7 @@ public class BoxingGloveController : MonoBehaviour {
 
     void OnCollisionEnter2D( Collision2D coll )
     {
-        if(coll.gameObject == GameObject.Find( "Player" ))
+        if(coll.gameObject == GameObject.FindWithTag( "Player" ))
         {
             coll.gameObject.GetComponent<Rigidbody2D>().velocity = new Vector2( -punchStrength, 0 );
         }
