@@ -13,6 +13,7 @@ namespace Tests
 		static Rigidbody2D Body => Player.GetComponent<Rigidbody2D>();
 		static GameObject Named(string name) => Host.Active(name);
 		static PortalDriver[] Portals => Object.FindObjectsOfType<PortalDriver>();
+		static float R(float f) => (float)System.Math.Round(f, 1);
 		static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
 
 		/// <summary>A finger taps the world object where the camera shows it.</summary>
@@ -124,6 +125,47 @@ namespace Tests
 			Run("contact Player(Clone) PortalPrefab(Clone)");
 			Run("wait 1");
 			Assert.Equal(exit.transform.position, Player.transform.position);
+		}
+
+		[Fact]
+		public void GlueHoldsOneBlockUntilTheStateChanges()
+		{
+			Start();
+			Play(2, 8);
+			PlaceBlock();
+			Drop("btnSlot3", 700);
+			GameObject[] blocks = GameObject.FindGameObjectsWithTag("Block");
+			Assert.Equal(2, blocks.Length);
+			Rigidbody2D first = blocks[0].GetComponent<Rigidbody2D>(), second = blocks[1].GetComponent<Rigidbody2D>();
+			Run("contact Glue(Clone) " + first.name);
+			Run("contact Glue(Clone) " + second.name);
+			Run("wait 0.5");
+			Assert.Equal((RigidbodyConstraints2D.FreezePosition, RigidbodyConstraints2D.None), (first.constraints, second.constraints));
+
+			Run("tap btnGo");
+			Run("contact Glue(Clone) " + second.name);
+			Run("wait 0.5");
+			Assert.Equal(RigidbodyConstraints2D.FreezePosition, second.constraints);
+		}
+
+		[Fact]
+		public void APlatformMovesAlongItsTypesAxisAroundItselfOrFromItsPlaceInTheWorld()
+		{
+			Start();
+			Play(2, 8);
+			PlatformDriver[] platforms = Object.FindObjectsOfType<PlatformDriver>();
+			Transform horizontal = platforms.Single(p => p.transform.parent.position.x == 0).transform;
+			Transform vertical = platforms.Single(p => p.transform.parent.position.x == 3).transform;
+			var xs = new List<float>();
+			var ys = new List<float>();
+			for (int i = 0; i < 80; ++i)
+			{
+				Run("wait 0.1");
+				Assert.Equal((0f, 3f), (horizontal.localPosition.y, vertical.position.x));
+				xs.Add(horizontal.localPosition.x);
+				ys.Add(vertical.position.y);
+			}
+			Assert.Equal((-2f, 2f, -4f, -3f), (R(xs.Min()), R(xs.Max()), R(ys.Min()), R(ys.Max())));
 		}
 	}
 }
