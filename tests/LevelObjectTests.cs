@@ -14,7 +14,6 @@ namespace Tests
 		static GameObject Named(string name) => Host.Active(name);
 		static PortalDriver[] Portals => Object.FindObjectsOfType<PortalDriver>();
 		static float R(float f) => (float)System.Math.Round(f, 1);
-		static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
 
 		/// <summary>A finger taps the world object where the camera shows it.</summary>
 		void Tap(GameObject target)
@@ -23,13 +22,6 @@ namespace Tests
 			Run("touch " + (int)at.x + " " + (int)at.y);
 			Run("release");
 			Run("wait 0.1");
-		}
-
-		/// <summary>Drags the chosen slot's block from the screen point (x, 300) to (x, 500).</summary>
-		void Drop(string slot, int x)
-		{
-			foreach (string command in new[] { "tap " + slot, "touch " + x + " 300", "drag " + x + " 300 " + x + " 500", "release", "wait 1" })
-				Run(command);
 		}
 
 		[Fact]
@@ -53,7 +45,7 @@ namespace Tests
 			Run("contact Glue(Clone) " + block.name);
 			Run("contact MagnetPrefab(Clone) " + block.name);
 			Run("wait 0.5");
-			Assert.True(Distance(Named("Glue(Clone)").transform.position, block.transform.position) < 0.01f);
+			Assert.True((Named("Glue(Clone)").transform.position - block.transform.position).magnitude < 0.01f);
 			Assert.Equal(RigidbodyConstraints2D.FreezePosition, block.GetComponent<Rigidbody2D>().constraints);
 			Assert.Equal("MagnetOn", Named("MagnetPrefab(Clone)").GetComponent<SpriteRenderer>().sprite.name);
 
@@ -133,7 +125,8 @@ namespace Tests
 			Start();
 			Play(2, 8);
 			PlaceBlock();
-			Drop("btnSlot3", 700);
+			foreach (string command in new[] { "tap btnSlot3", "touch 700 300", "drag 700 300 700 500", "release", "wait 1" })
+				Run(command);
 			GameObject[] blocks = GameObject.FindGameObjectsWithTag("Block");
 			Assert.Equal(2, blocks.Length);
 			Rigidbody2D first = blocks[0].GetComponent<Rigidbody2D>(), second = blocks[1].GetComponent<Rigidbody2D>();
