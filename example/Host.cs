@@ -115,6 +115,7 @@ namespace Example
 			var sb = new StringBuilder();
 			foreach (Canvas canvas in Object.FindObjectsOfType<Canvas>().Where(c => c.transform.parent == null || c.transform.parent.GetComponentInParent<Canvas>() == null))
 				Describe(canvas.transform, 0, sb);
+			foreach (string text in GUI.Drawn) sb.Append("GUI box \"").Append(text.TrimEnd('\n').Replace("\n", " / ")).Append("\"\n");
 			return sb.ToString();
 		}
 

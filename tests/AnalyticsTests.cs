@@ -29,17 +29,18 @@ namespace Tests
 			CanvasGameDriver.WonkyLog("second");
 			Run("wait 1");
 			Assert.NotNull(Host.Active("imgLog"));
-			Assert.Equal("- first\n- second\n", ((GUIContent)Field(canvas, "m_LogContent")).text);
+			Assert.Contains("GUI box \"- first / - second\"", Host.Screen());
 
 			// UpdateWonkyLog reads the wall clock, which game time does not move: each message is dated back
 			// past 20 seconds in turn, as if that real time had passed.
 			void Age(int i) => messages[i].GetType().GetField("TimeStamp").SetValue(messages[i], DateTime.Now.AddSeconds(-21));
 			Age(0);
 			Run("wait 1");
-			Assert.Equal("- second\n", ((GUIContent)Field(canvas, "m_LogContent")).text);
+			Assert.Contains("GUI box \"- second\"", Host.Screen());
 			Age(0);
 			Run("wait 1");
 			Assert.Null(Host.Active("imgLog"));
+			Assert.DoesNotContain("GUI box", Host.Screen());
 			Assert.False(canvas.IsInvoking("UpdateWonkyLog"));
 		}
 

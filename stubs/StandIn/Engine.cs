@@ -153,6 +153,8 @@ namespace StandIn
 			foreach (MonoBehaviour mb in Live()) RunCoroutines(mb);
 			try { Frame?.Invoke(); } catch (Exception ex) { Debug.LogException(ex); }
 			foreach (MonoBehaviour mb in Live()) Call(mb, "LateUpdate", null);
+			GUI.Drawn.Clear();
+			foreach (MonoBehaviour mb in Live()) Call(mb, "OnGUI", null);
 			foreach (var pending in s_PendingDestroy.Where(p => p.at <= Time.time).ToArray())
 			{
 				s_PendingDestroy.Remove(pending);

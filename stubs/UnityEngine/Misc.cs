@@ -1,5 +1,5 @@
 // Stand-in for the rest of UnityEngine that the game calls: RectTransformUtility, and the immediate-mode
-// GUI types (OnGUI is never called here: nothing is drawn).
+// GUI types (OnGUI runs each frame; nothing is drawn, the boxes' texts are kept for the host).
 namespace UnityEngine
 {
 	public class UnityException : System.Exception
@@ -35,11 +35,8 @@ namespace UnityEngine
 
 	public static class GUI
 	{
-		public static void Box(Rect position, string text) { }
-		public static void Box(Rect position, GUIContent content) { }
-		public static void Box(Rect position, string text, GUIStyle style) { }
-		public static void Box(Rect position, GUIContent content, GUIStyle style) { }
-		public static void Label(Rect position, string text) { }
-		public static bool Button(Rect position, string text) => false;
+		/// <summary>Stand-in: the texts drawn by the last frame's OnGUI (nothing is drawn; the host prints them).</summary>
+		public static readonly System.Collections.Generic.List<string> Drawn = new System.Collections.Generic.List<string>();
+		public static void Box(Rect position, GUIContent content, GUIStyle style) { Drawn.Add(content?.text ?? ""); }
 	}
 }
