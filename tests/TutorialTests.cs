@@ -12,7 +12,7 @@ namespace Tests
 		static TutorialManager Tutorials => Globals.Instance.TutorialMgr;
 
 		/// <summary>Records the levels before this one as won, then opens it through the chapter and level panels.</summary>
-		void Play(int chapter, int level)
+		void PlayFromTheMenus(int chapter, int level)
 		{
 			ProgressManager progress = Globals.Instance.ProgressMgr;
 			for (int c = 1; c <= chapter; ++c)
@@ -76,7 +76,7 @@ namespace Tests
 			Assert.Equal(new[] { TutorialType.SHUFFLE, TutorialType.MULTI_TOUCH, TutorialType.NONE },
 				Enumerable.Range(1, 3).Select(l => Tutorials.GetTutorialForLevel(2, l)));
 
-			Play(1, 2);
+			PlayFromTheMenus(1, 2);
 			Assert.Contains("txtInstruction \"Free bananas are waiting for you in the store!\"", Host.Screen());
 			Run("tap btnStore");
 			Run("tap btnFreeKeys");
@@ -84,7 +84,7 @@ namespace Tests
 			Assert.Null(Host.Active("pnlCurrencyTutorial(Clone)"));
 
 			Restart();
-			Play(1, 8);
+			PlayFromTheMenus(1, 8);
 			Assert.NotNull(Host.Active("pnlNewBlock(Clone)"));
 			Assert.Null(Host.Active("pnlGoldSilverTutorial(Clone)"));
 			Run("wait 2");
@@ -108,7 +108,7 @@ namespace Tests
 		{
 			Start();
 			PlayerPrefs.SetInt("unlock_tokens_owned", 20);
-			Play(2, 2);
+			PlayFromTheMenus(2, 2);
 			Assert.Contains("txtInstruction \"Hold a block with one finger and touch with a second one.\"", Host.Screen());
 			Run("tap btnLockBronze");
 			Run("tap btnSlot1");
@@ -127,7 +127,7 @@ namespace Tests
 			Assert.True(File.Exists(Path.Combine(DataPath, "tutorial.dat")));
 			Assert.True(Tutorials.IsTutorialComplete(TutorialType.MULTI_TOUCH));
 			Assert.False(Tutorials.IsTutorialComplete(TutorialType.SHUFFLE));
-			Play(2, 2);
+			PlayFromTheMenus(2, 2);
 			Assert.Equal(TutorialType.NONE, Tutorials.ActiveTutorial);
 			Assert.Null(Host.Active("CanvasTutorial(Clone)"));
 		}
