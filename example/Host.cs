@@ -1,5 +1,6 @@
 // The host commands of DESIGN.md: wait, tap, touch, drag, release, contact, animate, screen.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
@@ -66,14 +67,17 @@ namespace Example
 			if (s_Pressed != null) foreach (IPointerDownHandler h in s_Pressed.GetComponents<IPointerDownHandler>()) h.OnPointerDown(new PointerEventData(EventSystem.current) { position = at, pointerPress = s_Pressed });
 		}
 
+		/// <summary>The active objects of that name, in the order they were made.</summary>
+		static IEnumerable<GameObject> Named(string name) => Object.FindObjectsOfType<Transform>()
+			.Where(t => t.name == name).Select(t => t.gameObject);
+
 		/// <summary>The active object of that name, the latest made first (the one on top).</summary>
-		public static GameObject Active(string name) => Object.FindObjectsOfType<Transform>()
-			.Where(t => t.name == name).Select(t => t.gameObject).LastOrDefault();
+		public static GameObject Active(string name) => Named(name).LastOrDefault();
 
 		/// <summary>`tap NAME N` taps the Nth active object of that name, in the order they were made.</summary>
 		static string Tap(string name, int nth = 0)
 		{
-			GameObject go = nth > 0 ? Object.FindObjectsOfType<Transform>().Where(t => t.name == name).Select(t => t.gameObject).ElementAtOrDefault(nth - 1) : Active(name);
+			GameObject go = nth > 0 ? Named(name).ElementAtOrDefault(nth - 1) : Active(name);
 			if (go == null) return "nothing active named " + name + "\n";
 			EventSystem.PointerOverUI = true;
 			var data = new PointerEventData(EventSystem.current) { position = Camera.main != null ? (Vector2)Camera.main.WorldToScreenPoint(go.transform.position) : Vector2.zero, pointerPress = go };

@@ -25,8 +25,10 @@ namespace Tests
 			// Downloads go to a closed loopback port unless a test serves them itself.
 			Environment.SetEnvironmentVariable("UNITY_WWW_BASE", "http://127.0.0.1:9");
 			Engine.Reset();
-			Engine.Logged += (message, type) => Log.Add(type == LogType.Log ? message : type + ": " + message);
+			Engine.Logged += Record;
 		}
+
+		void Record(string message, LogType type) => Log.Add(type == LogType.Log ? message : type + ": " + message);
 
 		/// <summary>Builds the scene and runs its first second, as the host does at start.</summary>
 		protected void Start()
@@ -40,7 +42,7 @@ namespace Tests
 		{
 			Engine.Reset();
 			Log.Clear();
-			Engine.Logged += (message, type) => Log.Add(type == LogType.Log ? message : type + ": " + message);
+			Engine.Logged += Record;
 			Start();
 		}
 
@@ -53,6 +55,20 @@ namespace Tests
 			Globals.Instance.ProgressMgr.CurrentLevel = level;
 			CanvasGameDriver.Current.Transition(Host.Active("pnlTitle(Clone)"), Resources.Load<GameObject>("Prefabs/PanelPrefabs/Game/pnlGame"), () => Globals.Instance.ProgressMgr.LoadCurrentLevel());
 			Run("wait 2");
+		}
+
+		/// <summary>Records levels as won, as the game does: every level of the chapters before this one,
+		/// then its levels 1 to lastLevel.</summary>
+		protected static void Win(int chapter, int lastLevel, int stars)
+		{
+			ProgressManager progress = Globals.Instance.ProgressMgr;
+			for (int c = 1; c <= chapter; ++c)
+				for (int l = 1; l <= (c < chapter ? progress.LevelsInChapter(c) : lastLevel); ++l)
+				{
+					progress.CurrentChapter = c;
+					progress.CurrentLevel = l;
+					progress.SetCurrentLevelComplete(stars);
+				}
 		}
 
 		/// <summary>Unlocks the bronze tier and drags its first block into the world, which enables Go.</summary>

@@ -11,18 +11,6 @@ namespace Tests
 		/// <summary>The screen with its indentation dropped, so a line and its child read as "a\nb".</summary>
 		static string Screen() => string.Join("\n", Host.Screen().Split('\n').Select(l => l.Trim()));
 
-		/// <summary>Records levels of chapter 1 as the game does when they are won.</summary>
-		static void Record(int levels, int stars)
-		{
-			ProgressManager progress = Globals.Instance.ProgressMgr;
-			progress.CurrentChapter = 1;
-			for (int level = 1; level <= levels; ++level)
-			{
-				progress.CurrentLevel = level;
-				progress.SetCurrentLevelComplete(stars);
-			}
-		}
-
 		[Fact]
 		public void TitlePlaysTheFirstLevelThenOpensChaptersTogglesMusicOpensSettingsAndResets()
 		{
@@ -33,7 +21,7 @@ namespace Tests
 			Assert.NotNull(Host.Active("imgSilhouette"));
 
 			Restart();
-			Record(1, 2);
+			Win(1, 1, 2);
 			Run("tap btnMusic");
 			Assert.Equal(0, PlayerPrefs.GetInt("musicActive", 1));
 			Assert.Contains("btnMusic (SoundOff)", Screen());
@@ -46,7 +34,7 @@ namespace Tests
 			Restart();
 			Assert.Empty(Globals.Instance.ProgressMgr.ProgressRecord);
 			Assert.Equal(0, PlayerPrefs.GetInt("stars", -1));
-			Record(1, 2);
+			Win(1, 1, 2);
 			Run("tap btnPlay");
 			Run("wait 1");
 			Assert.NotNull(Host.Active("pnlChapter(Clone)"));
@@ -57,7 +45,7 @@ namespace Tests
 		public void ChaptersShowTheirStateOpenTheirLevelsAndGoBack()
 		{
 			Start();
-			Record(1, 1);
+			Win(1, 1, 1);
 			Run("tap btnPlay");
 			Run("wait 1");
 			Assert.Contains("imgState (ChapterInProgress)\ntxtHeader \"Chapter 1\"\nimgStar (Star)\ntxtRequirement \"1/16\"", Screen());
@@ -72,7 +60,7 @@ namespace Tests
 			Run("tap btnBack");
 			Assert.NotNull(Host.Active("pnlTitle(Clone)"));
 
-			Record(8, 2);
+			Win(1, 8, 2);
 			Run("tap btnPlay");
 			Run("wait 1");
 			Assert.Contains("imgState (ChapterCompleted)\ntxtHeader \"Chapter 1\"\ntxtRequirement \"\"", Screen());
@@ -83,7 +71,7 @@ namespace Tests
 		public void LevelsShowStarsAndLocksSwipeBetweenChaptersAndNeedALife()
 		{
 			Start();
-			Record(4, 2);
+			Win(1, 4, 2);
 			Run("tap btnPlay");
 			Run("wait 1");
 			Run("tap btnChapter(Clone) 1");
@@ -133,7 +121,7 @@ namespace Tests
 			Run("tap btnSettings");
 			Assert.Contains("btnMusic (ToggleOff)\nbtnSFX (ToggleOff)", Screen());
 			Run("tap btnClose");
-			Record(4, 2);
+			Win(1, 4, 2);
 			Run("tap btnPlay");
 			Run("wait 1");
 			Run("tap btnChapter(Clone) 2");

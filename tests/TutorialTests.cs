@@ -14,14 +14,7 @@ namespace Tests
 		/// <summary>Records the levels before this one as won, then opens it through the chapter and level panels.</summary>
 		void PlayFromTheMenus(int chapter, int level)
 		{
-			ProgressManager progress = Globals.Instance.ProgressMgr;
-			for (int c = 1; c <= chapter; ++c)
-				for (int l = 1; l <= (c < chapter ? 8 : level - 1); ++l)
-				{
-					progress.CurrentChapter = c;
-					progress.CurrentLevel = l;
-					progress.SetCurrentLevelComplete(3);
-				}
+			Win(chapter, level - 1, 3);
 			Run("tap btnPlay");
 			Run("wait 1");
 			Run("tap btnChapter(Clone) " + chapter);

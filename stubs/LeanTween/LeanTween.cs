@@ -177,10 +177,7 @@ public static class LeanTween
 
 	public static LTDescr rotateAround(RectTransform rectTrans, Vector3 axis, float add, float time)
 	{
-		Quaternion from = Quaternion.identity;
-		return Push(Owner(rectTrans), time,
-			() => from = rectTrans.localRotation,
-			r => rectTrans.localRotation = from * Quaternion.AngleAxis(add * r, axis));
+		return rotateAround(Owner(rectTrans), axis, add, time);
 	}
 
 	// ---- scaling -----------------------------------------------------------------------------
@@ -195,10 +192,7 @@ public static class LeanTween
 
 	public static LTDescr scale(RectTransform rectTrans, Vector3 to, float time)
 	{
-		Vector3 from = Vector3.one;
-		return Push(Owner(rectTrans), time,
-			() => from = rectTrans.localScale,
-			r => rectTrans.localScale = from + (to - from) * r);
+		return scale(Owner(rectTrans), to, time);
 	}
 
 	public static LTDescr scaleY(GameObject gameObject, float to, float time)
