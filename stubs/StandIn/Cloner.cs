@@ -63,9 +63,16 @@ namespace StandIn
 		{
 			if (from is Transform) return;
 			bool engineType = from.GetType().Assembly == typeof(Engine).Assembly;
-			for (Type t = from.GetType(); t != null && !s_EngineBases.Contains(t); t = t.BaseType)
+			foreach (FieldInfo f in OwnFields(from.GetType()))
+				if (Serialized(f, engineType)) f.SetValue(to, CloneValue(f.GetValue(from), map));
+		}
+
+		/// <summary>The instance fields a type declares below the engine's base classes (or below object).</summary>
+		static IEnumerable<FieldInfo> OwnFields(Type type)
+		{
+			for (Type t = type; t != null && t != typeof(object) && !s_EngineBases.Contains(t); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (Serialized(f, engineType)) f.SetValue(to, CloneValue(f.GetValue(from), map));
+					yield return f;
 		}
 
 		static bool Serialized(FieldInfo f, bool engineType)
@@ -87,14 +94,13 @@ namespace StandIn
 		internal static void FillSerializedDefaults(Component c)
 		{
 			if (c.GetType().Assembly == typeof(Engine).Assembly) return;
-			for (Type t = c.GetType(); t != null && !s_EngineBases.Contains(t); t = t.BaseType)
-				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				{
-					if (f.GetValue(c) != null || !Serialized(f, false) || typeof(Object).IsAssignableFrom(f.FieldType)) continue;
-					if (f.FieldType == typeof(string)) f.SetValue(c, "");
-					else if (f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-					else if (!f.FieldType.IsValueType) f.SetValue(c, Activator.CreateInstance(f.FieldType, true));
-				}
+			foreach (FieldInfo f in OwnFields(c.GetType()))
+			{
+				if (f.GetValue(c) != null || !Serialized(f, false) || typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+				if (f.FieldType == typeof(string)) f.SetValue(c, "");
+				else if (f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+				else if (!f.FieldType.IsValueType) f.SetValue(c, Activator.CreateInstance(f.FieldType, true));
+			}
 		}
 
 		internal static object CloneValue(object value, Dictionary<Object, Object> map)
@@ -116,10 +122,9 @@ namespace StandIn
 			Type type = value.GetType();
 			if (type.IsValueType || !Serializable(type)) return value;
 			object copy = Activator.CreateInstance(type, true);
-			for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
-				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (!f.IsInitOnly && !f.IsNotSerialized && !typeof(Delegate).IsAssignableFrom(f.FieldType))
-						f.SetValue(copy, CloneValue(f.GetValue(value), map));
+			foreach (FieldInfo f in OwnFields(type))
+				if (!f.IsInitOnly && !f.IsNotSerialized && !typeof(Delegate).IsAssignableFrom(f.FieldType))
+					f.SetValue(copy, CloneValue(f.GetValue(value), map));
 			return copy;
 		}
 	}
