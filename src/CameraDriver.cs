@@ -85,6 +85,8 @@ public class CameraDriver : MonoBehaviour {
     void OnDestroy() {
         // Unsubscribe
         Globals.Instance.StateMgr.OnStateChange -= OnStateChange;
+        BlockFactory.Instance.OnPlacementStart -= OnPlacementStart;
+        BlockFactory.Instance.OnPlacementEnd -= OnPlacementEnd;
 
         // The current state tells which input handler is still attached.
         switch (Globals.Instance.StateMgr.State) {
