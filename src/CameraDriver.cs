@@ -247,7 +247,7 @@ public class CameraDriver : MonoBehaviour {
                 } 
                 
                 // Entering first time in main menu, but not if block unlocks
-                else if (PrevState == PlayState.MENU) {
+                else if (PrevState == PlayState.MENU || PrevState == PlayState.NONE) {
                     if (Globals.Instance.TutorialMgr.BlockUnlockedForLevel(Globals.Instance.ProgressMgr.CurrentChapter, Globals.Instance.ProgressMgr.CurrentLevel, false).Count == 0) {
                         ZoomToSpawn();
                     }
@@ -266,7 +266,7 @@ public class CameraDriver : MonoBehaviour {
 
 
         // Create chapter-specific background canvas for the menu screen
-        if (PrevState == PlayState.MENU) {
+        if (PrevState == PlayState.MENU || PrevState == PlayState.NONE) {
             bool isValidChapter = false;
             switch (Globals.Instance.ProgressMgr.GetTypeForChapter(Globals.Instance.ProgressMgr.CurrentChapter)) {
                 case SceneryType.STANDARD: isValidChapter = true; break;

@@ -27,9 +27,9 @@ namespace Tests
 		}
 
 		/// <summary>From a fresh start: chapter 1 level 3, whose new-block popup is closed, which lets the camera pan.</summary>
-		void StartLevel3()
+		void StartLevel3(bool restart = false)
 		{
-			Start();
+			if (restart) Restart(); else Start();
 			Play(1, 3);
 			Run("wait 1");
 			Run("tap pnlNewBlock(Clone)");
@@ -172,10 +172,21 @@ namespace Tests
 		[Fact]
 		public void TheCameraFitsTheLevelPansZoomsOntoABlockBeingPlacedFollowsThePlayerAndShakes()
 		{
-			StartLevel3();
+			// The first level of a run, straight from the title's Play: it pans and has its skybox.
+			Start();
+			Run("tap btnPlay");
+			Run("wait 3");
 			Camera camera = Camera.main;
-			Assert.Equal(10f, camera.orthographicSize);
 			float x = camera.transform.position.x;
+			Run("drag 960 540 1160 540");
+			Run("release");
+			Assert.True(camera.transform.position.x < x);
+			Assert.NotNull(Host.Active("CanvasSkybox(Clone)"));
+
+			StartLevel3(restart: true);
+			camera = Camera.main;
+			Assert.Equal(10f, camera.orthographicSize);
+			x = camera.transform.position.x;
 			Run("touch 960 540");
 			Run("drag 960 540 1160 540");
 			Run("release");
