@@ -103,6 +103,10 @@ namespace Example
 			log.SetActive(false);
 			canvasDriver.LogBackground = log;
 
+			var thumbnail = new GameObject("LastThumbnail");
+			thumbnail.AddComponent<SpriteRenderer>();
+			thumbnail.AddComponent<LastThumbnailSprite>();
+
 			camera.SetActive(true);
 			globals.SetActive(true);
 			canvas.SetActive(true);

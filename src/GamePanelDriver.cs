@@ -63,6 +63,8 @@ public class GamePanelDriver : MonoBehaviour
         Globals.Instance.StateMgr.OnPauseChange += OnPauseChange;
         Globals.Instance.BillingMgr.OnKeySpendAttempt += OnKeySpend;
         Globals.Instance.BillingMgr.OnKeyPurchaseAttempt += OnKeyPurhcase;
+        Everyplay.RecordingStarted += OnRecordingStart;
+        Everyplay.RecordingStopped += OnRecordingStop;
 
         Globals.Instance.TimeMgr.OnTimeChange += OnTimeActiveChanged;
 
@@ -110,6 +112,8 @@ public class GamePanelDriver : MonoBehaviour
         Globals.Instance.StateMgr.OnPauseChange -= OnPauseChange;
         Globals.Instance.BillingMgr.OnKeySpendAttempt -= OnKeySpend;
         Globals.Instance.BillingMgr.OnKeyPurchaseAttempt -= OnKeyPurhcase;
+        Everyplay.RecordingStarted -= OnRecordingStart;
+        Everyplay.RecordingStopped -= OnRecordingStop;
 
         Globals.Instance.TimeMgr.OnTimeChange -= OnTimeActiveChanged;
 

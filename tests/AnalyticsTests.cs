@@ -45,34 +45,47 @@ namespace Tests
 		}
 
 		[Fact]
-		public void RecordingRunsFromTravelToDefeatOrMenuPausesWithTheGameAndFeedsTheThumbnail()
+		public void RecordingRunsFromGoToDefeatOrMenuWithItsIndicatorPausesWithTheGameAndFeedsTheThumbnail()
 		{
 			Start();
-			Globals.Instance.PlayerPrefab = new GameObject("Player");
-			var thumbnail = new GameObject("Thumbnail");
-			SpriteRenderer sprite = thumbnail.AddComponent<SpriteRenderer>();
-			thumbnail.AddComponent<LastThumbnailSprite>();
-			GameStateManager states = Globals.Instance.StateMgr;
+			Run("tap btnPlay");
+			Run("wait 2");
+			PlaceBlock();
+			Assert.Null(Host.Active("imgRecording"));
+			SpriteRenderer thumbnail = UnityEngine.Object.FindObjectOfType<LastThumbnailSprite>().GetComponent<SpriteRenderer>();
 
-			states.SetState(PlayState.TRAVELLING);
+			Run("tap btnGo");
 			Assert.True(Everyplay.IsRecording());
-			Assert.Contains("Analytics: attempt_made {chapter=0, level=0}", Log);
-			Run("wait 1.1");
+			Assert.NotNull(Host.Active("imgRecording"));
+			Assert.Contains("Analytics: attempt_made {chapter=1, level=1}", Log);
+			Run("wait 0.9");
+			Assert.DoesNotContain("Everyplay: TakeThumbnail", Log);
+			Run("wait 0.2");
 			Assert.Contains("Everyplay: TakeThumbnail", Log);
-			states.SetPaused(true);
-			states.SetPaused(false);
+			Run("tap btnPause");
+			Run("tap btnResume");
 			Assert.Contains("Everyplay: PauseRecording", Log);
 			Assert.Contains("Everyplay: ResumeRecording", Log);
-			Assert.Null(sprite.sprite);
-			states.SetState(PlayState.DEFEAT);
+			Assert.Null(thumbnail.sprite);
+			Run("wait 30");
+			Assert.Equal(PlayState.DEFEAT, Globals.Instance.StateMgr.State);
 			Assert.False(Everyplay.IsRecording());
-			Assert.NotNull(sprite.sprite);
-
-			states.SetState(PlayState.TRAVELLING);
-			states.SetState(PlayState.MENU);
-			Assert.False(Everyplay.IsRecording());
+			Assert.Null(Host.Active("imgRecording"));
+			Assert.NotNull(thumbnail.sprite);
 			StandIn.EveryplayUser.Upload(1);
-			Assert.Contains("Analytics: upload_replay {chapter=0, level=0}", Log);
+			Assert.Contains("Analytics: upload_replay {chapter=1, level=1}", Log);
+
+			Run("wait 7");
+			Run("tap btnRewind");
+			Run("wait 3");
+			Run("tap btnGo");
+			Assert.NotNull(Host.Active("imgRecording"));
+			Run("tap btnPause");
+			Run("tap btnQuit");
+			Run("tap btnYes");
+			Run("wait 2");
+			Assert.Equal(PlayState.MENU, Globals.Instance.StateMgr.State);
+			Assert.False(Everyplay.IsRecording());
 		}
 	}
 }
