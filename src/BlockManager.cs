@@ -143,10 +143,10 @@ public class BlockManager : MonoBehaviour
 				//load up the doc
 				XmlDocument doc = new XmlDocument();
 				doc.XmlResolver = null;
-				doc.LoadXml( m_ConfigRequest.text );
 
 				try
 				{						
+					doc.LoadXml( m_ConfigRequest.text );
 					if ( !m_ForceDev ) // if ForceDev is true then we don't perform this check
 					{
 						XmlNode buildTypeNode = doc.SelectSingleNode("//live_build" + ConfigManager.PlatformSuffix);

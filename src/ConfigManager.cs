@@ -155,12 +155,12 @@ public class ConfigManager : MonoBehaviour
                 
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
-                xmlDoc.LoadXml( m_ConfigRequest.text );
                 
                 Debug.Log( "Data received: config" );
 
                 try
 				{
+					xmlDoc.LoadXml( m_ConfigRequest.text );
 					// Check we're the right build first
 					if( !m_ForceDev )
 					{

@@ -242,10 +242,10 @@ public class ProgressManager : MonoBehaviour
 
 	        XmlDocument xmlDoc = new XmlDocument();
 			xmlDoc.XmlResolver = null;
-	        xmlDoc.LoadXml(m_ConfigRequest.text);
 			
 			try
 			{
+				xmlDoc.LoadXml(m_ConfigRequest.text);
 				if (!m_ForceDev)
 				{
 					XmlNode liveBuildNode = xmlDoc.SelectSingleNode("//live_build" + ConfigManager.PlatformSuffix);
