@@ -51,19 +51,21 @@ public class BlockManager : MonoBehaviour
 
 				if ( !System.IO.File.Exists( System.IO.Path.Combine(path, "blockdefinitions.dat" ) ) )
 				{
-					System.IO.File.Create(System.IO.Path.Combine(path, "blockdefinitions.dat" ));
+					System.IO.File.Create(System.IO.Path.Combine(path, "blockdefinitions.dat" )).Close();
 				}
 				
-				System.IO.FileStream fs = new System.IO.FileStream( System.IO.Path.Combine(path, "blockdefinitions.dat" ), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read);
-				if ( fs.Length == 0 )
+				using (System.IO.FileStream fs = new System.IO.FileStream( System.IO.Path.Combine(path, "blockdefinitions.dat" ), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read))
 				{
-					Debug.Log("Definitions file length 0");
-					return;
+					if ( fs.Length == 0 )
+					{
+						Debug.Log("Definitions file length 0");
+						return;
+					}
+
+
+					Definitions = ReadDefinitions( fs );
+					fs.Close();
 				}
-
-
-				Definitions = ReadDefinitions( fs );
-				fs.Close();
 			}
 			catch(Exception e)
 			{

@@ -87,10 +87,12 @@ public class ProgressManager : MonoBehaviour
 		try
 		{
 			string ssPAth = Application.persistentDataPath;
-			FileStream fs = new FileStream(System.IO.Path.Combine(ssPAth, "progress.dat"), FileMode.Create, FileAccess.Write);
-			IFormatter formatter = new BinaryFormatter();
-			formatter.Serialize(fs, ProgressRecord);
-			fs.Close();
+			using (FileStream fs = new FileStream(System.IO.Path.Combine(ssPAth, "progress.dat"), FileMode.Create, FileAccess.Write))
+			{
+				IFormatter formatter = new BinaryFormatter();
+				formatter.Serialize(fs, ProgressRecord);
+				fs.Close();
+			}
 		}
 		catch (Exception ex)
 		{
@@ -109,13 +111,15 @@ public class ProgressManager : MonoBehaviour
 			string ssPAth = Application.persistentDataPath;
             if (!File.Exists(System.IO.Path.Combine(ssPAth, "progress.dat")))
                 File.Create(System.IO.Path.Combine(ssPAth, "progress.dat")).Close();
-            FileStream fs = new FileStream(System.IO.Path.Combine(ssPAth, "progress.dat"), FileMode.Open, FileAccess.Read);
-			IFormatter formatter = new BinaryFormatter();
-			if (fs.Length != 0)
-				ProgressRecord = (Dictionary<int, ChapterRecord>)formatter.Deserialize(fs);
-			else
-				Debug.Log("Progress file length 0");
-			fs.Close();
+            using (FileStream fs = new FileStream(System.IO.Path.Combine(ssPAth, "progress.dat"), FileMode.Open, FileAccess.Read))
+            {
+				IFormatter formatter = new BinaryFormatter();
+				if (fs.Length != 0)
+					ProgressRecord = (Dictionary<int, ChapterRecord>)formatter.Deserialize(fs);
+				else
+					Debug.Log("Progress file length 0");
+				fs.Close();
+            }
 		}
 		catch (Exception ex)
 		{
@@ -198,13 +202,15 @@ public class ProgressManager : MonoBehaviour
 				string ssPAth = Application.persistentDataPath;
 				if (!File.Exists(System.IO.Path.Combine(ssPAth, "leveldefinitions.dat")))
 					File.Create(System.IO.Path.Combine(ssPAth, "leveldefinitions.dat")).Close();
-				FileStream fs = new FileStream(System.IO.Path.Combine(ssPAth, "leveldefinitions.dat"), FileMode.Open, FileAccess.Read);
-				IFormatter formatter = new BinaryFormatter();
-				if (fs.Length != 0)
-					m_ChapterDefinitions = (Dictionary<int, ChapterDefinition>)formatter.Deserialize(fs);
-				else
-					Debug.Log("Definitions file length 0");
-				fs.Close();
+				using (FileStream fs = new FileStream(System.IO.Path.Combine(ssPAth, "leveldefinitions.dat"), FileMode.Open, FileAccess.Read))
+				{
+					IFormatter formatter = new BinaryFormatter();
+					if (fs.Length != 0)
+						m_ChapterDefinitions = (Dictionary<int, ChapterDefinition>)formatter.Deserialize(fs);
+					else
+						Debug.Log("Definitions file length 0");
+					fs.Close();
+				}
 			}
 			catch (Exception ex)
 			{
@@ -367,10 +373,12 @@ public class ProgressManager : MonoBehaviour
 		try
 		{
 			string ssPAth = Application.persistentDataPath;
-			FileStream fs = new FileStream(System.IO.Path.Combine(ssPAth, "leveldefinitions.dat"), FileMode.Create, FileAccess.Write);
-			IFormatter formatter = new BinaryFormatter();
-			formatter.Serialize(fs, m_ChapterDefinitions);
-			fs.Close();
+			using (FileStream fs = new FileStream(System.IO.Path.Combine(ssPAth, "leveldefinitions.dat"), FileMode.Create, FileAccess.Write))
+			{
+				IFormatter formatter = new BinaryFormatter();
+				formatter.Serialize(fs, m_ChapterDefinitions);
+				fs.Close();
+			}
 			PlayerPrefs.SetInt("level_defs_available", 1);
 		}
 		catch (Exception ex)
