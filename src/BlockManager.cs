@@ -70,6 +70,9 @@ public class BlockManager : MonoBehaviour
 			catch(Exception e)
 			{
 				Debug.LogError("Unable to read block definition data: " + e.Message );
+				// a corrupt saved copy falls back to the bundled definitions, which are saved again
+				PlayerPrefs.SetInt("block_defs_available", 0);
+				BuildDefinitionsFromFile();
 			}
 		}
 		else

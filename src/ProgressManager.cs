@@ -215,6 +215,9 @@ public class ProgressManager : MonoBehaviour
 			catch (Exception ex)
 			{
 				Debug.LogError("Unable to read level definition data: " + ex.Message);
+				// a corrupt saved copy falls back to the bundled definitions, which are saved again
+				PlayerPrefs.SetInt("level_defs_available", 0);
+				BuildDefinitionsFromFile();
 			}
 		}
 	}
