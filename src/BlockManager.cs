@@ -51,23 +51,28 @@ public class BlockManager : MonoBehaviour
 
 				if ( !System.IO.File.Exists( System.IO.Path.Combine(path, "blockdefinitions.dat" ) ) )
 				{
-					System.IO.File.Create(System.IO.Path.Combine(path, "blockdefinitions.dat" ));
+					System.IO.File.Create(System.IO.Path.Combine(path, "blockdefinitions.dat" )).Close();
 				}
 				
-				System.IO.FileStream fs = new System.IO.FileStream( System.IO.Path.Combine(path, "blockdefinitions.dat" ), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read);
-				if ( fs.Length == 0 )
+				using (System.IO.FileStream fs = new System.IO.FileStream( System.IO.Path.Combine(path, "blockdefinitions.dat" ), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read))
 				{
-					Debug.Log("Definitions file length 0");
-					return;
+					if ( fs.Length == 0 )
+					{
+						Debug.Log("Definitions file length 0");
+						return;
+					}
+
+
+					Definitions = ReadDefinitions( fs );
+					fs.Close();
 				}
-
-
-				Definitions = ReadDefinitions( fs );
-				fs.Close();
 			}
 			catch(Exception e)
 			{
 				Debug.LogError("Unable to read block definition data: " + e.Message );
+				// a corrupt saved copy falls back to the bundled definitions, which are saved again
+				PlayerPrefs.SetInt("block_defs_available", 0);
+				BuildDefinitionsFromFile();
 			}
 		}
 		else
@@ -143,10 +148,10 @@ public class BlockManager : MonoBehaviour
 				//load up the doc
 				XmlDocument doc = new XmlDocument();
 				doc.XmlResolver = null;
-				doc.LoadXml( m_ConfigRequest.text );
 
 				try
 				{						
+					doc.LoadXml( m_ConfigRequest.text );
 					if ( !m_ForceDev ) // if ForceDev is true then we don't perform this check
 					{
 						XmlNode buildTypeNode = doc.SelectSingleNode("//live_build" + ConfigManager.PlatformSuffix);
