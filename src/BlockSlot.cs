@@ -223,6 +223,7 @@ public class BlockSlot
 			else 
 			{ 
 				m_Type = BlockType.NONE; 
+				m_TotalBlocks = 0;
 				Debug.LogError ("Unable to populate slot " + ID.ToString() + ": pool is empty");
 			}
 		}

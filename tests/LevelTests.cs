@@ -122,6 +122,9 @@ namespace Tests
 			var taken = new List<BlockType> { BlockType.GIRAFFE };
 			slot.RefreshContent(ref taken);
 			Assert.Equal(BlockType.NONE, slot.Type);
+			// The level's own slot 3, whose giraffe is taken too, is left with no type and no blocks.
+			Blocks.Slots[3].RefreshContent(ref taken);
+			Assert.Equal((BlockType.NONE, 0), (Blocks.Slots[3].Type, Blocks.Slots[3].CurrentBlocks));
 			Blocks.Definitions[BlockType.GIRAFFE].Rarity = 0;
 			var none = new List<BlockType>();
 			slot.RefreshContent(ref none);
