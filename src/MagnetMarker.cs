@@ -10,8 +10,8 @@ public class MagnetMarker : MonoBehaviour
 		GameObject theObject = Instantiate(Resources.Load<GameObject>("Prefabs/MagnetPrefab"), transform.position, transform.rotation) as GameObject;
 		if (theObject != null)
 		{
-			theObject.transform.localScale = this.gameObject.transform.localScale;
 			theObject.transform.SetParent(transform.parent);
+			theObject.transform.localScale = this.gameObject.transform.localScale;
 		}
 		Destroy(this.gameObject);
 	}

@@ -16,12 +16,12 @@ public class PlatformMarker : MonoBehaviour
 		GameObject theObject = Instantiate(Resources.Load<GameObject>("Prefabs/PlatformPrefab"), transform.position, transform.rotation) as GameObject;
 		if (theObject != null)
 		{
+			theObject.transform.SetParent(transform.parent);
 			theObject.transform.localScale = this.gameObject.transform.localScale;
 			PlatformDriver driver = theObject.GetComponentInChildren<PlatformDriver>();
 			if (driver != null)
 			{
 				driver.Init(MovementType, Duration, Distance, MoveInWorld);
-				theObject.transform.SetParent(transform.parent);
 			}
 			else
 			{

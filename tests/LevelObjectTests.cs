@@ -160,5 +160,15 @@ namespace Tests
 			}
 			Assert.Equal((-2f, 2f, -4f, -3f), (R(xs.Min()), R(xs.Max()), R(ys.Min()), R(ys.Max())));
 		}
+
+		[Fact]
+		public void AMarkerInAScaledLevelSpawnsItsObjectWithItsOwnScale()
+		{
+			Start();
+			Resources.Load<GameObject>("levels/stage2/level2_8").transform.localScale = new Vector3(2f, 2f, 1f);
+			Play(2, 8);
+			foreach (string name in new[] { "Trampoline(Clone)", "MagnetPrefab(Clone)", "PlatformPrefab(Clone)" })
+				Assert.Equal(Vector3.one, Named(name).transform.localScale);
+		}
 	}
 }
