@@ -155,6 +155,7 @@ public class BlockFactory
         }
 
         CollisionCount = 0;
+        m_ShellDeltas.Clear();
 
         m_ShellTemplate = blockTemplate;
         m_ShellType = type;
@@ -184,6 +185,8 @@ public class BlockFactory
         if (bodies.Length == 0)
         {
             Debug.Log("Invalid block prefab - Rigidbody2Ds missing");
+            GameObject.Destroy(m_ShellObject);
+            m_ShellObject = null;
             m_ShellTemplate = null;
             m_ShellType = BlockType.CRATE;
             return null;
@@ -202,6 +205,8 @@ public class BlockFactory
         if (colliders.Length == 0)
         {
             Debug.Log("Invalid block prefab - Collider2Ds missing");
+            GameObject.Destroy(m_ShellObject);
+            m_ShellObject = null;
             m_ShellTemplate = null;
             m_ShellType = BlockType.CRATE;
             return null;
@@ -379,10 +384,11 @@ public class BlockFactory
                         LeanTween.alpha(m_ShellObject, 0, 0.25f).setDelay(0.2f).setOnComplete(() => {
                             RemoveShell();
                         });
+                        return;
                     }
                 }
 
-
+                RemoveShell();
             }
         }
     }
