@@ -58,8 +58,13 @@ public class ShellDriver : MonoBehaviour
     {
         if (other.CompareTag("Cliff") || other.CompareTag("Player") || (m_PreventOverlap && other.CompareTag("Block")))
         {
-            // Both counters drop on every matching exit, so they stay in step with the enter
-            // counts only while each collider enters once before it exits.
+            // Both counters drop only when a tracked collider exits, so they stay in step with the
+            // enter counts.
+            if (!m_Collisions.Contains(other))
+            {
+                return;
+            }
+
             CollisionCount--;
             BlockFactory.Instance.CollisionCount--;
             m_Collisions.Remove(other);
