@@ -30,7 +30,7 @@ public class ShuffleTutorialDriver : ITutorialPanel {
 					TutorialManager.PulsePointer(HandImage.gameObject, new Vector3(1.5f, 1.5f, 1), Vector3.one, 0.6f);
 				});
 
-			LeanTween.delayedCall(5, 
+			LeanTween.delayedCall(gameObject, 5, 
 				() => {
 					Globals.Instance.TutorialMgr.OnTutorialComplete();
 					Destroy(gameObject);

@@ -222,9 +222,9 @@ public class TutorialManager : MonoBehaviour
             }
         }
 
-        // Actions are forwarded only while a tutorial is active, so EXIT_LEVEL on a level without
-        // one leaves the canvas in place.
-        if (ActiveTutorial == TutorialType.NONE)
+        // Actions are forwarded only while a tutorial is active; EXIT_LEVEL always clears the
+        // panel and canvas, also once the level's tutorial is complete.
+        if (ActiveTutorial == TutorialType.NONE && action != TutorialAction.EXIT_LEVEL)
         {
             return;
         }
@@ -268,6 +268,7 @@ public class TutorialManager : MonoBehaviour
         Image pointerImage = pointer.GetComponent<Image>();
         if (pointerImage != null)
         {
+            originalColour = new Color(pointerImage.color.r, pointerImage.color.g, pointerImage.color.b);
         }
 
         Color[] colouroptions = new Color[] { Color.green, Color.red };

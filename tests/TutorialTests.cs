@@ -97,6 +97,29 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AShuffleEndsTheShuffleTutorialAndLeavingTheLevelClearsIt()
+		{
+			Start();
+			PlayerPrefs.SetInt("unlock_tokens_owned", 20);
+			Win(2, 1, 3);
+			PlayFromTheMenus(2, 1);
+			Run("tap btnLockBronze");
+			Run("tap btnShuffle");
+			Assert.True(Tutorials.IsTutorialComplete(TutorialType.SHUFFLE));
+			Assert.Null(Host.Active("pnlShuffleTutorial(Clone)"));
+			Run("tap btnPause");
+			Run("tap btnQuit");
+			Run("tap btnYes");
+			Run("wait 1");
+			Assert.Null(Host.Active("CanvasTutorial(Clone)"));
+			Run("tap btnLevel(Clone) 2");
+			Run("wait 1.5");
+			Assert.NotNull(Host.Active("pnlMultitouchTutorial(Clone)"));
+			Run("wait 3");
+			Assert.False(Tutorials.IsTutorialComplete(TutorialType.MULTI_TOUCH));
+		}
+
+		[Fact]
 		public void TheMultitouchTutorialEndsAfterASecondFingerAndIsSkippedAfterARestart()
 		{
 			Start();
