@@ -204,7 +204,8 @@ public class CameraDriver : MonoBehaviour {
 
         // Zoom into block
         LeanTween.value(gameObject, (orth) => Camera.main.orthographicSize = orth, currentSize, targetSize, animSpeed).setOnComplete(() => {
-            // Subscribe to move events
+            // Subscribe to move events, once: the pan handler may already be attached
+            Globals.Instance.InputMgr.OnMove -= OnMove;
             Globals.Instance.InputMgr.OnMove += OnMove;
         }).setDelay(delay).setEase(LeanTweenType.easeOutCubic);
 
@@ -417,9 +418,9 @@ public class CameraDriver : MonoBehaviour {
 
     // Sinusoidial shake to indicate damange/defeat
     void UpdateShake() {
-        // The timer advances in 0.05 steps and stops when it equals the duration. A duration that
-        // is not near a multiple of 0.05 never matches, so the shake does not end.
-        if (Mathf.Approximately(m_EffectTimer, m_EffectDuration)) {
+        // The timer advances in 0.05 steps and stops when it reaches the duration, or the first step
+        // past it for a duration that is not a multiple of 0.05.
+        if (m_EffectTimer >= m_EffectDuration || Mathf.Approximately(m_EffectTimer, m_EffectDuration)) {
             CancelInvoke("UpdateShake");
             m_EffectTimer = 0.0f;
             m_EffectOffset = Vector2.zero;

@@ -211,6 +211,17 @@ namespace Tests
 			Run("release");
 			Run("wait 1.5");
 			Assert.Equal(size, camera.orthographicSize, 2);
+			// After zooming to the block and back, a pan moves the camera by the drag once, and a shake
+			// whose duration is no multiple of its 0.05 s step ends.
+			x = camera.transform.position.x;
+			Run("touch 960 540");
+			Run("drag 960 540 860 540");
+			Run("release");
+			Assert.Equal(x + 100 * 2 * size / Screen.height, camera.transform.position.x, 1);
+			float y = camera.transform.position.y;
+			camera.GetComponent<CameraDriver>().Shake(1f, 0.32f);
+			Run("wait 1");
+			Assert.Equal(y, camera.transform.position.y, 2);
 
 			Run("tap btnGo");
 			Player.transform.position = new Vector3(15, -5, 0);
