@@ -68,8 +68,6 @@ public class GamePanelDriver : MonoBehaviour
 
         Globals.Instance.TimeMgr.OnTimeChange += OnTimeActiveChanged;
 
-        // This handler is not removed in OnDestroy, which is why OnBlockPlaced checks TravelButton
-        // for null.
         BlockFactory.Instance.OnPlacementEnd += OnBlockPlaced;
 
         ShuffleButton.gameObject.SetActive(Globals.Instance.ConfigMgr.ShuffleAvailable());
@@ -116,6 +114,7 @@ public class GamePanelDriver : MonoBehaviour
         Everyplay.RecordingStopped -= OnRecordingStop;
 
         Globals.Instance.TimeMgr.OnTimeChange -= OnTimeActiveChanged;
+        BlockFactory.Instance.OnPlacementEnd -= OnBlockPlaced;
 
         // Clears pause on the way out so the next screen does not start paused.
         Globals.Instance.StateMgr.SetPaused(false);
@@ -209,7 +208,7 @@ public class GamePanelDriver : MonoBehaviour
                 StoreButton.gameObject.SetActive(false);
 
                 // The reset screen opens three seconds after defeat.
-                LeanTween.delayedCall(3f, OnResetOpen);
+                LeanTween.delayedCall(gameObject, 3f, OnResetOpen);
 
                 break;
 
@@ -282,10 +281,11 @@ public class GamePanelDriver : MonoBehaviour
     {
         Globals.Instance.BlockMgr.ResetBlocks();
 
-        // During travel, the blocks are reset and travel is started again through OnGo; in other
-        // states only the blocks are reset.
+        // During travel, the blocks are reset and travel is started again through BUILDING and OnGo;
+        // in other states only the blocks are reset.
         if(Globals.Instance.StateMgr.State == PlayState.TRAVELLING)
         {
+            Globals.Instance.StateMgr.SetState(PlayState.BUILDING);
             OnGo();
         }
     }

@@ -53,9 +53,14 @@ namespace Tests
 			Run("wait 0.1");
 			Assert.True(Body.velocity.y > 10f);
 			Assert.InRange(TravelTime, 27f, 29f);
+			// Resetting the level during travel clears the blocks and starts travel again.
+			Object.FindObjectOfType<GamePanelDriver>().OnResetLevel();
+			Run("wait 0.1");
+			Assert.Equal((PlayState.TRAVELLING, 30f, true, false), (State, TravelTime, Globals.Instance.TimeMgr.TimerRunning, Globals.Instance.BlockMgr.BlocksPlaced()));
+			Assert.Equal(GameObject.FindWithTag("Spawn").transform.position, Player.transform.position);
 
 			int lives = Currency.Lives;
-			Run("wait 29");
+			Run("wait 31");
 			Assert.Equal(PlayState.DEFEAT, State);
 			Assert.Equal(lives, Currency.Lives);
 		}
