@@ -26,7 +26,7 @@ public class CloudController : MonoBehaviour {
 
 		gameObject.transform.position = Vector3.Lerp(start, target, time);
 		
-		LeanTween.move(gameObject, start, 1.0f - time).setOnComplete(()=> {
+		LeanTween.move(gameObject, start, time).setOnComplete(()=> {
 			LeanTween.move(gameObject, target, 1.0f).setLoopPingPong();
 			});
 	}

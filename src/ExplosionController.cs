@@ -9,9 +9,8 @@ public class ExplosionController : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		m_audioSource = GetComponent<AudioSource> ();
-		// Random.Range with float bounds can return the max value, so the int cast can index one
-		// past the end; with an empty array any index throws.
-		var clip = ExplosionClips [(int)Random.Range (0f, ExplosionClips.Length)];
+		// Random.Range with int bounds excludes the max; with an empty array any index throws.
+		var clip = ExplosionClips [Random.Range (0, ExplosionClips.Length)];
 		m_audioSource.PlayOneShot (clip);
 
 		// The object is destroyed after length seconds, and the push stops after forceLength,

@@ -146,7 +146,7 @@ public class InputManager : MonoBehaviour {
 			break;
 		case TouchPhase.Moved:
 			Vector3 lastWorldPos = Camera.main.ScreenToWorldPoint (m_LastPosition);
-			if(OnMove != null) OnMove(worldPos - lastWorldPos, screenPos, 0f);
+			if(OnMove != null) OnMove(worldPos - lastWorldPos, screenPos - m_LastPosition, 0f);
 			m_LastPosition = screenPos;
 			break;
 		case TouchPhase.Stationary:

@@ -51,6 +51,7 @@ public class NewBlockPanelDriver : MonoBehaviour
 		IconImage.sprite = Globals.Instance.BlockMgr.BlockTemplates[m_Unlocks[0].Type].GetComponent<BlockDriver>().Icon;
 		NameText.text = LocalizationManager.GetTermTranslation(Globals.Instance.BlockMgr.Definitions[m_Unlocks[0].Type].VisibleName);
 		StampImage.gameObject.SetActive(false);
+		StampImage.color = new Color(StampImage.color.r, StampImage.color.g, StampImage.color.b, 1f);
 
 		StickerImage.color = Globals.Instance.ProgressMgr.StickerColourForLevel(Globals.Instance.ProgressMgr.CurrentChapter, Globals.Instance.ProgressMgr.CurrentLevel);
 		StickerBorderImage.color = Globals.Instance.BlockMgr.GetTierColourForBlock(m_Unlocks[0].Type);
