@@ -53,9 +53,14 @@ namespace Tests
 			Run("wait 0.1");
 			Assert.True(Body.velocity.y > 10f);
 			Assert.InRange(TravelTime, 27f, 29f);
+			// Resetting the level during travel clears the blocks and starts travel again.
+			Object.FindObjectOfType<GamePanelDriver>().OnResetLevel();
+			Run("wait 0.1");
+			Assert.Equal((PlayState.TRAVELLING, 30f, true, false), (State, TravelTime, Globals.Instance.TimeMgr.TimerRunning, Globals.Instance.BlockMgr.BlocksPlaced()));
+			Assert.Equal(GameObject.FindWithTag("Spawn").transform.position, Player.transform.position);
 
 			int lives = Currency.Lives;
-			Run("wait 29");
+			Run("wait 31");
 			Assert.Equal(PlayState.DEFEAT, State);
 			Assert.Equal(lives, Currency.Lives);
 		}
@@ -211,6 +216,17 @@ namespace Tests
 			Run("release");
 			Run("wait 1.5");
 			Assert.Equal(size, camera.orthographicSize, 2);
+			// After zooming to the block and back, a pan moves the camera by the drag once, and a shake
+			// whose duration is no multiple of its 0.05 s step ends.
+			x = camera.transform.position.x;
+			Run("touch 960 540");
+			Run("drag 960 540 860 540");
+			Run("release");
+			Assert.Equal(x + 100 * 2 * size / Screen.height, camera.transform.position.x, 1);
+			float y = camera.transform.position.y;
+			camera.GetComponent<CameraDriver>().Shake(1f, 0.32f);
+			Run("wait 1");
+			Assert.Equal(y, camera.transform.position.y, 2);
 
 			Run("tap btnGo");
 			Player.transform.position = new Vector3(15, -5, 0);
