@@ -63,6 +63,7 @@ public class CanvasGameDriver : MonoBehaviour
     void Awake()
     {
         m_Canvas = this.gameObject.GetComponent<Canvas>();
+        m_logRect = new Rect( (Screen.width * 2)/3, 0, (Screen.width / 3), Screen.height );
         // GUIStyle.none is a shared instance, so these settings change it for every other user of
         // GUIStyle.none as well.
         debugStyle = GUIStyle.none;
@@ -562,9 +563,9 @@ public class CanvasGameDriver : MonoBehaviour
 
     /// <summary>
     /// The log box covers the right third of the screen, from x = 2/3 of the width, using the
-    /// screen size when this component was created.
+    /// screen size when this component woke.
     /// </summary>
-    private Rect m_logRect = new Rect( (Screen.width * 2)/3, 0, (Screen.width / 3), Screen.height );
+    private Rect m_logRect;
 
 	private string promptType = "event";
     private void LogMessage( string message )
