@@ -64,9 +64,8 @@ public class CanvasGameDriver : MonoBehaviour
     {
         m_Canvas = this.gameObject.GetComponent<Canvas>();
         m_logRect = new Rect( (Screen.width * 2)/3, 0, (Screen.width / 3), Screen.height );
-        // GUIStyle.none is a shared instance, so these settings change it for every other user of
-        // GUIStyle.none as well.
-        debugStyle = GUIStyle.none;
+        // GUIStyle.none is a shared instance, so these settings go on a copy of it.
+        debugStyle = new GUIStyle( GUIStyle.none );
         debugStyle.fontSize = 18;
         debugStyle.normal.textColor = Color.white;
         debugStyle.alignment = TextAnchor.UpperLeft;
@@ -96,9 +95,11 @@ public class CanvasGameDriver : MonoBehaviour
     void OnDestroy()
     {
         Globals.Instance.StateMgr.OnStateChange -= OnStateChange;
-        // The four UniRate handlers added in Start are not removed here, so UniRate keeps a
-        // reference to this component after it is destroyed.
         Globals.Instance.CurrencyMgr.OnTransactionComplete -= OnTransactionComplete;
+        UniRate.Instance.OnPromptedForRating -= OnRatingPrompt;
+        UniRate.Instance.OnUserAttemptToRate -= OnRatingAttempt;
+        UniRate.Instance.OnUserDeclinedToRate -= OnRatingDeclined;
+        UniRate.Instance.OnUserWantReminderToRate -= OnRatingPostponed;
     }
 
     /// <summary>
