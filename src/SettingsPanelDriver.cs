@@ -56,7 +56,9 @@ public class SettingsPanelDriver : MonoBehaviour
         else if(!Everyplay.FaceCamIsRecordingPermissionGranted()) 
         {
             Everyplay.FaceCamRequestRecordingPermission();
-            // A session starts only once permission is granted. Each request adds another handler.
+            // A session starts only once permission is granted. The handler is added once and
+            // removed when the panel goes.
+            Everyplay.FaceCamRecordingPermission -= OnFacecamPermissionSet;
             Everyplay.FaceCamRecordingPermission += OnFacecamPermissionSet;
         }
         else
@@ -96,5 +98,10 @@ public class SettingsPanelDriver : MonoBehaviour
 	public void OnClose()
 	{
 		Destroy(gameObject);
+	}
+
+	void OnDestroy()
+	{
+		Everyplay.FaceCamRecordingPermission -= OnFacecamPermissionSet;
 	}
 }
