@@ -118,10 +118,15 @@ public class ButtonAnimator : MonoBehaviour
 
     /// <summary>
     /// Cancels running tweens and restores scale and rotation so a new effect never starts from a
-    /// partial one.
+    /// partial one. A press still playing (clicks off) is left to finish, so its event still runs.
     /// </summary>
     private void Reset()
     {
+        if (!ClickEnabled)
+        {
+            return;
+        }
+
         LeanTween.cancel(gameObject);
         gameObject.transform.localScale = Vector3.one;
         gameObject.transform.rotation = Quaternion.identity;
