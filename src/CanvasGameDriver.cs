@@ -63,9 +63,9 @@ public class CanvasGameDriver : MonoBehaviour
     void Awake()
     {
         m_Canvas = this.gameObject.GetComponent<Canvas>();
-        // GUIStyle.none is a shared instance, so these settings change it for every other user of
-        // GUIStyle.none as well.
-        debugStyle = GUIStyle.none;
+        m_logRect = new Rect( (Screen.width * 2)/3, 0, (Screen.width / 3), Screen.height );
+        // GUIStyle.none is a shared instance, so these settings go on a copy of it.
+        debugStyle = new GUIStyle( GUIStyle.none );
         debugStyle.fontSize = 18;
         debugStyle.normal.textColor = Color.white;
         debugStyle.alignment = TextAnchor.UpperLeft;
@@ -95,9 +95,11 @@ public class CanvasGameDriver : MonoBehaviour
     void OnDestroy()
     {
         Globals.Instance.StateMgr.OnStateChange -= OnStateChange;
-        // The four UniRate handlers added in Start are not removed here, so UniRate keeps a
-        // reference to this component after it is destroyed.
         Globals.Instance.CurrencyMgr.OnTransactionComplete -= OnTransactionComplete;
+        UniRate.Instance.OnPromptedForRating -= OnRatingPrompt;
+        UniRate.Instance.OnUserAttemptToRate -= OnRatingAttempt;
+        UniRate.Instance.OnUserDeclinedToRate -= OnRatingDeclined;
+        UniRate.Instance.OnUserWantReminderToRate -= OnRatingPostponed;
     }
 
     /// <summary>
@@ -562,9 +564,9 @@ public class CanvasGameDriver : MonoBehaviour
 
     /// <summary>
     /// The log box covers the right third of the screen, from x = 2/3 of the width, using the
-    /// screen size when this component was created.
+    /// screen size when this component woke.
     /// </summary>
-    private Rect m_logRect = new Rect( (Screen.width * 2)/3, 0, (Screen.width / 3), Screen.height );
+    private Rect m_logRect;
 
 	private string promptType = "event";
     private void LogMessage( string message )
