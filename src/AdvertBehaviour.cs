@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Advertisements;
 using System;
+using System.Globalization;
 using MiniJSON;
 using System.Collections.Generic;
 
@@ -85,14 +86,14 @@ public class AdvertBehaviour : MonoBehaviour {
 		// With no stored time, the fallback date lies far in the past, so the first advert of each
 		// type is available at once.
 		string timeString = PlayerPrefs.GetString("lastAdvert"+type.ToString(), "06/15/1984");
-		// The stored string is written with the current culture's DateTime.ToString and read back
-		// with Convert.ToDateTime, so both must use the same culture.
-		return Convert.ToDateTime(timeString);
+		// The stored string is written and read back in the invariant culture, as the fallback is,
+		// so a device's own date order cannot break or swap it.
+		return Convert.ToDateTime(timeString, CultureInfo.InvariantCulture);
 	}
 
 	public void SetLastAdvertTime(AdvertType type, DateTime newTime)
 	{
-		PlayerPrefs.SetString("lastAdvert"+type.ToString(), newTime.ToString());
+		PlayerPrefs.SetString("lastAdvert"+type.ToString(), newTime.ToString(CultureInfo.InvariantCulture));
 	}
 
 	public bool IsEnabled()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using I2.Loc;
 using UnityEngine;
@@ -47,11 +48,11 @@ public class CurrencyManager : MonoBehaviour
 		get
 		{
 			string @string = PlayerPrefs.GetString("last_unlock_token_claim", "07/17/1984");
-			return Convert.ToDateTime(@string);
+			return Convert.ToDateTime(@string, CultureInfo.InvariantCulture);
 		}
 		set
 		{
-			PlayerPrefs.SetString("last_unlock_token_claim", value.ToString());
+			PlayerPrefs.SetString("last_unlock_token_claim", value.ToString(CultureInfo.InvariantCulture));
 		}
 	}
 
@@ -143,11 +144,11 @@ public class CurrencyManager : MonoBehaviour
 		get
 		{
 			string @string = PlayerPrefs.GetString("last_life_consumed", "07/17/1984");
-			return Convert.ToDateTime(@string);
+			return Convert.ToDateTime(@string, CultureInfo.InvariantCulture);
 		}
 		set
 		{
-			PlayerPrefs.SetString("last_life_consumed", value.ToString());
+			PlayerPrefs.SetString("last_life_consumed", value.ToString(CultureInfo.InvariantCulture));
 		}
 	}
 
@@ -214,7 +215,7 @@ public class CurrencyManager : MonoBehaviour
 			PlayerPrefs.SetInt("pending_life_regen_count", this.m_PendingLifeRegens.Count);
 			if (this.m_PendingLifeRegens.Count > 0)
 			{
-				PlayerPrefs.SetString("next_life_regen", this.m_PendingLifeRegens[0].ToString());
+				PlayerPrefs.SetString("next_life_regen", this.m_PendingLifeRegens[0].ToString(CultureInfo.InvariantCulture));
 			}
 		}
 	}
@@ -248,7 +249,7 @@ public class CurrencyManager : MonoBehaviour
 		PlayerPrefs.SetInt("pending_life_regen_count", this.m_PendingLifeRegens.Count);
 		if (this.m_PendingLifeRegens.Count > 0)
 		{
-			PlayerPrefs.SetString("next_life_regen", this.m_PendingLifeRegens[0].ToString());
+			PlayerPrefs.SetString("next_life_regen", this.m_PendingLifeRegens[0].ToString(CultureInfo.InvariantCulture));
 		}
 		PlayerPrefs.SetInt("current_lives", this.m_Lives);
 		PlayerPrefs.SetInt("max_lives", this.m_LifeCap);
@@ -263,7 +264,7 @@ public class CurrencyManager : MonoBehaviour
 		int @int = PlayerPrefs.GetInt("pending_life_regen_count", 0);
 		if (@int > 0)
 		{
-			DateTime d = Convert.ToDateTime(PlayerPrefs.GetString("next_life_regen", "07/17/1984"));
+			DateTime d = Convert.ToDateTime(PlayerPrefs.GetString("next_life_regen", "07/17/1984"), CultureInfo.InvariantCulture);
 			for (int i = 0; i < @int; i++)
 			{
 				this.m_PendingLifeRegens.Add(d.AddSeconds((double)(i * Globals.Instance.ConfigMgr.LifeRegenerateInterval)));

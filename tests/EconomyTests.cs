@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -59,7 +60,7 @@ namespace Tests
 			.transform.SetParent(GameObject.Find("CanvasGame").transform, false);
 
 		/// <summary>A saved time stamp set back, as the game finds it after that long a wait.</summary>
-		static void SetAgo(string key, double seconds) => PlayerPrefs.SetString(key, DateTime.Now.AddSeconds(-seconds).ToString());
+		static void SetAgo(string key, double seconds) => PlayerPrefs.SetString(key, DateTime.Now.AddSeconds(-seconds).ToString(CultureInfo.InvariantCulture));
 
 		/// <summary>A start after a run that downloaded the config, so the title panel loads lives and tokens.</summary>
 		void StartAfterDownload()
@@ -94,6 +95,26 @@ namespace Tests
 			Run("tap btnClose");
 			Assert.Null(Host.Active("pnlStore(Clone)"));
 			Assert.False(Globals.Instance.StateMgr.Paused);
+		}
+
+		[Fact]
+		public void ADayFirstDeviceReadsTheFirstRunDatesOfFreeTokensAndAdverts()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+			try
+			{
+				Start();
+				Globals.Instance.StateMgr.SetState(PlayState.MENU);
+				OpenStore();
+				Run("wait 0.1");
+				Assert.Contains("txtFreeKeys \"10\"", Run("screen"));
+				Assert.Equal(AdvertState.AVAILABLE, Globals.Instance.AdvertMgr.GetState(AdvertType.TOKEN));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]
