@@ -241,6 +241,7 @@ public class CurrencyManager : MonoBehaviour
 			}
 		}
 		this.m_Lives += amount;
+		this.SaveLives();
 		return true;
 	}
 

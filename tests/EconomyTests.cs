@@ -246,6 +246,8 @@ namespace Tests
 			Run("wait 2");
 			Assert.Null(Host.Active("pnlLifeShop(Clone)"));
 			Assert.DoesNotContain(Log, line => line.StartsWith("Exception: NullReferenceException"));
+			Restart();
+			Assert.Equal((5, 0), (Currency.Lives, PlayerPrefs.GetInt("pending_life_regen_count")));
 
 			Currency.ConsumeLives();
 			CanvasGameDriver.Current.OpenLifeShop(null);
