@@ -168,20 +168,23 @@ public class CurrencyManager : MonoBehaviour
 		{
 			return true;
 		}
-		if (this.m_Lives == 0)
+		if (this.m_Lives < amount)
 		{
 			Globals.Instance.AnalyticsMgr.InsufficientLives(Globals.Instance.ProgressMgr.CurrentChapter, Globals.Instance.ProgressMgr.CurrentLevel);
 			return false;
 		}
-		if (this.m_PendingLifeRegens.Count == 0)
+		for (int i = 0; i < amount; i++)
 		{
-			this.m_PendingLifeRegens.Add(DateTime.Now.AddSeconds((double)Globals.Instance.ConfigMgr.LifeRegenerateInterval));
+			if (this.m_PendingLifeRegens.Count == 0)
+			{
+				this.m_PendingLifeRegens.Add(DateTime.Now.AddSeconds((double)Globals.Instance.ConfigMgr.LifeRegenerateInterval));
+			}
+			else
+			{
+				this.m_PendingLifeRegens.Add(this.m_PendingLifeRegens[this.m_PendingLifeRegens.Count - 1].AddSeconds((double)Globals.Instance.ConfigMgr.LifeRegenerateInterval));
+			}
 		}
-		else
-		{
-			this.m_PendingLifeRegens.Add(this.m_PendingLifeRegens[this.m_PendingLifeRegens.Count - 1].AddSeconds((double)Globals.Instance.ConfigMgr.LifeRegenerateInterval));
-		}
-		this.m_Lives--;
+		this.m_Lives -= amount;
 		this.SaveLives();
 		return true;
 	}
