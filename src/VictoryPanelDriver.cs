@@ -44,6 +44,10 @@ public class VictoryPanelDriver : MonoBehaviour
 	/// </summary>
 	private int m_CurrentMultiplier;
 	private bool m_CollectionEnabled;
+	/// <summary>
+	/// Set once the reward is granted, so a count-up that ends after it enables no collection again.
+	/// </summary>
+	private bool m_RewardCollected;
 
 	private string[] m_PartialVictoryMessages = new string[] 
 	{
@@ -278,6 +282,8 @@ public class VictoryPanelDriver : MonoBehaviour
 	
 	private void EnableCollection()
 	{
+		if (m_RewardCollected) { return; }
+
 		// The first call builds the buttons; later calls, such as after a skipped or failed
 		// advert, only make them clickable again.
 		if (!m_CollectionEnabled)
@@ -427,6 +433,7 @@ public class VictoryPanelDriver : MonoBehaviour
 		// Cleared here so a repeated tap cannot grant the reward twice.
 		if (!m_CollectionEnabled) { return; }
 		m_CollectionEnabled = false;
+		m_RewardCollected = true;
 
 		AdvertButton.gameObject.SetActive(false);
 		// The grant uses the target, not the value displayed, so collecting during the count-up

@@ -82,11 +82,11 @@ namespace Tests
 			Run("wait 9");
 			Assert.Contains("txtReward \"" + baseTokens * 2 + "\"", Host.Screen());
 			Run("tap btnAdvert");
-			Run("wait 6");
-			Assert.Contains("txtMultiplier \"x4\"", Host.Screen());
+			Run("wait 2.5");
 			Run("tap btnCollect");
 			Assert.Equal(tokens + baseTokens * 4, Currency.UnlockTokens);
-			Run("wait 1");
+			Run("wait 4");
+			Assert.Contains("txtMultiplier \"x4\"", Host.Screen());
 			Run("tap btnContinue");
 			Run("wait 2");
 			Run("tap btnLevel(Clone) 4");
