@@ -63,9 +63,11 @@ public class LifeCounter : MonoBehaviour
 
 			countText.color = ( lives > 0 ) ? Color.white : Color.red;
 
-			// The pulse and particles play only when lives go up after a real earlier reading.
+			// The pulse and particles play only when lives go up after a real earlier reading. Lives
+			// leave zero only by going up, so this is where the zero-lives pulse is cancelled.
 			if( ( LifeImage != null ) && ( lives > m_PreviousLives ) && ( m_PreviousLives > -1 ) )
 			{
+				LeanTween.cancel( LifeImage.gameObject );
 				LeanTween.scale( LifeImage.GetComponent<RectTransform>(), new Vector3( 1.2f, 1.2f, 1f ), 0.1f ).setEase( LeanTweenType.easeOutElastic );
 				LeanTween.scale( LifeImage.GetComponent<RectTransform>(), Vector3.one, 0.1f ).setDelay( 0.2f );
 
@@ -87,17 +89,13 @@ public class LifeCounter : MonoBehaviour
 
 		if( LifeImage != null )
 		{
-			// At zero lives the icon pulses on every poll. Any other count cancels that pulse.
+			// At zero lives the icon pulses on every poll; a gain above cancels that pulse.
 			if( lives == 0 )
 			{
 				LeanTween.scale( LifeImage.gameObject, new Vector3( 1.3f, 1.3f, 1f ), 0.2f ).setOnComplete( () =>
 				{
 					LeanTween.scale( LifeImage.gameObject, Vector3.one, 0.2f );
 				} );
-			}
-			else
-			{
-				LeanTween.cancel( LifeImage.gameObject );
 			}
 		}
 	}

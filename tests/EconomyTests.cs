@@ -243,7 +243,11 @@ namespace Tests
 			Run("wait 0.5");
 			Assert.Equal(5, Currency.Lives);
 			Assert.Contains("pnlAdvertMessage", Run("screen"));
-			Run("wait 2");
+			// The counter's next poll pulses the heart for the life gained.
+			float pulse = 0;
+			for (int i = 0; i < 14; ++i, Run("wait 0.1")) pulse = Math.Max(pulse, Host.Active("imgLife").transform.localScale.x);
+			Assert.True(pulse > 1.1f);
+			Run("wait 0.6");
 			Assert.Null(Host.Active("pnlLifeShop(Clone)"));
 			Assert.DoesNotContain(Log, line => line.StartsWith("Exception: NullReferenceException"));
 			Restart();
