@@ -191,9 +191,8 @@ public class AnalyticsBehaviour : MonoBehaviour {
 
 	public void CompletedTransaction(string productId, int coins, decimal amount, string currency, string receiptPurchaseData){
 		UnityEngine.Analytics.Analytics.Transaction (productId, amount, currency, receiptPurchaseData, null);
-		// Google Analytics always receives "USD" whatever the currency argument is, while Unity
-		// Analytics gets the real currency.
-		googleAnalytics.LogTransaction (productId,"coin_store",(double)amount,0,0,"USD");
+		// Google Analytics and Unity Analytics both get the currency argument.
+		googleAnalytics.LogTransaction (productId,"coin_store",(double)amount,0,0,currency);
 		googleAnalytics.LogEvent(new EventHitBuilder()
 			.SetEventCategory(getSceneName())
 			.SetEventAction("buy_coins")
@@ -206,7 +205,7 @@ public class AnalyticsBehaviour : MonoBehaviour {
 	/// </summary>
 	public void CompletedUniversalTransaction(string productId, ProductType type, int gameAmount, decimal currencyAmount, string currency, string receiptPurchaseData){
 		UnityEngine.Analytics.Analytics.Transaction (productId, currencyAmount, currency, receiptPurchaseData, null);
-		googleAnalytics.LogTransaction (productId,"game_store",(double)currencyAmount,0,0,"USD");
+		googleAnalytics.LogTransaction (productId,"game_store",(double)currencyAmount,0,0,currency);
 		googleAnalytics.LogEvent(new EventHitBuilder()
 			.SetEventCategory(getSceneName())
 			.SetEventAction(type.ToString())
