@@ -22,9 +22,9 @@ public class FreeTokenTimer : MonoBehaviour
         {
             TimeSpan timeToNext = Globals.Instance.CurrencyMgr.TimeToNextFreeToken();
             text.text += "+1  ";
-            // Only Minutes and Seconds are shown, so a wait of an hour or more loses its hours,
-            // e.g. 1:05:03 displays as "+1  5:03".
-            text.text += timeToNext.Minutes + ":";
+            // Whole minutes and seconds are shown, so a wait of an hour or more keeps its hours,
+            // e.g. 1:05:03 displays as "+1  65:03".
+            text.text += (int)timeToNext.TotalMinutes + ":";
             if (timeToNext.Seconds < 10)
             {
                 text.text += "0";
