@@ -28,6 +28,8 @@ public class PostAdvertPanelDriver : MonoBehaviour
     void OnDestroy()
     {
 		Globals.Instance.StateMgr.OnStateChange -= OnStateChange;
+		// The delayed bonus hand-off is keyed to this panel, so it is dropped with it.
+		LeanTween.cancel(gameObject);
     }
 
     private void OnStateChange(PlayState prevState, PlayState nextState)
@@ -56,7 +58,7 @@ public class PostAdvertPanelDriver : MonoBehaviour
 			// After 0.5s: plays coin particles, hands the result to the victory panel, fades the
 			// texts and listed elements out over 0.2s, and disables the button once the text fade
 			// ends.
-			LeanTween.delayedCall(0.5f, () =>
+			LeanTween.delayedCall(gameObject, 0.5f, () =>
 			{
 				ParticleSystem[] Particles = CoinImage.gameObject.GetComponentsInChildren<ParticleSystem>();
 				foreach(ParticleSystem particle in Particles)
