@@ -413,10 +413,9 @@ public class ConfigManager : MonoBehaviour
             
             if (RatingPostponed)
             {
-                // Convert.ToDateTime reads the string with the current culture, so the stored text
-                // must be in a form that culture accepts.
+                // The stored text and its fallback are read in the invariant culture, as they are written.
                 string date = PlayerPrefs.GetString("next_rating_available", "07/17/1984");
-		        DateTime returnDate = Convert.ToDateTime( date );
+		        DateTime returnDate = Convert.ToDateTime( date, System.Globalization.CultureInfo.InvariantCulture );
                 return returnDate <= System.DateTime.Now;
             }
 
@@ -440,7 +439,7 @@ public class ConfigManager : MonoBehaviour
         if (RatingPostponed)
         {
             string date = PlayerPrefs.GetString("next_rating_available", "07/17/1984");
-            DateTime returnDate = Convert.ToDateTime(date);
+            DateTime returnDate = Convert.ToDateTime(date, System.Globalization.CultureInfo.InvariantCulture);
             return returnDate < System.DateTime.Now;
         }
 

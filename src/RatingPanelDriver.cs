@@ -69,10 +69,10 @@ public class RatingPanelDriver : MonoBehaviour
     {
 		//set a timer to try again after some hours
 		Globals.Instance.ConfigMgr.RatingPostponed = true;
-		// Stores the next prompt time in local time as text under "next_rating_available", to be
-		// read elsewhere.
+		// Stores the next prompt time in local time as text under "next_rating_available", in the
+		// invariant culture, to be read elsewhere.
 		System.DateTime nextTime = System.DateTime.Now.Add(Globals.Instance.ConfigMgr.RatingReminderInterval);
-		PlayerPrefs.SetString("next_rating_available", nextTime.ToString());
+		PlayerPrefs.SetString("next_rating_available", nextTime.ToString(System.Globalization.CultureInfo.InvariantCulture));
 		OnClose();
     }
 
