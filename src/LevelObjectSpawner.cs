@@ -9,7 +9,7 @@ public class LevelObjectSpawner : MonoBehaviour {
 
 		// Places the spawned object at this marker's position, rotation, scale and parent, then
 		// removes the marker, so it runs only once.
-		var instance = (GameObject)GameObject.Instantiate (spawn, transform.position, Quaternion.identity);
+		var instance = GameObject.Instantiate (spawn, transform.position, Quaternion.identity);
 		instance.transform.rotation = transform.rotation;
 		instance.transform.SetParent (parent);
 		instance.transform.localScale = transform.localScale;

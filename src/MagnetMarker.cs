@@ -7,7 +7,7 @@ public class MagnetMarker : MonoBehaviour
 	{
 		// The marker is replaced by the prefab with the same pose, scale and parent, then removes
 		// itself.
-		GameObject theObject = Instantiate(Resources.Load<GameObject>("Prefabs/MagnetPrefab"), transform.position, transform.rotation) as GameObject;
+		GameObject theObject = Instantiate(Resources.Load<GameObject>("Prefabs/MagnetPrefab"), transform.position, transform.rotation);
 		if (theObject != null)
 		{
 			theObject.transform.SetParent(transform.parent);

@@ -44,7 +44,7 @@ public class PigController : MonoBehaviour
             }
 
             //Reflect the player's velocity
-            Vector2 reflectVec = Vector2.Reflect((Vector2)otherRigid.velocity, (Vector2)collisionVec);
+            Vector2 reflectVec = Vector2.Reflect(otherRigid.velocity, collisionVec);
 
             // Only the direction of the reflection is kept, so every bounce pushes with the same
             // force of 300.

@@ -13,7 +13,7 @@ public class PlatformMarker : MonoBehaviour
 	{
 		// Scale is copied and the marker is destroyed either way. The platform is kept only if it
 		// has a driver, and Init runs before this object's Start.
-		GameObject theObject = Instantiate(Resources.Load<GameObject>("Prefabs/PlatformPrefab"), transform.position, transform.rotation) as GameObject;
+		GameObject theObject = Instantiate(Resources.Load<GameObject>("Prefabs/PlatformPrefab"), transform.position, transform.rotation);
 		if (theObject != null)
 		{
 			theObject.transform.SetParent(transform.parent);
