@@ -29,9 +29,9 @@ public class PortalDriver : MonoBehaviour {
   {
     Debug.Log("Searching for portal partner");
     GameObject[] portals = GameObject.FindGameObjectsWithTag("Portal");
-    foreach(GameObject obj in portals)
+    foreach(GameObject portal in portals)
     {
-      PortalDriver driver = obj.GetComponent<PortalDriver>();
+      PortalDriver driver = portal.GetComponent<PortalDriver>();
       if(driver == null)
       {
         continue;
