@@ -14,7 +14,7 @@ public class PlatformDriver : MonoBehaviour
 	public PlatformTheme[] Themes;
 
 	private PlatformType m_Type;
-    private SpriteRenderer m_Sprite;
+    private SpriteRenderer m_Renderer;
 	private BoxCollider2D m_Collider;
     private Rigidbody2D m_RB;
 	/// <summary>
@@ -32,7 +32,7 @@ public class PlatformDriver : MonoBehaviour
 	void Start () 
 	{
 		m_Collider = GetComponentInChildren<BoxCollider2D>();
-		m_Sprite = GetComponentInChildren<SpriteRenderer>();
+		m_Renderer = GetComponentInChildren<SpriteRenderer>();
 		m_RB = GetComponentInChildren<Rigidbody2D>();
 		SetSprite();
 		SetMaterial();
@@ -112,7 +112,7 @@ public class PlatformDriver : MonoBehaviour
 		{
 			if (theme.Theme == type)
 			{
-				m_Sprite.sprite = theme.ThemeSprite;
+				m_Renderer.sprite = theme.ThemeSprite;
 			}
 		}
 	}
