@@ -45,7 +45,7 @@ public class BlockDriver : MonoBehaviour {
                 if (Globals.Instance.StateMgr.State == PlayState.BUILDING || Globals.Instance.StateMgr.State == PlayState.TRAVELLING)
                 {
                     m_audioEnabled = false;
-                    AudioClip ClipToPlay = CollisionClips[(int)UnityEngine.Random.Range(0, CollisionClips.Length)];
+                    AudioClip ClipToPlay = CollisionClips[UnityEngine.Random.Range(0, CollisionClips.Length)];
                     m_audioSource.volume = Mathf.Min(collision.relativeVelocity.magnitude, 1.0f);
                     m_audioSource.PlayOneShot(ClipToPlay);
                     Invoke("EnableAudio", 0.5f);

@@ -160,7 +160,7 @@ public class BlockFactory
         m_ShellTemplate = blockTemplate;
         m_ShellType = type;
 
-        m_ShellObject = GameObject.Instantiate(m_ShellTemplate) as GameObject;
+        m_ShellObject = GameObject.Instantiate(m_ShellTemplate);
 
         Vector2 offset = Vector2.zero;
 
@@ -313,7 +313,7 @@ public class BlockFactory
             // whenever a shell is created or removed.
             if (CollisionCount < 1)
             {
-                GameObject NewBlockObject = (GameObject.Instantiate(m_ShellTemplate) as GameObject);
+                GameObject NewBlockObject = GameObject.Instantiate(m_ShellTemplate);
                 NewBlockObject.transform.localPosition = m_ShellObject.transform.localPosition;
 
                 var bodies = NewBlockObject.GetComponentsInChildren<Rigidbody2D>();

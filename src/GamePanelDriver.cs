@@ -80,7 +80,7 @@ public class GamePanelDriver : MonoBehaviour
 
         if (Globals.Instance.AdvertMgr.IsEnabled())
         {
-            GameObject Advert = Instantiate(AdvertPrefab, m_Canvas.transform.position, Quaternion.identity) as GameObject;
+            GameObject Advert = Instantiate(AdvertPrefab, m_Canvas.transform.position, Quaternion.identity);
             Advert.transform.SetParent(m_Canvas.transform, false);
 
             Advert.transform.position = m_Canvas.transform.position;
@@ -231,7 +231,7 @@ public class GamePanelDriver : MonoBehaviour
         // then centred on it.
         LeanTween.delayedCall(1f, () =>
         {
-            GameObject Victory = Instantiate(VictoryPrefab, m_Canvas.transform.position, Quaternion.identity) as GameObject;
+            GameObject Victory = Instantiate(VictoryPrefab, m_Canvas.transform.position, Quaternion.identity);
             Victory.transform.SetParent(m_Canvas.transform, false);
 
             Victory.transform.position = m_Canvas.transform.position;
