@@ -162,12 +162,10 @@ public class BlockFactory
 
         m_ShellObject = GameObject.Instantiate(m_ShellTemplate);
 
-        Vector2 offset = Vector2.zero;
-
         // The offset is the world height of half an inch of screen (Screen.dpi * 0.5 pixels), so
         // the shell appears above the finger rather than under it. At 320 dpi that is 160 pixels
         // higher.
-        offset = Camera.main.ScreenToWorldPoint(Position + new Vector2(0, Screen.dpi * 0.5f)) - Camera.main.ScreenToWorldPoint(Position);
+        Vector2 offset = Camera.main.ScreenToWorldPoint(Position + new Vector2(0, Screen.dpi * 0.5f)) - Camera.main.ScreenToWorldPoint(Position);
 
         Vector3 InitialPos = Camera.main.ScreenToWorldPoint(Position) + new Vector3(0, offset.y, 0);
         InitialPos.z = 5;

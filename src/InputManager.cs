@@ -190,7 +190,6 @@ public class InputManager : MonoBehaviour {
 		}
 
 		Vector2 sceenWeightedCenter = Vector2.zero;
-		Vector2 totalDelta = Vector2.zero;
 
 		int count = 0;
 		// Only the first two touches count, so a third finger does not move the centre.
@@ -256,7 +255,6 @@ public class InputManager : MonoBehaviour {
 
 			Vector3 worldDelta = worldWeightedCenter - lastWorldWeightedCenter;
 			Vector2 screenDelta = sceenWeightedCenter - m_PrevScreenPos;
-			totalDelta = screenDelta;
 
 			if(m_ContactMade && OnMove != null) OnMove(worldDelta, screenDelta, aveRadius - m_PrevRadius);
 			if(OnRawMove != null) OnRawMove(worldDelta, screenDelta, aveRadius - m_PrevRadius);
