@@ -170,7 +170,7 @@ public class GamePanelDriver : MonoBehaviour
                 CanvasGameDriver.SetButtonEnabled(TravelButton.gameObject, Globals.Instance.BlockMgr.BlocksPlaced());
 
                 ResetButton.gameObject.SetActive(true);
-                KeyInlay.gameObject.SetActive(true);
+                KeyInlay.SetActive(true);
 
                 StoreButton.gameObject.SetActive(Globals.Instance.TutorialMgr.ActiveTutorial != TutorialType.HOW_TO_PLAY);
 
@@ -336,7 +336,7 @@ public class GamePanelDriver : MonoBehaviour
         GameObject pauseObject = Instantiate(PausePrefab);
         pauseObject.transform.SetParent(m_Canvas.transform, false);
         KeyInlay.SetActive(false);
-        SlotPanel.gameObject.SetActive(false);
+        SlotPanel.SetActive(false);
 
         Globals.Instance.AnalyticsMgr.ChangeScreen("PAUSE");
     }
