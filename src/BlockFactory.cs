@@ -71,7 +71,7 @@ public class BlockFactory
 
     void OnStateChange(PlayState prevState, PlayState nextState)
     {
-        EnablePlacement((nextState == PlayState.BUILDING || nextState == PlayState.TRAVELLING));
+        EnablePlacement(nextState == PlayState.BUILDING || nextState == PlayState.TRAVELLING);
 
         // Moving from building to travelling drops the selection. Every state change discards any
         // shell in progress.
@@ -337,7 +337,7 @@ public class BlockFactory
                         {
                             // Kinematic bodies keep their own motion, so only dynamic bodies get
                             // the drag's momentum.
-                            if ((!body.isKinematic))
+                            if (!body.isKinematic)
                             {
                                 body.velocity = total / Time.deltaTime;
                             }

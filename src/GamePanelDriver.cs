@@ -147,8 +147,8 @@ public class GamePanelDriver : MonoBehaviour
         if (freebies != m_FreeTokens)
         {
             NotificationText.text = freebies.ToString();
-            NotificationImage.SetActive((freebies > 0));
-            NotificationText.gameObject.SetActive((freebies > 0));
+            NotificationImage.SetActive(freebies > 0);
+            NotificationText.gameObject.SetActive(freebies > 0);
         }
 
         m_FreeTokens = freebies;
