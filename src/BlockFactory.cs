@@ -71,7 +71,7 @@ public class BlockFactory
 
     void OnStateChange(PlayState prevState, PlayState nextState)
     {
-        EnablePlacement((nextState == PlayState.BUILDING || nextState == PlayState.TRAVELLING));
+        EnablePlacement(nextState == PlayState.BUILDING || nextState == PlayState.TRAVELLING);
 
         // Moving from building to travelling drops the selection. Every state change discards any
         // shell in progress.
@@ -160,14 +160,12 @@ public class BlockFactory
         m_ShellTemplate = blockTemplate;
         m_ShellType = type;
 
-        m_ShellObject = GameObject.Instantiate(m_ShellTemplate) as GameObject;
-
-        Vector2 offset = Vector2.zero;
+        m_ShellObject = GameObject.Instantiate(m_ShellTemplate);
 
         // The offset is the world height of half an inch of screen (Screen.dpi * 0.5 pixels), so
         // the shell appears above the finger rather than under it. At 320 dpi that is 160 pixels
         // higher.
-        offset = Camera.main.ScreenToWorldPoint(Position + new Vector2(0, Screen.dpi * 0.5f)) - Camera.main.ScreenToWorldPoint(Position);
+        Vector2 offset = Camera.main.ScreenToWorldPoint(Position + new Vector2(0, Screen.dpi * 0.5f)) - Camera.main.ScreenToWorldPoint(Position);
 
         Vector3 InitialPos = Camera.main.ScreenToWorldPoint(Position) + new Vector3(0, offset.y, 0);
         InitialPos.z = 5;
@@ -313,7 +311,7 @@ public class BlockFactory
             // whenever a shell is created or removed.
             if (CollisionCount < 1)
             {
-                GameObject NewBlockObject = (GameObject.Instantiate(m_ShellTemplate) as GameObject);
+                GameObject NewBlockObject = GameObject.Instantiate(m_ShellTemplate);
                 NewBlockObject.transform.localPosition = m_ShellObject.transform.localPosition;
 
                 var bodies = NewBlockObject.GetComponentsInChildren<Rigidbody2D>();
@@ -339,7 +337,7 @@ public class BlockFactory
                         {
                             // Kinematic bodies keep their own motion, so only dynamic bodies get
                             // the drag's momentum.
-                            if ((!body.isKinematic))
+                            if (!body.isKinematic)
                             {
                                 body.velocity = total / Time.deltaTime;
                             }

@@ -80,7 +80,7 @@ public class GamePanelDriver : MonoBehaviour
 
         if (Globals.Instance.AdvertMgr.IsEnabled())
         {
-            GameObject Advert = Instantiate(AdvertPrefab, m_Canvas.transform.position, Quaternion.identity) as GameObject;
+            GameObject Advert = Instantiate(AdvertPrefab, m_Canvas.transform.position, Quaternion.identity);
             Advert.transform.SetParent(m_Canvas.transform, false);
 
             Advert.transform.position = m_Canvas.transform.position;
@@ -147,8 +147,8 @@ public class GamePanelDriver : MonoBehaviour
         if (freebies != m_FreeTokens)
         {
             NotificationText.text = freebies.ToString();
-            NotificationImage.SetActive((freebies > 0));
-            NotificationText.gameObject.SetActive((freebies > 0));
+            NotificationImage.SetActive(freebies > 0);
+            NotificationText.gameObject.SetActive(freebies > 0);
         }
 
         m_FreeTokens = freebies;
@@ -170,7 +170,7 @@ public class GamePanelDriver : MonoBehaviour
                 CanvasGameDriver.SetButtonEnabled(TravelButton.gameObject, Globals.Instance.BlockMgr.BlocksPlaced());
 
                 ResetButton.gameObject.SetActive(true);
-                KeyInlay.gameObject.SetActive(true);
+                KeyInlay.SetActive(true);
 
                 StoreButton.gameObject.SetActive(Globals.Instance.TutorialMgr.ActiveTutorial != TutorialType.HOW_TO_PLAY);
 
@@ -231,7 +231,7 @@ public class GamePanelDriver : MonoBehaviour
         // then centred on it.
         LeanTween.delayedCall(1f, () =>
         {
-            GameObject Victory = Instantiate(VictoryPrefab, m_Canvas.transform.position, Quaternion.identity) as GameObject;
+            GameObject Victory = Instantiate(VictoryPrefab, m_Canvas.transform.position, Quaternion.identity);
             Victory.transform.SetParent(m_Canvas.transform, false);
 
             Victory.transform.position = m_Canvas.transform.position;
@@ -336,7 +336,7 @@ public class GamePanelDriver : MonoBehaviour
         GameObject pauseObject = Instantiate(PausePrefab);
         pauseObject.transform.SetParent(m_Canvas.transform, false);
         KeyInlay.SetActive(false);
-        SlotPanel.gameObject.SetActive(false);
+        SlotPanel.SetActive(false);
 
         Globals.Instance.AnalyticsMgr.ChangeScreen("PAUSE");
     }
