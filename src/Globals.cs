@@ -58,7 +58,6 @@ public class Globals : MonoBehaviour {
 	/// parsed the version first.
 	/// </summary>
 	public static BuildType GetBuildType(string target) {
-		TextAsset version = (TextAsset)Resources.Load ("Version", typeof(TextAsset));
 		string[] nums = target.Split('.');
 
 		int targetVersionMajor = int.Parse(nums[0]);
