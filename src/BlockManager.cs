@@ -158,9 +158,7 @@ public class BlockManager : MonoBehaviour
 
 						if ( buildTypeNode != null )
 						{
-							string buildNumber = buildTypeNode.InnerText;
-
-							switch( Globals.GetBuildType( buildNumber ))
+							switch( Globals.GetBuildType( buildTypeNode.InnerText ))
 							{
 							case BuildType.DEV:
 								m_ForceDev = true;

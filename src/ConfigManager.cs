@@ -170,8 +170,7 @@ public class ConfigManager : MonoBehaviour
 						XmlNode buildNode = xmlDoc.SelectSingleNode( "//live_build" + PlatformSuffix );
 						if( buildNode != null )
 						{
-							string buildType = buildNode.InnerText;
-							switch( Globals.GetBuildType( buildType ) )
+							switch( Globals.GetBuildType( buildNode.InnerText ) )
 							{
 							case BuildType.DEV:
 								m_ForceDev = true;

@@ -260,8 +260,7 @@ public class ProgressManager : MonoBehaviour
 					XmlNode liveBuildNode = xmlDoc.SelectSingleNode("//live_build" + ConfigManager.PlatformSuffix);
 					if (liveBuildNode != null)
 					{
-						string oppBuildType = liveBuildNode.InnerText;
-						switch (Globals.GetBuildType(oppBuildType))
+						switch (Globals.GetBuildType(liveBuildNode.InnerText))
 						{
 							case BuildType.DEV:
 								// New dev build, dev levels
