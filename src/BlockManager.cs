@@ -345,7 +345,7 @@ public class BlockManager : MonoBehaviour
 			{
 				int rand = i*3;
 
-				GameObject objExplosion = Instantiate(ExplosionPrefab, m_CurrentBlocks[rand].transform.position, Quaternion.identity) as GameObject;
+				GameObject objExplosion = Instantiate(ExplosionPrefab, m_CurrentBlocks[rand].transform.position, Quaternion.identity);
 				LeanTween.delayedCall(2f,()=>{Destroy(objExplosion);});
 			}
 		}

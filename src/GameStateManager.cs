@@ -25,7 +25,7 @@ public class GameStateManager : MonoBehaviour {
 		// Entering TRAVELLING spawns a fresh player and begins recording before listeners are
 		// notified, so they can rely on both.
 		if (nextState == PlayState.TRAVELLING) {
-			m_PlayerObject = (GameObject)Instantiate(Globals.Instance.PlayerPrefab);
+			m_PlayerObject = Instantiate(Globals.Instance.PlayerPrefab);
 			m_PlayerObject.SetActive(true);
 
 			Everyplay.StartRecording ();

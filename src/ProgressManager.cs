@@ -658,7 +658,7 @@ public class ProgressManager : MonoBehaviour
 			throw new UnityException("Couldn't load level: '" + filename + "'");
 		}
 		
-		m_LoadedLevel = ((GameObject)Instantiate(b)).GetComponent<LevelTemplate>();
+		m_LoadedLevel = Instantiate(b).GetComponent<LevelTemplate>();
 		//Hack to make sure car is at position 0,0
 		m_LoadedLevel.transform.position = Vector3.zero;
 
@@ -706,7 +706,7 @@ public class ProgressManager : MonoBehaviour
 			Transform cExtent = m_LoadedLevel.transform.FindChild("CameraExtents").transform;
 
     		GameObject d = Resources.Load(envName) as GameObject;
-			m_chapterEnvironment = (GameObject)Instantiate(d);
+			m_chapterEnvironment = Instantiate(d);
 			m_chapterEnvironment.transform.position = new Vector3(cExtent.position.x, cExtent.position.y, 0.0f);
 			m_chapterEnvironment.transform.localScale = cExtent.localScale;
 		}
