@@ -86,8 +86,8 @@ public class ProgressManager : MonoBehaviour
 		PlayerPrefs.SetInt("stars", LifetimeStars);
 		try
 		{
-			string ssPAth = Application.persistentDataPath;
-			using (FileStream fs = new FileStream(System.IO.Path.Combine(ssPAth, "progress.dat"), FileMode.Create, FileAccess.Write))
+			string path = Application.persistentDataPath;
+			using (FileStream fs = new FileStream(System.IO.Path.Combine(path, "progress.dat"), FileMode.Create, FileAccess.Write))
 			{
 				IFormatter formatter = new BinaryFormatter();
 				formatter.Serialize(fs, ProgressRecord);
@@ -108,10 +108,10 @@ public class ProgressManager : MonoBehaviour
 		ProgressRecord.Clear();
 		try
 		{
-			string ssPAth = Application.persistentDataPath;
-            if (!File.Exists(System.IO.Path.Combine(ssPAth, "progress.dat")))
-                File.Create(System.IO.Path.Combine(ssPAth, "progress.dat")).Close();
-            using (FileStream fs = new FileStream(System.IO.Path.Combine(ssPAth, "progress.dat"), FileMode.Open, FileAccess.Read))
+			string path = Application.persistentDataPath;
+            if (!File.Exists(System.IO.Path.Combine(path, "progress.dat")))
+                File.Create(System.IO.Path.Combine(path, "progress.dat")).Close();
+            using (FileStream fs = new FileStream(System.IO.Path.Combine(path, "progress.dat"), FileMode.Open, FileAccess.Read))
             {
 				IFormatter formatter = new BinaryFormatter();
 				if (fs.Length != 0)
@@ -199,10 +199,10 @@ public class ProgressManager : MonoBehaviour
 		{
 			try
 			{
-				string ssPAth = Application.persistentDataPath;
-				if (!File.Exists(System.IO.Path.Combine(ssPAth, "leveldefinitions.dat")))
-					File.Create(System.IO.Path.Combine(ssPAth, "leveldefinitions.dat")).Close();
-				using (FileStream fs = new FileStream(System.IO.Path.Combine(ssPAth, "leveldefinitions.dat"), FileMode.Open, FileAccess.Read))
+				string path = Application.persistentDataPath;
+				if (!File.Exists(System.IO.Path.Combine(path, "leveldefinitions.dat")))
+					File.Create(System.IO.Path.Combine(path, "leveldefinitions.dat")).Close();
+				using (FileStream fs = new FileStream(System.IO.Path.Combine(path, "leveldefinitions.dat"), FileMode.Open, FileAccess.Read))
 				{
 					IFormatter formatter = new BinaryFormatter();
 					if (fs.Length != 0)
@@ -374,8 +374,8 @@ public class ProgressManager : MonoBehaviour
 	{
 		try
 		{
-			string ssPAth = Application.persistentDataPath;
-			using (FileStream fs = new FileStream(System.IO.Path.Combine(ssPAth, "leveldefinitions.dat"), FileMode.Create, FileAccess.Write))
+			string path = Application.persistentDataPath;
+			using (FileStream fs = new FileStream(System.IO.Path.Combine(path, "leveldefinitions.dat"), FileMode.Create, FileAccess.Write))
 			{
 				IFormatter formatter = new BinaryFormatter();
 				formatter.Serialize(fs, m_ChapterDefinitions);
@@ -652,13 +652,13 @@ public class ProgressManager : MonoBehaviour
 
 		string filename = "levels/stage" + m_CurrentChapter + "/level" + m_CurrentChapter + "_" + m_CurrentLevel;	
 
-		GameObject b = Resources.Load(filename) as GameObject;
-		if(b == null)
+		GameObject levelPrefab = Resources.Load(filename) as GameObject;
+		if(levelPrefab == null)
 		{
 			throw new UnityException("Couldn't load level: '" + filename + "'");
 		}
 		
-		m_LoadedLevel = Instantiate(b).GetComponent<LevelTemplate>();
+		m_LoadedLevel = Instantiate(levelPrefab).GetComponent<LevelTemplate>();
 		//Hack to make sure car is at position 0,0
 		m_LoadedLevel.transform.position = Vector3.zero;
 
@@ -705,8 +705,8 @@ public class ProgressManager : MonoBehaviour
 		{
 			Transform cExtent = m_LoadedLevel.transform.FindChild("CameraExtents").transform;
 
-    		GameObject d = Resources.Load(envName) as GameObject;
-			m_chapterEnvironment = Instantiate(d);
+    		GameObject environmentPrefab = Resources.Load(envName) as GameObject;
+			m_chapterEnvironment = Instantiate(environmentPrefab);
 			m_chapterEnvironment.transform.position = new Vector3(cExtent.position.x, cExtent.position.y, 0.0f);
 			m_chapterEnvironment.transform.localScale = cExtent.localScale;
 		}
