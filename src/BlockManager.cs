@@ -343,9 +343,9 @@ public class BlockManager : MonoBehaviour
 
 			for( int i = 0; i < quantity; ++i )
 			{
-				int rand = i*3;
+				int index = i*3;
 
-				GameObject objExplosion = Instantiate(ExplosionPrefab, m_CurrentBlocks[rand].transform.position, Quaternion.identity);
+				GameObject objExplosion = Instantiate(ExplosionPrefab, m_CurrentBlocks[index].transform.position, Quaternion.identity);
 				LeanTween.delayedCall(2f,()=>{Destroy(objExplosion);});
 			}
 		}
