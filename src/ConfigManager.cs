@@ -143,7 +143,7 @@ public class ConfigManager : MonoBehaviour
 
 	private void PollResponse()
 	{
-		// Parsing waits until the game is in GAMEPLAY or the HOW_TO_PLAY tutorial is active, so a
+		// Parsing waits until the game is in BUILDING or the HOW_TO_PLAY tutorial is active, so a
 		// finished download can sit unparsed over several polls; the later isDone check repeats
 		// one already made here.
 		if( m_AwaitingData && m_ConfigRequest.isDone && !m_DataReceived &&
