@@ -79,7 +79,7 @@ public class CanvasGameDriver : MonoBehaviour
         // frame are not seen here.
         Globals.Instance.StateMgr.OnStateChange += OnStateChange;
 
-        GameObject newPanel = (GameObject)Instantiate( TitlePrefab, m_Canvas.transform.position, Quaternion.identity );
+        GameObject newPanel = Instantiate( TitlePrefab, m_Canvas.transform.position, Quaternion.identity );
         newPanel.transform.SetParent( m_Canvas.transform, false );
         newPanel.transform.position = m_Canvas.transform.position;
         // Putting the title panel first in sibling order draws it beneath any later children of
@@ -130,7 +130,7 @@ public class CanvasGameDriver : MonoBehaviour
         
         DestroyAllChildren();
 
-        GameObject newPanel = (GameObject)Instantiate(TitlePrefab, m_Canvas.transform.position, Quaternion.identity);
+        GameObject newPanel = Instantiate(TitlePrefab, m_Canvas.transform.position, Quaternion.identity);
         newPanel.transform.SetParent(m_Canvas.transform, false);
         newPanel.transform.position = m_Canvas.transform.position;
     }
@@ -170,7 +170,7 @@ public class CanvasGameDriver : MonoBehaviour
 
         Globals.Instance.SoundEffects.TapButton();
 
-        GameObject newPanel = (GameObject)Instantiate( nextPanelPrefab, m_Canvas.transform.position, Quaternion.identity );
+        GameObject newPanel = Instantiate( nextPanelPrefab, m_Canvas.transform.position, Quaternion.identity );
         newPanel.transform.SetParent( m_Canvas.transform, false );
         newPanel.transform.position = m_Canvas.transform.position;
 
@@ -233,7 +233,7 @@ public class CanvasGameDriver : MonoBehaviour
                 midCallback();
             }
 
-            GameObject newPanel = (GameObject)Instantiate( nextPanelPrefab, m_Canvas.transform.position, Quaternion.identity );
+            GameObject newPanel = Instantiate( nextPanelPrefab, m_Canvas.transform.position, Quaternion.identity );
             newPanel.transform.SetParent( m_Canvas.transform, false );
             newPanel.transform.position = m_Canvas.transform.position;  
             newPanel.GetComponent<RectTransform>().SetAsFirstSibling();
@@ -290,7 +290,7 @@ public class CanvasGameDriver : MonoBehaviour
         tempCanvas.GetComponent<Canvas>().sortingOrder = 3;
         tempCanvas.transform.SetParent( null );
 
-        GameObject nextScreen = (GameObject)Instantiate( nextPanelPrefab, tempCanvas.transform.position, Quaternion.identity );
+        GameObject nextScreen = Instantiate( nextPanelPrefab, tempCanvas.transform.position, Quaternion.identity );
         nextScreen.transform.SetParent( tempCanvas.transform, false );
         nextScreen.transform.position = tempCanvas.transform.position;
 
@@ -363,7 +363,7 @@ public class CanvasGameDriver : MonoBehaviour
         m_ShopCanvas.GetComponent<Canvas>().sortingOrder = 2;
         m_ShopCanvas.transform.SetParent( null );
 
-        GameObject newPanel = (GameObject)Instantiate( LifeShopPrefab, m_ShopCanvas.transform.position, Quaternion.identity );
+        GameObject newPanel = Instantiate( LifeShopPrefab, m_ShopCanvas.transform.position, Quaternion.identity );
         newPanel.transform.SetParent( m_ShopCanvas.transform, false );
         newPanel.transform.position = m_ShopCanvas.transform.position;
 
@@ -390,7 +390,7 @@ public class CanvasGameDriver : MonoBehaviour
 		m_RatingCanvas.GetComponent<Canvas>().sortingOrder = 3;
 		m_RatingCanvas.transform.SetParent (null);
 
-		GameObject newPanel = (GameObject)Instantiate (RatingPrefab);
+		GameObject newPanel = Instantiate (RatingPrefab);
 		newPanel.transform.SetParent (m_RatingCanvas.transform, false);
 		newPanel.transform.position = m_RatingCanvas.transform.position;
 	}
@@ -425,7 +425,7 @@ public class CanvasGameDriver : MonoBehaviour
             m_ShopCanvas.transform.SetParent( null );
         }
 
-        m_PurchasingPanel = (GameObject)Instantiate( PurchasingPrefab, m_ShopCanvas.transform.position, Quaternion.identity );
+        m_PurchasingPanel = Instantiate( PurchasingPrefab, m_ShopCanvas.transform.position, Quaternion.identity );
         m_PurchasingPanel.transform.SetParent( m_ShopCanvas.transform, false );
         m_PurchasingPanel.transform.position = m_ShopCanvas.transform.position;
 
@@ -476,7 +476,7 @@ public class CanvasGameDriver : MonoBehaviour
                     m_ShopCanvas.transform.SetParent(null);
                 }
 
-                m_PurchasingPanel = (GameObject)Instantiate(PurchasingPrefab, m_ShopCanvas.transform.position, Quaternion.identity);
+                m_PurchasingPanel = Instantiate(PurchasingPrefab, m_ShopCanvas.transform.position, Quaternion.identity);
                 m_PurchasingPanel.transform.SetParent(m_ShopCanvas.transform, false);
                 m_PurchasingPanel.transform.position = m_ShopCanvas.transform.position;
             }

@@ -38,10 +38,10 @@ public class ChapterPanelDriver : MonoBehaviour
 		m_Canvas = transform.parent.gameObject.GetComponent<Canvas>();
 
 		// A throwaway button is made just to read its size, then destroyed.
-		GameObject buttonHolder = (GameObject)GameObject.Instantiate( buttonTemplate );
+		GameObject buttonHolder = GameObject.Instantiate( buttonTemplate );
 		RectTransform buttonRect = buttonHolder.GetComponent<RectTransform>();
 
-		float hlgSpacing = (float)contentPanel.GetComponent<HorizontalLayoutGroup>().spacing;
+		float hlgSpacing = contentPanel.GetComponent<HorizontalLayoutGroup>().spacing;
 
 		RectTransform contentRect = contentPanel.GetComponent<RectTransform>();
 		// Width is the sum of the button widths plus the gaps. For example, 3 chapters of 200 wide
@@ -55,7 +55,7 @@ public class ChapterPanelDriver : MonoBehaviour
 
 		for ( int i = 0; i < Globals.Instance.ProgressMgr.TotalChapters; ++i )
 		{
-			GameObject newObj = (GameObject)Instantiate ( buttonTemplate );
+			GameObject newObj = Instantiate ( buttonTemplate );
 			newObj.transform.SetParent ( contentPanel.transform, false ); // setting parent
 
 			// The per-iteration local gives each listener its own chapter number rather than the

@@ -33,7 +33,7 @@ public class InitialPanelDriver : MonoBehaviour
         // Sets MENU before the level select is built, then removes this panel.
         Globals.Instance.StateMgr.SetState(PlayState.MENU);
 
-        GameObject LevelSelect = Instantiate(LevelSelectPrefab, m_Canvas.transform.position, Quaternion.identity) as GameObject;
+        GameObject LevelSelect = Instantiate(LevelSelectPrefab, m_Canvas.transform.position, Quaternion.identity);
         LevelSelect.transform.SetParent(m_Canvas.transform, false);
 
         LevelSelect.transform.position = m_Canvas.transform.position;
@@ -43,7 +43,7 @@ public class InitialPanelDriver : MonoBehaviour
 
     void OnChest()
     {
-        GameObject Pause = Instantiate(PausePrefab, m_Canvas.transform.position, Quaternion.identity) as GameObject;
+        GameObject Pause = Instantiate(PausePrefab, m_Canvas.transform.position, Quaternion.identity);
         Pause.transform.SetParent(m_Canvas.transform, false);
 
         Pause.transform.position = m_Canvas.transform.position;

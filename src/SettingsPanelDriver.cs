@@ -90,7 +90,7 @@ public class SettingsPanelDriver : MonoBehaviour
 		Canvas canvas = GameObject.Find ("CanvasGame").GetComponent<Canvas>();
 
 		// The panel is parented with worldPositionStays false and then centred on the canvas.
-		GameObject storePanel = (GameObject)Instantiate(LanguagePrefab, canvas.transform.position, Quaternion.identity);
+		GameObject storePanel = Instantiate(LanguagePrefab, canvas.transform.position, Quaternion.identity);
         storePanel.transform.SetParent(canvas.transform, false);
 		storePanel.transform.position = canvas.transform.position;
 	}

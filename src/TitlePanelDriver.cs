@@ -119,7 +119,7 @@ public class TitlePanelDriver : MonoBehaviour
 
 	public void OpenSettings()
 	{
-		GameObject storePanel = (GameObject)Instantiate(SettingsPrefab, m_Canvas.transform.position, Quaternion.identity);
+		GameObject storePanel = Instantiate(SettingsPrefab, m_Canvas.transform.position, Quaternion.identity);
         storePanel.transform.SetParent(m_Canvas.transform, false);
 		storePanel.transform.position = m_Canvas.transform.position;
 	}
