@@ -13,10 +13,10 @@ public class ChapterGrid : MonoBehaviour
 		// themselves in Init.
 		for (int i = 0; i < 8; ++i)
 		{
-			GameObject obj = GameObject.Instantiate (buttonTemplate);
-			obj.SetActive(true);
-			obj.transform.SetParent (hostTrans);
-			ChapterButtonDriver driver = obj.GetComponent<ChapterButtonDriver> ();
+			GameObject chapterButton = GameObject.Instantiate (buttonTemplate);
+			chapterButton.SetActive(true);
+			chapterButton.transform.SetParent (hostTrans);
+			ChapterButtonDriver driver = chapterButton.GetComponent<ChapterButtonDriver> ();
 			if (driver != null)
 			{
 				driver.Init (i+1);

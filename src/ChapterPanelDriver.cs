@@ -117,11 +117,11 @@ public class ChapterPanelDriver : MonoBehaviour
 			return;
 		}
 
-		var test = GetComponentInParent<CanvasGameDriver>();
+		var canvasDriver = GetComponentInParent<CanvasGameDriver>();
 
-		if( test != null )
+		if( canvasDriver != null )
 		{
-			test.OpenLifeShop( null );
+			canvasDriver.OpenLifeShop( null );
 		}
 	}
 }

@@ -84,9 +84,9 @@ public class RatingPanelDriver : MonoBehaviour
 		CanvasGameDriver.Current.OnRatingClosed();
     }
 
-    private void OnStateChange(PlayState prevStage, PlayState nextStage)
+    private void OnStateChange(PlayState prevState, PlayState nextState)
     {
-        if(nextStage != PlayState.MENU)
+        if(nextState != PlayState.MENU)
         {
             OnClose();
         }

@@ -90,9 +90,9 @@ public class SettingsPanelDriver : MonoBehaviour
 		Canvas canvas = GameObject.Find ("CanvasGame").GetComponent<Canvas>();
 
 		// The panel is parented with worldPositionStays false and then centred on the canvas.
-		GameObject storePanel = Instantiate(LanguagePrefab, canvas.transform.position, Quaternion.identity);
-        storePanel.transform.SetParent(canvas.transform, false);
-		storePanel.transform.position = canvas.transform.position;
+		GameObject languagePanel = Instantiate(LanguagePrefab, canvas.transform.position, Quaternion.identity);
+        languagePanel.transform.SetParent(canvas.transform, false);
+		languagePanel.transform.position = canvas.transform.position;
 	}
 
 	public void OnClose()

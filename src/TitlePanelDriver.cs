@@ -119,9 +119,9 @@ public class TitlePanelDriver : MonoBehaviour
 
 	public void OpenSettings()
 	{
-		GameObject storePanel = Instantiate(SettingsPrefab, m_Canvas.transform.position, Quaternion.identity);
-        storePanel.transform.SetParent(m_Canvas.transform, false);
-		storePanel.transform.position = m_Canvas.transform.position;
+		GameObject settingsPanel = Instantiate(SettingsPrefab, m_Canvas.transform.position, Quaternion.identity);
+        settingsPanel.transform.SetParent(m_Canvas.transform, false);
+		settingsPanel.transform.position = m_Canvas.transform.position;
 	}
 
     public void DEBUGFireKochavaEvent()
