@@ -127,10 +127,10 @@ public class LevelPanelDriver : MonoBehaviour, IPointerUpHandler, IPointerDownHa
 		// Stays -1 when no later chapter still needs stars, which hides the unlock target marker
 		// below.
 		int targetStars = -1;
-		int newStars = 0;
+		int unlockStars = 0;
 		// Bar scale assumes two stars per level, independent of StarsPerLevel used in the text
 		// above.
-		int chapterLevels = Globals.Instance.ProgressMgr.LevelsInChapter(Globals.Instance.ProgressMgr.CurrentChapter) * 2;
+		int maxChapterStars = Globals.Instance.ProgressMgr.LevelsInChapter(Globals.Instance.ProgressMgr.CurrentChapter) * 2;
 		for (int i = Globals.Instance.ProgressMgr.CurrentChapter + 1; i <= Globals.Instance.ProgressMgr.TotalChapters; ++i)
 		{
 			ChapterDefinition definition;
@@ -140,28 +140,28 @@ public class LevelPanelDriver : MonoBehaviour, IPointerUpHandler, IPointerDownHa
 			// point.
 			if (definition.StarsNeeded > Globals.Instance.ProgressMgr.LifetimeStars - Globals.Instance.ProgressMgr.NewStarsLastLevel)
 			{
-				newStars = definition.StarsNeeded;
-				targetStars = newStars + Globals.Instance.ProgressMgr.NewStarsLastLevel - Globals.Instance.ProgressMgr.LifetimeStars;
+				unlockStars = definition.StarsNeeded;
+				targetStars = unlockStars + Globals.Instance.ProgressMgr.NewStarsLastLevel - Globals.Instance.ProgressMgr.LifetimeStars;
 				break;
 			}
 		}
 
 		//if we have earnt safe amt of stars but not reached unlock amt yet, then calculate percentage achieved
-		if (Globals.Instance.ProgressMgr.GetChapterStarsObtained() - Globals.Instance.ProgressMgr.NewStarsLastLevel < chapterLevels &&
-			targetStars > 0 && targetStars <= (chapterLevels + Globals.Instance.ProgressMgr.NewStarsLastLevel) - Globals.Instance.ProgressMgr.GetChapterStarsObtained())
+		if (Globals.Instance.ProgressMgr.GetChapterStarsObtained() - Globals.Instance.ProgressMgr.NewStarsLastLevel < maxChapterStars &&
+			targetStars > 0 && targetStars <= (maxChapterStars + Globals.Instance.ProgressMgr.NewStarsLastLevel) - Globals.Instance.ProgressMgr.GetChapterStarsObtained())
 		{
 			// Marker position along the bar as a fraction of the chapter's bar scale, then
 			// converted to pixels of the mask width.
-			float percent = (float)(newStars + Globals.Instance.ProgressMgr.GetChapterStarsObtained() - Globals.Instance.ProgressMgr.LifetimeStars) / (float)chapterLevels;
+			float percent = (float)(unlockStars + Globals.Instance.ProgressMgr.GetChapterStarsObtained() - Globals.Instance.ProgressMgr.LifetimeStars) / (float)maxChapterStars;
 
 			rectTarget.anchoredPosition = new Vector2((rectMask.rect.width * percent),0f);
             rectTarget.gameObject.SetActive(true);
             
 			// The unlock animation plays only when the stars from the last level crossed the
 			// threshold: met now, but not met before those stars.
-			if (newStars <= Globals.Instance.ProgressMgr.LifetimeStars)
+			if (unlockStars <= Globals.Instance.ProgressMgr.LifetimeStars)
 			{
-				if (newStars > Globals.Instance.ProgressMgr.LifetimeStars - Globals.Instance.ProgressMgr.NewStarsLastLevel)
+				if (unlockStars > Globals.Instance.ProgressMgr.LifetimeStars - Globals.Instance.ProgressMgr.NewStarsLastLevel)
 				{
 					//animates chapter unlocked text in
 					unlockText.gameObject.SetActive(true);
@@ -192,7 +192,7 @@ public class LevelPanelDriver : MonoBehaviour, IPointerUpHandler, IPointerDownHa
 		
 		float percentage = 0f;
 
-		percentage = (float)(Globals.Instance.ProgressMgr.GetChapterStarsObtained(Globals.Instance.ProgressMgr.CurrentChapter)) / (float)chapterLevels;
+		percentage = (float)(Globals.Instance.ProgressMgr.GetChapterStarsObtained(Globals.Instance.ProgressMgr.CurrentChapter)) / (float)maxChapterStars;
 		
 		// No animation when arriving without a played level or with no new stars; the bar is set
 		// directly.
@@ -205,7 +205,7 @@ public class LevelPanelDriver : MonoBehaviour, IPointerUpHandler, IPointerDownHa
 			float smallPercentage = 0f;
 			// Bar starts at the fill it had before the last level's stars, then tweens up to the
 			// current fill.
-			smallPercentage = (float)(Globals.Instance.ProgressMgr.GetChapterStarsObtained(Globals.Instance.ProgressMgr.CurrentChapter) - Globals.Instance.ProgressMgr.NewStarsLastLevel) / (float)chapterLevels;
+			smallPercentage = (float)(Globals.Instance.ProgressMgr.GetChapterStarsObtained(Globals.Instance.ProgressMgr.CurrentChapter) - Globals.Instance.ProgressMgr.NewStarsLastLevel) / (float)maxChapterStars;
 
 			ProgressBar.fillAmount = smallPercentage;
 			
