@@ -54,7 +54,6 @@ public class ChapterButtonDriver : MonoBehaviour
         // Appends to the header text, so calling Init twice on one button adds the number twice.
         HeaderText.text += " " + chapter;
 
-        Image button = this.gameObject.GetComponent<Image>();
         switch (m_State)
         {
             case ProgressState.LOCKED:

@@ -48,8 +48,7 @@ public class ChapterPanelDriver : MonoBehaviour
 		// with 20 spacing gives 600 + 40 = 640.
 		contentRect.sizeDelta = new Vector2( ( buttonRect.sizeDelta.x * Globals.Instance.ProgressMgr.TotalChapters ) + ( hlgSpacing * ( Globals.Instance.ProgressMgr.TotalChapters - 1 ) ), buttonRect.sizeDelta.y + hlgSpacing );
 
-		RectTransform innerContent = contentPanel.GetComponent<RectTransform>();
-		innerContent.anchorMin = new Vector2( 0f, contentPanel.GetComponent<RectTransform>().anchorMin.y );
+		contentRect.anchorMin = new Vector2( 0f, contentRect.anchorMin.y );
 
 		GameObject.Destroy( buttonHolder );
 
