@@ -40,7 +40,7 @@ public class AudioLibrary : MonoBehaviour
 		}
 		set
 		{
-			PlayerPrefs.SetInt("sfx_enabled", (!value) ? 0 : 1);
+			PlayerPrefs.SetInt("sfx_enabled", value ? 1 : 0);
 		}
 	}
 
