@@ -38,24 +38,23 @@ public class ChapterPanelDriver : MonoBehaviour
 		m_Canvas = transform.parent.gameObject.GetComponent<Canvas>();
 
 		// A throwaway button is made just to read its size, then destroyed.
-		GameObject buttonHolder = (GameObject)GameObject.Instantiate( buttonTemplate );
+		GameObject buttonHolder = GameObject.Instantiate( buttonTemplate );
 		RectTransform buttonRect = buttonHolder.GetComponent<RectTransform>();
 
-		float hlgSpacing = (float)contentPanel.GetComponent<HorizontalLayoutGroup>().spacing;
+		float hlgSpacing = contentPanel.GetComponent<HorizontalLayoutGroup>().spacing;
 
 		RectTransform contentRect = contentPanel.GetComponent<RectTransform>();
 		// Width is the sum of the button widths plus the gaps. For example, 3 chapters of 200 wide
 		// with 20 spacing gives 600 + 40 = 640.
 		contentRect.sizeDelta = new Vector2( ( buttonRect.sizeDelta.x * Globals.Instance.ProgressMgr.TotalChapters ) + ( hlgSpacing * ( Globals.Instance.ProgressMgr.TotalChapters - 1 ) ), buttonRect.sizeDelta.y + hlgSpacing );
 
-		RectTransform innerContent = contentPanel.GetComponent<RectTransform>();
-		innerContent.anchorMin = new Vector2( 0f, contentPanel.GetComponent<RectTransform>().anchorMin.y );
+		contentRect.anchorMin = new Vector2( 0f, contentRect.anchorMin.y );
 
 		GameObject.Destroy( buttonHolder );
 
 		for ( int i = 0; i < Globals.Instance.ProgressMgr.TotalChapters; ++i )
 		{
-			GameObject newObj = (GameObject)Instantiate ( buttonTemplate );
+			GameObject newObj = Instantiate ( buttonTemplate );
 			newObj.transform.SetParent ( contentPanel.transform, false ); // setting parent
 
 			// The per-iteration local gives each listener its own chapter number rather than the
@@ -117,11 +116,11 @@ public class ChapterPanelDriver : MonoBehaviour
 			return;
 		}
 
-		var test = GetComponentInParent<CanvasGameDriver>();
+		var canvasDriver = GetComponentInParent<CanvasGameDriver>();
 
-		if( test != null )
+		if( canvasDriver != null )
 		{
-			test.OpenLifeShop( null );
+			canvasDriver.OpenLifeShop( null );
 		}
 	}
 }
