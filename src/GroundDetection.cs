@@ -54,15 +54,15 @@ public class GroundDetection : MonoBehaviour {
 			InContact = true;
 		}
 
-		bool leftger = false;
-		bool rightger = false;
+		bool contactOnRight = false;
+		bool contactOnLeft = false;
 
 		foreach (var hit in hits) {
 			var leg = new Vector3 (hit.point.x, hit.point.y) - (transform.position + m_ColliderOffset);
-			var l = Vector2.Angle (Vector2.down, leg);
+			var angle = Vector2.Angle (Vector2.down, leg);
 			// Any contact within InclineThreshold degrees of straight down counts as floor and
 			// ends the check.
-			if (l < InclineThreshold) {
+			if (angle < InclineThreshold) {
 				Grounded = true;
 				m_CanJump = true;
 				return;
@@ -70,13 +70,13 @@ public class GroundDetection : MonoBehaviour {
 
 			// Sorts steeper contacts by side. Contacts on both the left and right, as in a
 			// V-shaped gap, still count as supported.
-			var w = Vector3.Cross(Vector2.down, leg).z < 0 ? -1 : 1;
-			leftger = leftger || l * w > 0;
-			rightger = rightger || l * w < 0;
+			var side = Vector3.Cross(Vector2.down, leg).z < 0 ? -1 : 1;
+			contactOnRight = contactOnRight || angle * side > 0;
+			contactOnLeft = contactOnLeft || angle * side < 0;
 		}
 
 
-		if (leftger && rightger) {
+		if (contactOnRight && contactOnLeft) {
 			Grounded = true;
 			m_CanJump = true;
 			return;
