@@ -17,13 +17,13 @@ public class LevelTemplate : MonoBehaviour
 		Transform spawnMarker = GameObject.Find("spawnMarker").transform;
 		spawnMarker.gameObject.GetComponent<SpriteRenderer>().enabled = false;
 		// The spawn point sits one unit above its marker.
-		GameObject spawnObject = Instantiate(spawnPrefab, spawnMarker.position + new Vector3(0, 1, 0), Quaternion.identity) as GameObject;
+		GameObject spawnObject = Instantiate(spawnPrefab, spawnMarker.position + new Vector3(0, 1, 0), Quaternion.identity);
 		spawnObject.transform.SetParent(this.gameObject.transform);
 
 		
 		Transform goalMarker = GameObject.Find("goalMarker").transform;
 		goalMarker.gameObject.GetComponent<SpriteRenderer>().enabled = false;
-		GameObject goalObject = Instantiate(goalPrefab, goalMarker.position, Quaternion.identity) as GameObject;
+		GameObject goalObject = Instantiate(goalPrefab, goalMarker.position, Quaternion.identity);
 		goalObject.transform.SetParent(this.gameObject.transform);
 
         Transform starMarker = GameObject.Find("starMarker").transform;
@@ -32,7 +32,7 @@ public class LevelTemplate : MonoBehaviour
 
         if (Globals.Instance.ProgressMgr.BonusStarAvailable())
         {
-            GameObject starObject = Instantiate(starPrefab, starMarker.position, Quaternion.identity) as GameObject;
+            GameObject starObject = Instantiate(starPrefab, starMarker.position, Quaternion.identity);
             starObject.transform.SetParent(this.gameObject.transform);
         }
     }

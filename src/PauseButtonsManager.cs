@@ -61,7 +61,7 @@ public class PauseButtonsManager : MonoBehaviour {
 	
 	private void OpenStore()
 	{
-		GameObject storePanel = (GameObject)Instantiate(StorePrefab, m_Canvas.transform.position, Quaternion.identity) as GameObject;
+		GameObject storePanel = Instantiate(StorePrefab, m_Canvas.transform.position, Quaternion.identity);
 		storePanel.transform.SetParent(m_Canvas.transform, false);
 		
 		storePanel.transform.position = m_Canvas.transform.position;
