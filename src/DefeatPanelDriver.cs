@@ -38,10 +38,10 @@ public class DefeatPanelDriver : MonoBehaviour
 		Globals.Instance.BlockMgr.DestroyBlocks();
 		Globals.Instance.StateMgr.SetState( PlayState.BUILDING );
 
-		GameObject temp = (GameObject)Instantiate( GameUIPrefab, m_Canvas.transform.position, Quaternion.identity );
-		temp.transform.SetParent( m_Canvas.transform, false );
+		GameObject gameUI = Instantiate( GameUIPrefab, m_Canvas.transform.position, Quaternion.identity );
+		gameUI.transform.SetParent( m_Canvas.transform, false );
 		// Position is set again after parenting so the new panel sits on the canvas.
-		temp.transform.position = m_Canvas.transform.position;
+		gameUI.transform.position = m_Canvas.transform.position;
 
 		Destroy( gameObject );
 	}
@@ -52,9 +52,9 @@ public class DefeatPanelDriver : MonoBehaviour
 		Globals.Instance.StateMgr.SetState( PlayState.MENU );
 		Globals.Instance.StateMgr.SetPaused( false );
 
-		GameObject temp = (GameObject)Instantiate( ChapterSelectPrefab, m_Canvas.transform.position, Quaternion.identity );
-		temp.transform.SetParent( m_Canvas.transform, false );
-		temp.transform.position = m_Canvas.transform.position;
+		GameObject chapterSelect = Instantiate( ChapterSelectPrefab, m_Canvas.transform.position, Quaternion.identity );
+		chapterSelect.transform.SetParent( m_Canvas.transform, false );
+		chapterSelect.transform.position = m_Canvas.transform.position;
 
 		Destroy( gameObject );
 	}
