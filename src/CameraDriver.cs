@@ -37,7 +37,7 @@ public class CameraDriver : MonoBehaviour {
     Vector3   m_FocalPoint = Vector3.zero;
     Vector2   m_EffectOffset = Vector2.zero;
     float     m_ShakeMagnitude = 1.0f;
-    float     m_PlacementPrevSize = 8.0f;
+    float     m_PlacementPrevSize = DEFAULT_ORTH_SIZE;
     Vector3   m_PlacementPrevFocalPoint = Vector3.zero;
     Vector3   m_PlacementPosition = Vector3.one;
 
@@ -279,10 +279,10 @@ public class CameraDriver : MonoBehaviour {
             }
 
             if (isValidChapter) {
-                GameObject obj = Resources.Load<GameObject>("Prefabs/CanvasSkybox");
+                GameObject skyboxPrefab = Resources.Load<GameObject>("Prefabs/CanvasSkybox");
                 // The skybox is created when leaving the main menu and destroyed on returning to
                 // it.
-                m_chapterSkybox = Instantiate(obj);
+                m_chapterSkybox = Instantiate(skyboxPrefab);
                 m_chapterSkybox.GetComponent<Canvas>().worldCamera = Camera.main;
             } else {
                 m_chapterSkybox = null;
@@ -398,7 +398,7 @@ public class CameraDriver : MonoBehaviour {
 
     // Moves the camera to the specified position
     void SetPosition(Vector2 Pos) {
-        Vector3 NewPos = (Vector3)(Pos + m_EffectOffset);
+        Vector3 NewPos = Pos + m_EffectOffset;
         NewPos.z = Z_OFFSET;
         // The weight is 1 minus the frame time, so the camera almost snaps each frame, e.g. 0.983
         // at 60 fps. A frame time of 1s or more freezes or inverts the lerp.
