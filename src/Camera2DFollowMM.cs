@@ -284,8 +284,8 @@ public class Camera2DFollowMM : MonoBehaviour
 
 		// Visible world width at the current zoom. Half of it is taken off each side so the view
 		// edges, not the centre, stay inside the extents box.
-		float camWidth = Camera.main.ScreenToWorldPoint(new Vector3((float)Screen.width, 0, 0)).x - Camera.main.ScreenToWorldPoint(new Vector3(0, 0, 0)).x;;
-		float camHeight = Camera.main.ScreenToWorldPoint(new Vector3(0, (float)Screen.height, 0)).y - Camera.main.ScreenToWorldPoint(new Vector3(0, 0, 0)).y;;
+		float camWidth = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width, 0, 0)).x - Camera.main.ScreenToWorldPoint(new Vector3(0, 0, 0)).x;
+		float camHeight = Camera.main.ScreenToWorldPoint(new Vector3(0, Screen.height, 0)).y - Camera.main.ScreenToWorldPoint(new Vector3(0, 0, 0)).y;
 		
 		cameraMinimumX = cameraMinimumX + (camWidth / 2);
 		
