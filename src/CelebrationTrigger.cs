@@ -6,9 +6,9 @@ using UnityEngine;
 public class CelebrationTrigger : StateMachineBehaviour {
     // Called on the state machine once
     public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) {
-        PlayerDriver PD = animator.gameObject.GetComponentInParent<PlayerDriver>();
-        if (PD != null)
-            PD.InvokeJump();
+        PlayerDriver playerDriver = animator.gameObject.GetComponentInParent<PlayerDriver>();
+        if (playerDriver != null)
+            playerDriver.InvokeJump();
     }
     public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) {
         // Exiting the celebration moves the game to completion, clears the reserved life, and
