@@ -147,8 +147,7 @@ public class PlayerDriver : MonoBehaviour {
     gameObject.SetActive(true);
     m_Rigidbody2D.velocity = Vector2.zero;
 
-    var spawns = GameObject.FindWithTag("Spawn");
-    gameObject.transform.position = spawns.transform.position;
+    gameObject.transform.position = GameObject.FindWithTag("Spawn").transform.position;
 
     m_Anim.SetBool("Won", false);
     m_Anim.SetBool("Grounded", true);
