@@ -47,8 +47,8 @@ public class CurrencyManager : MonoBehaviour
 	{
 		get
 		{
-			string @string = PlayerPrefs.GetString("last_unlock_token_claim", "07/17/1984");
-			return Convert.ToDateTime(@string, CultureInfo.InvariantCulture);
+			string timeString = PlayerPrefs.GetString("last_unlock_token_claim", "07/17/1984");
+			return Convert.ToDateTime(timeString, CultureInfo.InvariantCulture);
 		}
 		set
 		{
@@ -63,33 +63,33 @@ public class CurrencyManager : MonoBehaviour
 
 	public TimeSpan TimeToNextFreeToken()
 	{
-		int num = this.FreeTokensAvailable();
-		if (num >= Globals.Instance.ConfigMgr.MaxFreeUnlockTokens)
+		int freeTokens = this.FreeTokensAvailable();
+		if (freeTokens >= Globals.Instance.ConfigMgr.MaxFreeUnlockTokens)
 		{
 			return default(TimeSpan);
 		}
-		return this.m_LastFreeUnlockTokenClaim.AddSeconds((double)(Globals.Instance.ConfigMgr.FreeUnlockTokenInterval * (num + 1))) - DateTime.Now;
+		return this.m_LastFreeUnlockTokenClaim.AddSeconds((double)(Globals.Instance.ConfigMgr.FreeUnlockTokenInterval * (freeTokens + 1))) - DateTime.Now;
 	}
 
 	public int ClaimFreeUnlockTokens()
 	{
-		int num = this.FreeTokensAvailable();
-		if (num < 1)
+		int freeTokens = this.FreeTokensAvailable();
+		if (freeTokens < 1)
 		{
 			return 0;
 		}
-		this.m_UnlockTokens += num;
-		Globals.Instance.AnalyticsMgr.CollectFreeTokens(num);
-		if (num < Globals.Instance.ConfigMgr.MaxFreeUnlockTokens)
+		this.m_UnlockTokens += freeTokens;
+		Globals.Instance.AnalyticsMgr.CollectFreeTokens(freeTokens);
+		if (freeTokens < Globals.Instance.ConfigMgr.MaxFreeUnlockTokens)
 		{
-			this.m_LastFreeUnlockTokenClaim = this.m_LastFreeUnlockTokenClaim.AddSeconds((double)(num * Globals.Instance.ConfigMgr.FreeUnlockTokenInterval));
+			this.m_LastFreeUnlockTokenClaim = this.m_LastFreeUnlockTokenClaim.AddSeconds((double)(freeTokens * Globals.Instance.ConfigMgr.FreeUnlockTokenInterval));
 		}
 		else
 		{
 			this.m_LastFreeUnlockTokenClaim = DateTime.Now;
 		}
 		this.SaveTokens();
-		return num;
+		return freeTokens;
 	}
 
 	public bool TrySpendTokens(int amount)
@@ -143,8 +143,8 @@ public class CurrencyManager : MonoBehaviour
 	{
 		get
 		{
-			string @string = PlayerPrefs.GetString("last_life_consumed", "07/17/1984");
-			return Convert.ToDateTime(@string, CultureInfo.InvariantCulture);
+			string timeString = PlayerPrefs.GetString("last_life_consumed", "07/17/1984");
+			return Convert.ToDateTime(timeString, CultureInfo.InvariantCulture);
 		}
 		set
 		{
@@ -202,8 +202,8 @@ public class CurrencyManager : MonoBehaviour
 		}
 		else if (tier > lifeCapIncreaseTier)
 		{
-			int num = tier - lifeCapIncreaseTier;
-			for (int i = 0; i < num; i++)
+			int addedTiers = tier - lifeCapIncreaseTier;
+			for (int i = 0; i < addedTiers; i++)
 			{
 				if (this.m_PendingLifeRegens.Count == 0)
 				{
@@ -265,13 +265,13 @@ public class CurrencyManager : MonoBehaviour
 		{
 			return;
 		}
-		int @int = PlayerPrefs.GetInt("pending_life_regen_count", 0);
-		if (@int > 0)
+		int pendingRegenCount = PlayerPrefs.GetInt("pending_life_regen_count", 0);
+		if (pendingRegenCount > 0)
 		{
-			DateTime d = Convert.ToDateTime(PlayerPrefs.GetString("next_life_regen", "07/17/1984"), CultureInfo.InvariantCulture);
-			for (int i = 0; i < @int; i++)
+			DateTime nextRegen = Convert.ToDateTime(PlayerPrefs.GetString("next_life_regen", "07/17/1984"), CultureInfo.InvariantCulture);
+			for (int i = 0; i < pendingRegenCount; i++)
 			{
-				this.m_PendingLifeRegens.Add(d.AddSeconds((double)(i * Globals.Instance.ConfigMgr.LifeRegenerateInterval)));
+				this.m_PendingLifeRegens.Add(nextRegen.AddSeconds((double)(i * Globals.Instance.ConfigMgr.LifeRegenerateInterval)));
 			}
 		}
 		this.m_Lives = PlayerPrefs.GetInt("current_lives", Globals.Instance.ConfigMgr.DefaultLives);
@@ -297,18 +297,18 @@ public class CurrencyManager : MonoBehaviour
 		{
 			return;
 		}
-		List<int> list = new List<int>();
-		bool flag = false;
+		List<int> regenerated = new List<int>();
+		bool changed = false;
 		for (int i = 0; i < this.m_PendingLifeRegens.Count; i++)
 		{
 			if (this.m_PendingLifeRegens[i] < DateTime.Now)
 			{
 				this.m_Lives = Mathf.Min(this.m_LifeCap, this.m_Lives + 1);
-				list.Add(i);
-				flag = true;
+				regenerated.Add(i);
+				changed = true;
 			}
 		}
-		for (int j = list.Count - 1; j >= 0; j--)
+		for (int j = regenerated.Count - 1; j >= 0; j--)
 		{
 			this.m_PendingLifeRegens.RemoveAt(j);
 		}
@@ -316,9 +316,9 @@ public class CurrencyManager : MonoBehaviour
 		{
 			this.m_Lives = this.m_LifeCap;
 			this.m_PendingLifeRegens.Clear();
-			flag = true;
+			changed = true;
 		}
-		if (flag)
+		if (changed)
 		{
 			this.SaveLives();
 		}
@@ -340,17 +340,17 @@ public class CurrencyManager : MonoBehaviour
 
 	private void CheckForProductIdentifiers()
 	{
-		bool flag = false;
+		bool productFound = false;
 		List<BillingProduct> products = NPSettings.Billing.Products;
 		foreach (BillingProduct billingProduct in products)
 		{
 			if (!string.IsNullOrEmpty(billingProduct.ProductIdentifier))
 			{
 				Debug.LogWarning("Product identifier confirmed: " + billingProduct.ProductIdentifier);
-				flag = true;
+				productFound = true;
 			}
 		}
-		if (flag)
+		if (productFound)
 		{
 			base.CancelInvoke("CheckForProductIdentifiers");
 		}
@@ -729,34 +729,34 @@ public class CurrencyManager : MonoBehaviour
 		{
 			Debug.LogError("localized price not available");
 			Globals.Instance.AnalyticsMgr.LogError("localized price not available");
-			string a = billingProduct.Price.ToString();
-			if (a != null)
+			string price = billingProduct.Price.ToString();
+			if (price != null)
 			{
-				if (a == "1")
+				if (price == "1")
 				{
 					return "$0.99";
 				}
-				if (a == "2")
+				if (price == "2")
 				{
 					return "$1.99";
 				}
-				if (a == "5")
+				if (price == "5")
 				{
 					return "$4.99";
 				}
-				if (a == "10")
+				if (price == "10")
 				{
 					return "$9.99";
 				}
-				if (a == "30")
+				if (price == "30")
 				{
 					return "$29.99";
 				}
-				if (a == "60")
+				if (price == "60")
 				{
 					return "$59.99";
 				}
-				if (a == "100")
+				if (price == "100")
 				{
 					return "$99.99";
 				}
