@@ -58,7 +58,7 @@ public class CurrencyManager : MonoBehaviour
 
 	public int FreeTokensAvailable()
 	{
-		return Mathf.Min(Globals.Instance.ConfigMgr.MaxFreeUnlockTokens, Mathf.FloorToInt((float)(DateTime.Now - this.m_LastFreeUnlockTokenClaim).TotalSeconds / (float)Globals.Instance.ConfigMgr.FreeUnlockTokenInterval));
+		return Mathf.Min(Globals.Instance.ConfigMgr.MaxFreeUnlockTokens, Mathf.FloorToInt((float)(DateTime.Now - this.m_LastFreeUnlockTokenClaim).TotalSeconds / Globals.Instance.ConfigMgr.FreeUnlockTokenInterval));
 	}
 
 	public TimeSpan TimeToNextFreeToken()
@@ -68,7 +68,7 @@ public class CurrencyManager : MonoBehaviour
 		{
 			return default(TimeSpan);
 		}
-		return this.m_LastFreeUnlockTokenClaim.AddSeconds((double)(Globals.Instance.ConfigMgr.FreeUnlockTokenInterval * (freeTokens + 1))) - DateTime.Now;
+		return this.m_LastFreeUnlockTokenClaim.AddSeconds(Globals.Instance.ConfigMgr.FreeUnlockTokenInterval * (freeTokens + 1)) - DateTime.Now;
 	}
 
 	public int ClaimFreeUnlockTokens()
@@ -82,7 +82,7 @@ public class CurrencyManager : MonoBehaviour
 		Globals.Instance.AnalyticsMgr.CollectFreeTokens(freeTokens);
 		if (freeTokens < Globals.Instance.ConfigMgr.MaxFreeUnlockTokens)
 		{
-			this.m_LastFreeUnlockTokenClaim = this.m_LastFreeUnlockTokenClaim.AddSeconds((double)(freeTokens * Globals.Instance.ConfigMgr.FreeUnlockTokenInterval));
+			this.m_LastFreeUnlockTokenClaim = this.m_LastFreeUnlockTokenClaim.AddSeconds(freeTokens * Globals.Instance.ConfigMgr.FreeUnlockTokenInterval);
 		}
 		else
 		{
@@ -177,11 +177,11 @@ public class CurrencyManager : MonoBehaviour
 		{
 			if (this.m_PendingLifeRegens.Count == 0)
 			{
-				this.m_PendingLifeRegens.Add(DateTime.Now.AddSeconds((double)Globals.Instance.ConfigMgr.LifeRegenerateInterval));
+				this.m_PendingLifeRegens.Add(DateTime.Now.AddSeconds(Globals.Instance.ConfigMgr.LifeRegenerateInterval));
 			}
 			else
 			{
-				this.m_PendingLifeRegens.Add(this.m_PendingLifeRegens[this.m_PendingLifeRegens.Count - 1].AddSeconds((double)Globals.Instance.ConfigMgr.LifeRegenerateInterval));
+				this.m_PendingLifeRegens.Add(this.m_PendingLifeRegens[this.m_PendingLifeRegens.Count - 1].AddSeconds(Globals.Instance.ConfigMgr.LifeRegenerateInterval));
 			}
 		}
 		this.m_Lives -= amount;
@@ -207,11 +207,11 @@ public class CurrencyManager : MonoBehaviour
 			{
 				if (this.m_PendingLifeRegens.Count == 0)
 				{
-					this.m_PendingLifeRegens.Add(DateTime.Now.AddSeconds((double)Globals.Instance.ConfigMgr.LifeRegenerateInterval));
+					this.m_PendingLifeRegens.Add(DateTime.Now.AddSeconds(Globals.Instance.ConfigMgr.LifeRegenerateInterval));
 				}
 				else
 				{
-					this.m_PendingLifeRegens.Add(this.m_PendingLifeRegens[this.m_PendingLifeRegens.Count - 1].AddSeconds((double)Globals.Instance.ConfigMgr.LifeRegenerateInterval));
+					this.m_PendingLifeRegens.Add(this.m_PendingLifeRegens[this.m_PendingLifeRegens.Count - 1].AddSeconds(Globals.Instance.ConfigMgr.LifeRegenerateInterval));
 				}
 			}
 			PlayerPrefs.SetInt("max_lives", this.m_LifeCap);
@@ -271,7 +271,7 @@ public class CurrencyManager : MonoBehaviour
 			DateTime nextRegen = Convert.ToDateTime(PlayerPrefs.GetString("next_life_regen", "07/17/1984"), CultureInfo.InvariantCulture);
 			for (int i = 0; i < pendingRegenCount; i++)
 			{
-				this.m_PendingLifeRegens.Add(nextRegen.AddSeconds((double)(i * Globals.Instance.ConfigMgr.LifeRegenerateInterval)));
+				this.m_PendingLifeRegens.Add(nextRegen.AddSeconds(i * Globals.Instance.ConfigMgr.LifeRegenerateInterval));
 			}
 		}
 		this.m_Lives = PlayerPrefs.GetInt("current_lives", Globals.Instance.ConfigMgr.DefaultLives);
@@ -341,8 +341,7 @@ public class CurrencyManager : MonoBehaviour
 	private void CheckForProductIdentifiers()
 	{
 		bool productFound = false;
-		List<BillingProduct> products = NPSettings.Billing.Products;
-		foreach (BillingProduct billingProduct in products)
+		foreach (BillingProduct billingProduct in NPSettings.Billing.Products)
 		{
 			if (!string.IsNullOrEmpty(billingProduct.ProductIdentifier))
 			{
