@@ -473,18 +473,18 @@ public class CurrencyManager : MonoBehaviour
 
 	private void TransactionFinishedEvent(IList _finishedTransactions)
 	{
-		string text = string.Empty;
-		bool flag = false;
+		string header = string.Empty;
+		bool success = false;
 		foreach (BillingTransaction billingTransaction in _finishedTransactions)
         {
 			Debug.Log(billingTransaction);
 			Debug.Log(billingTransaction.ProductIdentifier);
 			Debug.Log(billingTransaction.TransactionReceipt);
-			int num = 0;
+			int amount = 0;
 			ProductType type = ProductType.NONE;
 			try
 			{
-				if (!this.TryGetInfoFromProductID(billingTransaction.ProductIdentifier, out type, out num))
+				if (!this.TryGetInfoFromProductID(billingTransaction.ProductIdentifier, out type, out amount))
 				{
 					Globals.Instance.AnalyticsMgr.LogError("product parse error");
 					Debug.LogError("Couldn't parse product amount ");
@@ -503,50 +503,50 @@ public class CurrencyManager : MonoBehaviour
 			}
 			Debug.Log(price + " USD");
 			TransactionInfo transactionInfo = new TransactionInfo();
-			int num2 = 0;
+			int deliveredAmount = 0;
 			switch (billingTransaction.TransactionState)
 			{
 			case eBillingTransactionState.PURCHASED:
-				transactionInfo.amount = num;
-				num2 = num;
+				transactionInfo.amount = amount;
+				deliveredAmount = amount;
 				switch (type)
 				{
 				case ProductType.UNLOCK_TOKENS:
 					transactionInfo.description = LocalizationManager.GetTermTranslation("Purchased", false, 0) + " " + transactionInfo.amount + " " + LocalizationManager.GetTermTranslation("Bananas", false, 0);
-					this.AddTokens(num);
-					transactionInfo.amount = num;
+					this.AddTokens(amount);
+					transactionInfo.amount = amount;
 					break;
 				case ProductType.REPLENISH_LIVES:
 					transactionInfo.description = LocalizationManager.GetTermTranslation("Purchased", false, 0) + " " + LocalizationManager.GetTermTranslation("Product_Replenish", false, 0);
-					num2 = this.m_LifeCap - this.m_Lives;
+					deliveredAmount = this.m_LifeCap - this.m_Lives;
 					this.ReplenishLives();
 					break;
 				case ProductType.INCREASE_LIFE_CAP:
-					transactionInfo.description = LocalizationManager.GetTermTranslation("Purchase_Life_Increase", false, 0) + "(" + LocalizationManager.GetTermTranslation("Level", false, 0) + " " + num + ")";
-					this.IncreaseLifeCap(num, true);
-					transactionInfo.amount = num;
+					transactionInfo.description = LocalizationManager.GetTermTranslation("Purchase_Life_Increase", false, 0) + "(" + LocalizationManager.GetTermTranslation("Level", false, 0) + " " + amount + ")";
+					this.IncreaseLifeCap(amount, true);
+					transactionInfo.amount = amount;
 					break;
 				}
 				if (type != ProductType.NONE)
 				{
-					flag = true;
-					Globals.Instance.AnalyticsMgr.CompletedUniversalTransaction(billingTransaction.ProductIdentifier, type, num2, price, currencyCode, billingTransaction.TransactionReceipt);
+					success = true;
+					Globals.Instance.AnalyticsMgr.CompletedUniversalTransaction(billingTransaction.ProductIdentifier, type, deliveredAmount, price, currencyCode, billingTransaction.TransactionReceipt);
 				}
-				text = LocalizationManager.GetTermTranslation("Purchased", false, 0);
+				header = LocalizationManager.GetTermTranslation("Purchased", false, 0);
 				break;
 			case eBillingTransactionState.RESTORED:
-				transactionInfo.amount = num;
+				transactionInfo.amount = amount;
 				switch (type)
 				{
 				case ProductType.INCREASE_LIFE_CAP:
-					CanvasGameDriver.WonkyLog("Restoring life increase tier " + num);
+					CanvasGameDriver.WonkyLog("Restoring life increase tier " + amount);
 					transactionInfo.description = LocalizationManager.GetTermTranslation("Purchase_Life_Increase", false, 0);
-					this.IncreaseLifeCap(num, false);
-					transactionInfo.amount = num;
-					flag = true;
+					this.IncreaseLifeCap(amount, false);
+					transactionInfo.amount = amount;
+					success = true;
 					break;
 				}
-				text = LocalizationManager.GetTermTranslation("Purchase_Restored", false, 0);
+				header = LocalizationManager.GetTermTranslation("Purchase_Restored", false, 0);
 				break;
 			case eBillingTransactionState.FAILED:
 				transactionInfo.amount = 0;
@@ -568,15 +568,15 @@ public class CurrencyManager : MonoBehaviour
 		this.State = CurrencyManager.BillingState.READY;
 		if (this.OnTransactionComplete != null)
 		{
-			string text2 = string.Empty;
+			string message = string.Empty;
 			foreach (TransactionInfo transactionInfo2 in this.m_CompletedTransactions)
 			{
-				if (!text2.Contains(transactionInfo2.description))
+				if (!message.Contains(transactionInfo2.description))
 				{
-					text2 = text2 + transactionInfo2.description + "\n";
+					message = message + transactionInfo2.description + "\n";
 				}
 			}
-			this.OnTransactionComplete(text, text2, flag);
+			this.OnTransactionComplete(header, message, success);
 			this.m_CompletedTransactions.Clear();
 		}
 	}
