@@ -495,7 +495,7 @@ public class CurrencyManager : MonoBehaviour
 				Globals.Instance.AnalyticsMgr.LogError("product parse error");
 				Debug.LogError("Couldn't parse product amount " + ex.Message);
 			}
-			decimal price = new decimal(0);
+			decimal price = 0m;
 			string currencyCode = "USD";
 			if (this.USDAmounts.ContainsKey(billingTransaction.ProductIdentifier))
 			{
@@ -799,7 +799,7 @@ public class CurrencyManager : MonoBehaviour
 		foreach (BillingProduct billingProduct in this.m_Products)
 		{
 			Debug.LogWarning("Initializing product: " + billingProduct.ProductIdentifier);
-			this.USDAmounts.Add(billingProduct.ProductIdentifier, ((decimal)billingProduct.Price - new decimal(1, 0, 0, false, 2)));
+			this.USDAmounts.Add(billingProduct.ProductIdentifier, ((decimal)billingProduct.Price - 0.01m));
 		}
 		NPBinding.Billing.RequestForBillingProducts(this.m_Products);
 		base.InvokeRepeating("CheckForProductIdentifiers", 1f, 1f);
