@@ -50,13 +50,13 @@ public class LifeShopPanelDriver : MonoBehaviour
 	{
 		Globals.Instance.SoundEffects.UnlockSlot();
 
-		GameObject canvasLevelSelect = GameObject.Find("CanvasGame");
+		GameObject canvasGame = GameObject.Find("CanvasGame");
 		
-		if(canvasLevelSelect != null)
+		if(canvasGame != null)
 		{
 			// The canvas is told a transaction started and is given OnCloseClick to call when it
 			// finishes.
-			canvasLevelSelect.GetComponent<CanvasGameDriver>().OnTransactionInitiated(OnCloseClick);
+			canvasGame.GetComponent<CanvasGameDriver>().OnTransactionInitiated(OnCloseClick);
 		}
 	}
 
@@ -73,10 +73,10 @@ public class LifeShopPanelDriver : MonoBehaviour
     public void OnCloseClick(bool success = true)
 	{
 		//Destroy shop panel
-		GameObject canvasLevelSelect = GameObject.Find("CanvasGame");
-    	if(canvasLevelSelect != null)
+		GameObject canvasGame = GameObject.Find("CanvasGame");
+    	if(canvasGame != null)
     	{
-        	canvasLevelSelect.GetComponent<CanvasGameDriver>().OnShopClosed();
+        	canvasGame.GetComponent<CanvasGameDriver>().OnShopClosed();
     	}
 
 		// The stored action, such as retrying a level selection, runs only on success.
