@@ -29,7 +29,7 @@ public class LifeCounter : MonoBehaviour
 			countText = GetComponent<TextMeshProUGUI>();
 		}
 
-		// In the how-to-play tutorial outside the nutrition game, the count is fixed at "1" and
+		// In the how-to-play tutorial outside the menu, the count is fixed at "1" and
 		// never polled.
 		if( ( Globals.Instance.TutorialMgr.ActiveTutorial == TutorialType.HOW_TO_PLAY ) && ( Globals.Instance.StateMgr.State != PlayState.MENU ) )
 		{
