@@ -31,8 +31,8 @@ public class StorePanelDriver : MonoBehaviour
         // The free-key button shakes every 5s, but only when at least one free token is available.
         InvokeRepeating("ShakeFreeKeys", 0.1f, 5.0f);
 
-        ProductButton[] m_Products = GetComponentsInChildren<ProductButton>();
-        foreach (ProductButton pb in m_Products)
+        ProductButton[] buttons = GetComponentsInChildren<ProductButton>();
+        foreach (ProductButton pb in buttons)
         {
             // Every product button opens the transaction flow. A successful purchase closes the
             // store.
