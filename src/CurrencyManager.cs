@@ -47,8 +47,8 @@ public class CurrencyManager : MonoBehaviour
 	{
 		get
 		{
-			string @string = PlayerPrefs.GetString("last_unlock_token_claim", "07/17/1984");
-			return Convert.ToDateTime(@string, CultureInfo.InvariantCulture);
+			string timeString = PlayerPrefs.GetString("last_unlock_token_claim", "07/17/1984");
+			return Convert.ToDateTime(timeString, CultureInfo.InvariantCulture);
 		}
 		set
 		{
@@ -58,38 +58,38 @@ public class CurrencyManager : MonoBehaviour
 
 	public int FreeTokensAvailable()
 	{
-		return Mathf.Min(Globals.Instance.ConfigMgr.MaxFreeUnlockTokens, Mathf.FloorToInt((float)(DateTime.Now - this.m_LastFreeUnlockTokenClaim).TotalSeconds / (float)Globals.Instance.ConfigMgr.FreeUnlockTokenInterval));
+		return Mathf.Min(Globals.Instance.ConfigMgr.MaxFreeUnlockTokens, Mathf.FloorToInt((float)(DateTime.Now - this.m_LastFreeUnlockTokenClaim).TotalSeconds / Globals.Instance.ConfigMgr.FreeUnlockTokenInterval));
 	}
 
 	public TimeSpan TimeToNextFreeToken()
 	{
-		int num = this.FreeTokensAvailable();
-		if (num >= Globals.Instance.ConfigMgr.MaxFreeUnlockTokens)
+		int freeTokens = this.FreeTokensAvailable();
+		if (freeTokens >= Globals.Instance.ConfigMgr.MaxFreeUnlockTokens)
 		{
 			return default(TimeSpan);
 		}
-		return this.m_LastFreeUnlockTokenClaim.AddSeconds((double)(Globals.Instance.ConfigMgr.FreeUnlockTokenInterval * (num + 1))) - DateTime.Now;
+		return this.m_LastFreeUnlockTokenClaim.AddSeconds(Globals.Instance.ConfigMgr.FreeUnlockTokenInterval * (freeTokens + 1)) - DateTime.Now;
 	}
 
 	public int ClaimFreeUnlockTokens()
 	{
-		int num = this.FreeTokensAvailable();
-		if (num < 1)
+		int freeTokens = this.FreeTokensAvailable();
+		if (freeTokens < 1)
 		{
 			return 0;
 		}
-		this.m_UnlockTokens += num;
-		Globals.Instance.AnalyticsMgr.CollectFreeTokens(num);
-		if (num < Globals.Instance.ConfigMgr.MaxFreeUnlockTokens)
+		this.m_UnlockTokens += freeTokens;
+		Globals.Instance.AnalyticsMgr.CollectFreeTokens(freeTokens);
+		if (freeTokens < Globals.Instance.ConfigMgr.MaxFreeUnlockTokens)
 		{
-			this.m_LastFreeUnlockTokenClaim = this.m_LastFreeUnlockTokenClaim.AddSeconds((double)(num * Globals.Instance.ConfigMgr.FreeUnlockTokenInterval));
+			this.m_LastFreeUnlockTokenClaim = this.m_LastFreeUnlockTokenClaim.AddSeconds(freeTokens * Globals.Instance.ConfigMgr.FreeUnlockTokenInterval);
 		}
 		else
 		{
 			this.m_LastFreeUnlockTokenClaim = DateTime.Now;
 		}
 		this.SaveTokens();
-		return num;
+		return freeTokens;
 	}
 
 	public bool TrySpendTokens(int amount)
@@ -143,8 +143,8 @@ public class CurrencyManager : MonoBehaviour
 	{
 		get
 		{
-			string @string = PlayerPrefs.GetString("last_life_consumed", "07/17/1984");
-			return Convert.ToDateTime(@string, CultureInfo.InvariantCulture);
+			string timeString = PlayerPrefs.GetString("last_life_consumed", "07/17/1984");
+			return Convert.ToDateTime(timeString, CultureInfo.InvariantCulture);
 		}
 		set
 		{
@@ -177,11 +177,11 @@ public class CurrencyManager : MonoBehaviour
 		{
 			if (this.m_PendingLifeRegens.Count == 0)
 			{
-				this.m_PendingLifeRegens.Add(DateTime.Now.AddSeconds((double)Globals.Instance.ConfigMgr.LifeRegenerateInterval));
+				this.m_PendingLifeRegens.Add(DateTime.Now.AddSeconds(Globals.Instance.ConfigMgr.LifeRegenerateInterval));
 			}
 			else
 			{
-				this.m_PendingLifeRegens.Add(this.m_PendingLifeRegens[this.m_PendingLifeRegens.Count - 1].AddSeconds((double)Globals.Instance.ConfigMgr.LifeRegenerateInterval));
+				this.m_PendingLifeRegens.Add(this.m_PendingLifeRegens[this.m_PendingLifeRegens.Count - 1].AddSeconds(Globals.Instance.ConfigMgr.LifeRegenerateInterval));
 			}
 		}
 		this.m_Lives -= amount;
@@ -202,16 +202,16 @@ public class CurrencyManager : MonoBehaviour
 		}
 		else if (tier > lifeCapIncreaseTier)
 		{
-			int num = tier - lifeCapIncreaseTier;
-			for (int i = 0; i < num; i++)
+			int addedTiers = tier - lifeCapIncreaseTier;
+			for (int i = 0; i < addedTiers; i++)
 			{
 				if (this.m_PendingLifeRegens.Count == 0)
 				{
-					this.m_PendingLifeRegens.Add(DateTime.Now.AddSeconds((double)Globals.Instance.ConfigMgr.LifeRegenerateInterval));
+					this.m_PendingLifeRegens.Add(DateTime.Now.AddSeconds(Globals.Instance.ConfigMgr.LifeRegenerateInterval));
 				}
 				else
 				{
-					this.m_PendingLifeRegens.Add(this.m_PendingLifeRegens[this.m_PendingLifeRegens.Count - 1].AddSeconds((double)Globals.Instance.ConfigMgr.LifeRegenerateInterval));
+					this.m_PendingLifeRegens.Add(this.m_PendingLifeRegens[this.m_PendingLifeRegens.Count - 1].AddSeconds(Globals.Instance.ConfigMgr.LifeRegenerateInterval));
 				}
 			}
 			PlayerPrefs.SetInt("max_lives", this.m_LifeCap);
@@ -265,13 +265,13 @@ public class CurrencyManager : MonoBehaviour
 		{
 			return;
 		}
-		int @int = PlayerPrefs.GetInt("pending_life_regen_count", 0);
-		if (@int > 0)
+		int pendingRegenCount = PlayerPrefs.GetInt("pending_life_regen_count", 0);
+		if (pendingRegenCount > 0)
 		{
-			DateTime d = Convert.ToDateTime(PlayerPrefs.GetString("next_life_regen", "07/17/1984"), CultureInfo.InvariantCulture);
-			for (int i = 0; i < @int; i++)
+			DateTime nextRegen = Convert.ToDateTime(PlayerPrefs.GetString("next_life_regen", "07/17/1984"), CultureInfo.InvariantCulture);
+			for (int i = 0; i < pendingRegenCount; i++)
 			{
-				this.m_PendingLifeRegens.Add(d.AddSeconds((double)(i * Globals.Instance.ConfigMgr.LifeRegenerateInterval)));
+				this.m_PendingLifeRegens.Add(nextRegen.AddSeconds(i * Globals.Instance.ConfigMgr.LifeRegenerateInterval));
 			}
 		}
 		this.m_Lives = PlayerPrefs.GetInt("current_lives", Globals.Instance.ConfigMgr.DefaultLives);
@@ -297,18 +297,18 @@ public class CurrencyManager : MonoBehaviour
 		{
 			return;
 		}
-		List<int> list = new List<int>();
-		bool flag = false;
+		List<int> regenerated = new List<int>();
+		bool changed = false;
 		for (int i = 0; i < this.m_PendingLifeRegens.Count; i++)
 		{
 			if (this.m_PendingLifeRegens[i] < DateTime.Now)
 			{
 				this.m_Lives = Mathf.Min(this.m_LifeCap, this.m_Lives + 1);
-				list.Add(i);
-				flag = true;
+				regenerated.Add(i);
+				changed = true;
 			}
 		}
-		for (int j = list.Count - 1; j >= 0; j--)
+		for (int j = regenerated.Count - 1; j >= 0; j--)
 		{
 			this.m_PendingLifeRegens.RemoveAt(j);
 		}
@@ -316,9 +316,9 @@ public class CurrencyManager : MonoBehaviour
 		{
 			this.m_Lives = this.m_LifeCap;
 			this.m_PendingLifeRegens.Clear();
-			flag = true;
+			changed = true;
 		}
-		if (flag)
+		if (changed)
 		{
 			this.SaveLives();
 		}
@@ -340,17 +340,16 @@ public class CurrencyManager : MonoBehaviour
 
 	private void CheckForProductIdentifiers()
 	{
-		bool flag = false;
-		List<BillingProduct> products = NPSettings.Billing.Products;
-		foreach (BillingProduct billingProduct in products)
+		bool productFound = false;
+		foreach (BillingProduct billingProduct in NPSettings.Billing.Products)
 		{
 			if (!string.IsNullOrEmpty(billingProduct.ProductIdentifier))
 			{
 				Debug.LogWarning("Product identifier confirmed: " + billingProduct.ProductIdentifier);
-				flag = true;
+				productFound = true;
 			}
 		}
-		if (flag)
+		if (productFound)
 		{
 			base.CancelInvoke("CheckForProductIdentifiers");
 		}
@@ -474,18 +473,18 @@ public class CurrencyManager : MonoBehaviour
 
 	private void TransactionFinishedEvent(IList _finishedTransactions)
 	{
-		string text = string.Empty;
-		bool flag = false;
+		string header = string.Empty;
+		bool success = false;
 		foreach (BillingTransaction billingTransaction in _finishedTransactions)
         {
 			Debug.Log(billingTransaction);
 			Debug.Log(billingTransaction.ProductIdentifier);
 			Debug.Log(billingTransaction.TransactionReceipt);
-			int num = 0;
+			int amount = 0;
 			ProductType type = ProductType.NONE;
 			try
 			{
-				if (!this.TryGetInfoFromProductID(billingTransaction.ProductIdentifier, out type, out num))
+				if (!this.TryGetInfoFromProductID(billingTransaction.ProductIdentifier, out type, out amount))
 				{
 					Globals.Instance.AnalyticsMgr.LogError("product parse error");
 					Debug.LogError("Couldn't parse product amount ");
@@ -496,7 +495,7 @@ public class CurrencyManager : MonoBehaviour
 				Globals.Instance.AnalyticsMgr.LogError("product parse error");
 				Debug.LogError("Couldn't parse product amount " + ex.Message);
 			}
-			decimal price = new decimal(0);
+			decimal price = 0m;
 			string currencyCode = "USD";
 			if (this.USDAmounts.ContainsKey(billingTransaction.ProductIdentifier))
 			{
@@ -504,50 +503,50 @@ public class CurrencyManager : MonoBehaviour
 			}
 			Debug.Log(price + " USD");
 			TransactionInfo transactionInfo = new TransactionInfo();
-			int num2 = 0;
+			int deliveredAmount = 0;
 			switch (billingTransaction.TransactionState)
 			{
 			case eBillingTransactionState.PURCHASED:
-				transactionInfo.amount = num;
-				num2 = num;
+				transactionInfo.amount = amount;
+				deliveredAmount = amount;
 				switch (type)
 				{
 				case ProductType.UNLOCK_TOKENS:
 					transactionInfo.description = LocalizationManager.GetTermTranslation("Purchased", false, 0) + " " + transactionInfo.amount + " " + LocalizationManager.GetTermTranslation("Bananas", false, 0);
-					this.AddTokens(num);
-					transactionInfo.amount = num;
+					this.AddTokens(amount);
+					transactionInfo.amount = amount;
 					break;
 				case ProductType.REPLENISH_LIVES:
 					transactionInfo.description = LocalizationManager.GetTermTranslation("Purchased", false, 0) + " " + LocalizationManager.GetTermTranslation("Product_Replenish", false, 0);
-					num2 = this.m_LifeCap - this.m_Lives;
+					deliveredAmount = this.m_LifeCap - this.m_Lives;
 					this.ReplenishLives();
 					break;
 				case ProductType.INCREASE_LIFE_CAP:
-					transactionInfo.description = LocalizationManager.GetTermTranslation("Purchase_Life_Increase", false, 0) + "(" + LocalizationManager.GetTermTranslation("Level", false, 0) + " " + num + ")";
-					this.IncreaseLifeCap(num, true);
-					transactionInfo.amount = num;
+					transactionInfo.description = LocalizationManager.GetTermTranslation("Purchase_Life_Increase", false, 0) + "(" + LocalizationManager.GetTermTranslation("Level", false, 0) + " " + amount + ")";
+					this.IncreaseLifeCap(amount, true);
+					transactionInfo.amount = amount;
 					break;
 				}
 				if (type != ProductType.NONE)
 				{
-					flag = true;
-					Globals.Instance.AnalyticsMgr.CompletedUniversalTransaction(billingTransaction.ProductIdentifier, type, num2, price, currencyCode, billingTransaction.TransactionReceipt);
+					success = true;
+					Globals.Instance.AnalyticsMgr.CompletedUniversalTransaction(billingTransaction.ProductIdentifier, type, deliveredAmount, price, currencyCode, billingTransaction.TransactionReceipt);
 				}
-				text = LocalizationManager.GetTermTranslation("Purchased", false, 0);
+				header = LocalizationManager.GetTermTranslation("Purchased", false, 0);
 				break;
 			case eBillingTransactionState.RESTORED:
-				transactionInfo.amount = num;
+				transactionInfo.amount = amount;
 				switch (type)
 				{
 				case ProductType.INCREASE_LIFE_CAP:
-					CanvasGameDriver.WonkyLog("Restoring life increase tier " + num);
+					CanvasGameDriver.WonkyLog("Restoring life increase tier " + amount);
 					transactionInfo.description = LocalizationManager.GetTermTranslation("Purchase_Life_Increase", false, 0);
-					this.IncreaseLifeCap(num, false);
-					transactionInfo.amount = num;
-					flag = true;
+					this.IncreaseLifeCap(amount, false);
+					transactionInfo.amount = amount;
+					success = true;
 					break;
 				}
-				text = LocalizationManager.GetTermTranslation("Purchase_Restored", false, 0);
+				header = LocalizationManager.GetTermTranslation("Purchase_Restored", false, 0);
 				break;
 			case eBillingTransactionState.FAILED:
 				transactionInfo.amount = 0;
@@ -569,15 +568,15 @@ public class CurrencyManager : MonoBehaviour
 		this.State = CurrencyManager.BillingState.READY;
 		if (this.OnTransactionComplete != null)
 		{
-			string text2 = string.Empty;
+			string message = string.Empty;
 			foreach (TransactionInfo transactionInfo2 in this.m_CompletedTransactions)
 			{
-				if (!text2.Contains(transactionInfo2.description))
+				if (!message.Contains(transactionInfo2.description))
 				{
-					text2 = text2 + transactionInfo2.description + "\n";
+					message = message + transactionInfo2.description + "\n";
 				}
 			}
-			this.OnTransactionComplete(text, text2, flag);
+			this.OnTransactionComplete(header, message, success);
 			this.m_CompletedTransactions.Clear();
 		}
 	}
@@ -729,34 +728,34 @@ public class CurrencyManager : MonoBehaviour
 		{
 			Debug.LogError("localized price not available");
 			Globals.Instance.AnalyticsMgr.LogError("localized price not available");
-			string a = billingProduct.Price.ToString();
-			if (a != null)
+			string price = billingProduct.Price.ToString();
+			if (price != null)
 			{
-				if (a == "1")
+				if (price == "1")
 				{
 					return "$0.99";
 				}
-				if (a == "2")
+				if (price == "2")
 				{
 					return "$1.99";
 				}
-				if (a == "5")
+				if (price == "5")
 				{
 					return "$4.99";
 				}
-				if (a == "10")
+				if (price == "10")
 				{
 					return "$9.99";
 				}
-				if (a == "30")
+				if (price == "30")
 				{
 					return "$29.99";
 				}
-				if (a == "60")
+				if (price == "60")
 				{
 					return "$59.99";
 				}
-				if (a == "100")
+				if (price == "100")
 				{
 					return "$99.99";
 				}
@@ -800,7 +799,7 @@ public class CurrencyManager : MonoBehaviour
 		foreach (BillingProduct billingProduct in this.m_Products)
 		{
 			Debug.LogWarning("Initializing product: " + billingProduct.ProductIdentifier);
-			this.USDAmounts.Add(billingProduct.ProductIdentifier, ((decimal)billingProduct.Price - new decimal(1, 0, 0, false, 2)));
+			this.USDAmounts.Add(billingProduct.ProductIdentifier, ((decimal)billingProduct.Price - 0.01m));
 		}
 		NPBinding.Billing.RequestForBillingProducts(this.m_Products);
 		base.InvokeRepeating("CheckForProductIdentifiers", 1f, 1f);
